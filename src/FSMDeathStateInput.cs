@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no logic yet; attached objects do nothing.
+/// </summary>
+public class FSMDeathStateInput : MonoBehaviour
+{
+    // Use this for initialization
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no logic yet; attached objects do nothing.
+/// </summary>
+public class FSMTakingDamageState : MonoBehaviour
+{
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class JEChallangeTriggered : MonoBehaviour {
+
+
+
+	#region Methods
+	
+	/// <summary>
+	/// Empty; this component currently does nothing per frame.
+	/// </summary>
+	void Start(){
+		
+
+	}
+
+	void Update(){
+	}
+	
+	#endregion
+
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+
+public class JEFPSCounter : MonoBehaviour
+{
+	public float updateInterval = 0.5f;
+	public UILabel displayText;
+	public UILabel averageSearchTime;
+	public UILabel memoryUsed;
+	private float accum;
+	private int frames;
+	private float timeleft;
+	private int count;
+
+	private void Start()
+	{
+		this.timeleft = this.updateInterval;
+	}
+
+	/// <summary>
+	/// Averages timeScale/deltaTime over each interval; at timeScale 1 this is frames per second.
+	/// </summary>
+	private void Update()
+	{
+		// Unscaled time keeps the interval running when the game is paused or slowed.
+		this.timeleft -= Time.unscaledDeltaTime;
+		this.accum += Time.timeScale / Time.deltaTime;
+		this.frames++;
+		if ((double)this.timeleft <= 0.0)
+		{
+			float num = this.accum / (float)this.frames;
+			string text = string.Format("{0:F2}", num);
+			this.displayText.text = text;
+			if (GridManager.Singleton != null)
+			{
+				this.averageSearchTime.text = GridManager.Singleton.averageSearchTime.ToString();
+			}
+			// Under 10 is red, under 30 yellow, else green.
+			if (num < 10f)
+			{
+				this.displayText.color = Color.red;
+			}
+			else
+			{
+				if (num < 30f)
+				{
+					this.displayText.color = Color.yellow;
+				}
+				else
+				{
+					this.displayText.color = Color.green;
+				}
+			}
+			this.timeleft = this.updateInterval;
+			this.accum = 0f;
+			this.frames = 0;
+		}
+	}
+}

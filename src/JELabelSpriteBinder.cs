@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class JELabelSpriteBinder : MonoBehaviour {
+
+	void Start () {
+	
+	}
+
+	void Update () {
+	
+	}
+
+}

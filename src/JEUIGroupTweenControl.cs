@@ -1,0 +1,86 @@
+using UnityEngine;
+
+public class JEUIGroupTweenControl : MonoBehaviour
+{
+    public UITweener[] fadeTweens;
+    public float tweenFactor = 0f;
+    private bool forward = true;
+    public bool useAllChildTweens = true;
+
+    /// <summary>
+    /// Each tween is reset, disabled and held at tweenFactor so this group alone drives them; the
+    /// object then hides until AddTime runs.
+    /// </summary>
+    void Start()
+    {
+        if (useAllChildTweens)
+        {
+            fadeTweens = this.gameObject.GetComponentsInChildren<UITweener>(true);
+        }
+
+        for (int i = 0; i < fadeTweens.Length; i++)
+        {
+            fadeTweens[i].Reset();
+            fadeTweens[i].enabled = false;
+            fadeTweens[i].Sample(tweenFactor, false);
+            fadeTweens[i].tweenFactor = tweenFactor;
+        }
+        gameObject.SetActive(false);
+    }
+
+    void Update()
+    {
+    
+    }
+
+    /// <summary>
+    /// A time of zero or less sets the direction to backward. The stored factor is clamped to the 0
+    /// to 1 range but never passed on to the tweens.
+    /// </summary>
+    public void AddTime(float time)
+    {
+        this.gameObject.SetActive(true);
+        forward = time > 0;
+        tweenFactor = Mathf.Max(0f, Mathf.Min(1, tweenFactor + time));
+    }
+
+    /// <summary>
+    /// Only TweenAlpha entries take the new end value; other tweens are left unchanged.
+    /// </summary>
+    public void SetAlphaTo(float to)
+    {
+
+        for (int i = 0; i < fadeTweens.Length; i++)
+        {
+            var posComp = fadeTweens[i] as TweenAlpha;
+            if (posComp != null)
+            {
+                posComp.to = to;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Nothing in this class calls this, so the owner must call it once per frame; each call moves
+    /// every tween by one unscaled-by-factor delta step.
+    /// </summary>
+    public void UpdateTweens()
+    {
+        for (int i = 0; i < fadeTweens.Length; i++)
+        {
+            float factorInUse = fadeTweens[i].tweenFactor;
+            if (forward)
+            {
+                factorInUse += fadeTweens[i].amountPerDelta * Time.deltaTime;
+                factorInUse = Mathf.Min(1, factorInUse);
+            }
+            else
+            {
+                factorInUse -= fadeTweens[i].amountPerDelta * Time.deltaTime;
+                factorInUse = Mathf.Max(0, factorInUse);
+            }
+            fadeTweens[i].Sample(factorInUse, false);
+            fadeTweens[i].tweenFactor = factorInUse;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Assets.Scripts;
+using Assets.Scripts.Cameras;
+using Assets.Scripts.EquipmentPackage;
+using Assets.Scripts.LevelGoal;
+using Assets.Scripts.Main_Menu.Shop;
+using Assets.Scripts.MissionPackage;
+using Assets.Scripts.NGUI;
+using Assets.Scripts.System.Security;
+
+using UnityEngine;
+
+public class TimeScaleIndependentParticleSystem:TimeScaleIndependentUpdate
+{
+
+
+    // Update is called once per frame
+    protected override void Update()
+    {
+        base.Update();
+
+        // restart false continues from the current particles instead of starting over. Child
+        // systems are stepped too.
+        GetComponent<ParticleSystem>().Simulate(deltaTime,true,false);
+    }
+
+}
