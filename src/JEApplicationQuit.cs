@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.System.Common;
 
 public class JEApplicationQuit: MonoBehaviour{
 

@@ -32,6 +32,8 @@ public class JETDSpawnGroup : MonoBehaviour
 			{
 				if (paths[j].spawnObjects[i]==null) {
 					paths[j].spawnObjects.RemoveAt(i);
+					paths[j].positions.RemoveAt(i);
+					paths[j].releaseTime.RemoveAt(i);
 				} else {
 					GameObject obj = paths[j].spawnObjects[i];
 					Vector3 pos = paths[j].positions[i];
@@ -57,6 +59,8 @@ public class JETDSpawnGroup : MonoBehaviour
 			{
 				if (spawnGroup.paths[j].spawnObjects[i] == null) {
 					spawnGroup.paths[j].spawnObjects.RemoveAt(i);
+					spawnGroup.paths[j].positions.RemoveAt(i);
+					spawnGroup.paths[j].releaseTime.RemoveAt(i);
 				} else {
 					GameObject obj = spawnGroup.paths[j].spawnObjects[i];
 					// Reverses the lane layout: x 4.25 * 0.5 rounds to path 2. Negative x counts
@@ -69,10 +73,13 @@ public class JETDSpawnGroup : MonoBehaviour
 						obj.transform.localPosition = pos;
 					} else if (destination != j && destination < spawnGroup.paths.Count) {
 	
-						// Only the object moves; its position and release time stay in the old
-						// path's lists.
+						// The object moves with its position and release time.
 						spawnGroup.paths[destination].spawnObjects.Add(obj);
+						spawnGroup.paths[destination].positions.Add(spawnGroup.paths[j].positions[i]);
+						spawnGroup.paths[destination].releaseTime.Add(spawnGroup.paths[j].releaseTime[i]);
 						spawnGroup.paths[j].spawnObjects.RemoveAt(i);
+						spawnGroup.paths[j].positions.RemoveAt(i);
+						spawnGroup.paths[j].releaseTime.RemoveAt(i);
 					}
 				}
 			}

@@ -29,14 +29,14 @@ public class JESearchCache : MonoBehaviour {
 
     public List<Component> InternalGetCachedComponentsInChildren<T>(bool all = false) where T : Component {
         List<Component> components;
-        // Separate caches keep the all flag results apart, though all is not passed to the search.
+        // Separate caches keep the results with and without inactive children apart.
         Dictionary<Type, List<Component>> FromObject = getComponentsInChildren;
         if (all)
             FromObject = getComponentsInChildrenAll;
 
         if (!FromObject.TryGetValue(typeof(T), out components)) {
             components = new List<Component>();
-            components.AddRange(this.gameObject.GetComponentsInChildren<T>());
+            components.AddRange(this.gameObject.GetComponentsInChildren<T>(all));
             FromObject.Add(typeof(T), components);
         }
         if (components == null) {

@@ -1,0 +1,35 @@
+// Stand-in for NGUI's UICamera: the host presses, releases, clicks and drags on a GameObject, and
+// the object receives OnPress(bool), OnClick() and OnDrag(Vector2) as NGUI sends them.
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+    public class MouseOrTouch
+    {
+        public Vector2 pos;
+    }
+
+    public static MouseOrTouch currentTouch;
+
+    public static void Press(GameObject go, bool pressed, Vector2 pos)
+    {
+        currentTouch = new MouseOrTouch { pos = pos };
+        go.SendMessage("OnPress", pressed);
+    }
+
+    /// <summary>A press and a release over the object, then the click.</summary>
+    public static void Click(GameObject go)
+    {
+        Press(go, true, Vector2.zero);
+        Press(go, false, Vector2.zero);
+        go.SendMessage("OnClick");
+        currentTouch = null;
+    }
+
+    public static void Drag(GameObject go, Vector2 delta)
+    {
+        currentTouch = currentTouch ?? new MouseOrTouch();
+        currentTouch.pos = currentTouch.pos + delta;
+        go.SendMessage("OnDrag", delta);
+    }
+}
