@@ -3,7 +3,6 @@ using System;
 using Assets.Scripts.System.Security;
 
 using UnityEngine;
-using Assets.Scripts.System.Serialization;
 
 /// <summary>
 /// Shows the rate prompt through notYetRated and handles its three buttons. Rated, never-rate and

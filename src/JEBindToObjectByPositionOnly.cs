@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets.Scripts.System.Common;
-using Assets.Scripts.System.Common.JERecyclePool;
 
 public class JEBindToObjectByPositionOnly : JEResetableMonoObject {
 

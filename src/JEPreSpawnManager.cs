@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.Scripts.System.Common.JERecyclePool;
+using Assets.Scripts.System.Common;
 
 public class JEPreSpawnManager : MonoBehaviour {
     [Serializable]

@@ -1,4 +1,4 @@
-using Assets.Scripts.System.Common.JERecyclePool;
+using Assets.Scripts.System.Common;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Assets.Scripts.System.Common.JERecyclePool;
+using Assets.Scripts.System.Common;
 using UnityEngine;
 
 public class JEResetPosition : JEResetableMonoObject {

@@ -1,15 +1,6 @@
 using Assets.Scripts;
 using Assets.Scripts;
-using Assets.Scripts.Cameras;
-using Assets.Scripts.Combat;
-using Assets.Scripts.EquipmentPackage;
-using Assets.Scripts.LevelGoal;
-using Assets.Scripts.Main_Menu.Equipment;
-using Assets.Scripts.Main_Menu.Shop;
-using Assets.Scripts.MissionPackage;
-using Assets.Scripts.NGUI;
 using Assets.Scripts.System.Security;
-using Assets.Scripts.System.Serialization;
 
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.UI.Interface;
 using UnityEngine;
 
 public class JESystemTrigger : MonoBehaviour {

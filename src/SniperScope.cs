@@ -224,7 +224,7 @@ public class SniperScope : MonoBehaviour
 		OnTriggerInteraction[] onTriggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
 		foreach (OnTriggerInteraction inTrigger in onTriggers)
 		{
-			inTrigger.ResetInstant();
+			inTrigger.ResetTriggerInstant();
 		}
 	}
 
@@ -1052,7 +1052,7 @@ public class SniperScope : MonoBehaviour
 				OnTriggerInteraction[] onTriggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
 				foreach (OnTriggerInteraction inTrigger in onTriggers)
 				{
-					inTrigger.ResetInstant();
+					inTrigger.ResetTriggerInstant();
 				}
 			}
 		}

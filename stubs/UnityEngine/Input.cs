@@ -7,6 +7,7 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<int> held = new HashSet<int>(), down = new HashSet<int>(), up = new HashSet<int>();
+        static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
 
@@ -15,6 +16,14 @@ namespace UnityEngine
             if (pressed && held.Add(button)) down.Add(button);
             if (!pressed && held.Remove(button)) up.Add(button);
         }
+
+        /// <summary>A key pressed by the host is seen as down during the frame that follows.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            keysDown.Add(key);
+        }
+
+        public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
         public static bool GetMouseButton(int button) { return held.Contains(button); }
 
@@ -26,6 +35,7 @@ namespace UnityEngine
         {
             down.Clear();
             up.Clear();
+            keysDown.Clear();
         }
 
         internal static void Reset()
@@ -34,6 +44,12 @@ namespace UnityEngine
             EndFrame();
             mousePosition = Vector3.zero;
         }
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        R = 114,
     }
 
     public static class Screen

@@ -46,8 +46,117 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
-    public sealed class Animation : Behaviour
+    /// <summary>Holds its states by name; the host adds the clips that a saved object would hold.</summary>
+    public sealed class Animation : Behaviour, System.Collections.IEnumerable
     {
+        readonly System.Collections.Generic.Dictionary<string, AnimationState> states = new System.Collections.Generic.Dictionary<string, AnimationState>();
+
+        public AnimationState this[string name]
+        {
+            get { return states.TryGetValue(name, out AnimationState state) ? state : null; }
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            states[newName] = new AnimationState { name = newName, length = clip.length };
+        }
+
+        /// <summary>Fades to the named state: it takes full weight from its start, the others stop.</summary>
+        public void CrossFade(string animation, float fadeLength)
+        {
+            foreach (AnimationState state in states.Values)
+            {
+                bool target = state.name == animation;
+                state.enabled = target;
+                state.weight = target ? 1f : 0f;
+                if (target) state.normalizedTime = 0f;
+            }
+        }
+
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            return states.Values.GetEnumerator();
+        }
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        public float length = 1f;
+    }
+
+    public class TrackedReference
+    {
+    }
+
+    public sealed class AnimationState : TrackedReference
+    {
+        public bool enabled { get; set; }
+        public float length { get; internal set; }
+        public string name { get; set; }
+        public float normalizedTime { get; set; }
+        public float weight { get; set; }
+        public WrapMode wrapMode { get; set; }
+    }
+
+    public enum WrapMode
+    {
+        Default = 0,
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        ClampForever = 8,
+    }
+
+    /// <summary>Simulated by time alone: it is alive while its time is within its duration, or while it loops.</summary>
+    public sealed class ParticleSystem : Component
+    {
+        public float duration = 1f;
+        public bool loop;
+        public float time { get; private set; }
+
+        public bool IsAlive()
+        {
+            return loop || time < duration;
+        }
+
+        public void Simulate(float t, bool withChildren, bool restart)
+        {
+            if (restart) time = 0f;
+            time += t;
+            if (withChildren)
+                foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>())
+                    if (child != this) child.Simulate(t, false, restart);
+        }
+    }
+
+    /// <summary>Plays in real time, unaffected by the time scale; nothing is heard.</summary>
+    public sealed class AudioSource : Behaviour
+    {
+        float started = float.NegativeInfinity;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+
+        public bool isPlaying
+        {
+            get { return clip != null && (loop ? started > float.NegativeInfinity : Time.realtimeSinceStartup - started < clip.length); }
+        }
+
+        public void Play()
+        {
+            started = Time.realtimeSinceStartup;
+        }
+
+        public void Stop()
+        {
+            started = float.NegativeInfinity;
+        }
+    }
+
+    public sealed class AudioClip : Object
+    {
+        public float length = 1f;
     }
 
     public class UnityException : System.Exception

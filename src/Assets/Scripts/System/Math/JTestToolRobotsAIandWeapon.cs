@@ -367,6 +367,7 @@ public class JETagManager : MonoBehaviour
 
     void Start()
     {
+        initialized = false;
         _tags = null;
         TagChain[] tags = Tags;
     }
