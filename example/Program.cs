@@ -31,6 +31,9 @@ public static class Program
         }
 
         Console.WriteLine("Game camera registered: " + JECameraManager.GameCamera.name);
+        Console.WriteLine("Tags file read: tag 1001 is '" + JETagManager.GetItem(1001).item + "'.");
+        Console.WriteLine("Pools registered: " + GameObject.Find("Pools").GetComponent<JERecyclePoolManager>().registeredPools + ".");
+        Console.WriteLine("Launches counted by the rate prompt (saved): " + JEAppRate.TriggeredTimes + ".");
         Console.WriteLine("Torch flickered between " + low.ToString("F3") + " and " + high.ToString("F3") + ".");
         Console.WriteLine("Unit walked to " + unit.transform.position + "; its health bar hangs at " + healthBar.transform.position + ".");
         Console.WriteLine("A kill worth 10 coins pays " + JETDUnitPreferenceManager.ModifiedValue(10) + " at this level's coin factor.");
@@ -43,6 +46,17 @@ public static class Program
 
     static void BuildLevel()
     {
+        new GameObject("Tags").AddComponent<JETagManager>();
+        new GameObject("Pools").AddComponent<JERecyclePoolManager>();
+        var spark = new GameObject("Spark");
+        spark.SetActive(false);
+        new GameObject("PreSpawn").AddComponent<JEPreSpawnManager>().preSpawns.Add(new JEPreSpawnManager.PreSpawnItem { prefab = spark, nbrToPreSpawn = 3 });
+        var rate = new GameObject("RatePrompt").AddComponent<JEAppRate>();
+        rate.rateButton = new GameObject("Rate").AddComponent<ButtonClicked>();
+        rate.neverRateButton = new GameObject("Never").AddComponent<ButtonClicked>();
+        rate.notRightNowButton = new GameObject("NotNow").AddComponent<ButtonClicked>();
+        rate.timesReachedBeforeTrigger = 3;
+
         var camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.AddComponent<JESwitchCamera>();
         var manager = new GameObject("Cameras").AddComponent<JECameraManager>();

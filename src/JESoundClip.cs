@@ -7,12 +7,11 @@ using UnityEngine;
 public class JESoundClip : MonoBehaviour
 {
     public bool disableOnComplete;
-    AudioSource source;
     bool playing;
 
-    void Awake()
+    AudioSource source
     {
-        source = GetComponent<AudioSource>();
+        get { return GetComponent<AudioSource>(); }
     }
 
     public void PlayClip()
