@@ -1,0 +1,15 @@
+using System;
+
+/// <summary>
+/// A text shown to the player, as set in the inspector.
+/// </summary>
+[Serializable]
+public class JELocalizeString
+{
+    public string text = string.Empty;
+
+    public string GetText()
+    {
+        return text;
+    }
+}
