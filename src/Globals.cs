@@ -10,7 +10,29 @@ public static class Globals
         None,
         Normal,
         Headshot,
+        Fire,
         DontRegister,
+    }
+
+    public enum TargetType
+    {
+        None,
+        Infantry,
+        Building,
+        NotAttackable,
+    }
+
+    public enum TargetExactType
+    {
+        None,
+        Soldier,
+        Zombie,
+    }
+
+    public enum AttackType
+    {
+        Melee,
+        Ranged,
     }
 
     public enum EffectType

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Scripts.System.Level.JELevelData;
+using static Assets.Scripts.System.Level.JELevelData;
 using Assets.Scripts.System.Security;
 
 public class LoadLevelInfiniteLocationGroup : MonoBehaviour

@@ -100,6 +100,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.Reset();
+            Social.Reset();
         }
 
         static bool Live(MonoBehaviour mb)

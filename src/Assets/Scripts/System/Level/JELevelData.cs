@@ -321,10 +321,11 @@ namespace Assets.Scripts.System.Level
         {
             get
             {
+                // -1 marks that no time has been recorded yet.
                 if (data != null)
-                    return JEDataAccess.GetInt("bestCompletionTime" + data.tagName.idx, 0);
+                    return JEDataAccess.GetInt("bestCompletionTime" + data.tagName.idx, -1);
                 else
-                    return 0;
+                    return -1;
             }
             set
             {

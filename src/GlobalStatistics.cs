@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.System.Level;
+using Assets.Scripts.System.Security;
+
+/// <summary>
+/// The player's totals and the level being played. The totals are kept in the saved data through
+/// JEDataAccess; coins gained and spent are counted as AllaMynt changes.
+/// </summary>
+public static class GlobalStatistics
+{
+    public class JESkill
+    {
+        public enum Skills
+        {
+            None,
+            SlowMotion,
+            Airstrike,
+            Medkit,
+        }
+    }
+
+    public class JEWeapon
+    {
+        public enum Weapons
+        {
+            Rifle,
+            Handgun,
+            Shotgun,
+        }
+    }
+
+    public static JELevelList levelList;
+    public static JELevelData CurrentLevel;
+    public static JETag.JETagSimple CurrentLevelTagName;
+    public static JETag.JETagSimple InfiniteLevelTagName;
+    public static Action OnXpRecievedEvent;
+    public static Dictionary<JESkill.Skills, JEGUISkillBinder> guiBinderSkills = new Dictionary<JESkill.Skills, JEGUISkillBinder>();
+
+    static int Get(string key)
+    {
+        return JEDataAccess.GetInt(key, 0);
+    }
+
+    static void Set(string key, int value)
+    {
+        JEDataAccess.SetInt(key, value);
+    }
+
+    /// <summary>Reads the current level's record again from the saved data; the totals are read as they are asked for.</summary>
+    public static void ReadLevelFile()
+    {
+        if (CurrentLevel != null)
+            CurrentLevel.LoadData();
+    }
+
+    /// <summary>Starts the record of a level; an additive load keeps the level in play.</summary>
+    public static void OnLevelLoad(string levelName, bool additive)
+    {
+        if (additive && CurrentLevel != null)
+            return;
+        CurrentLevel = new JELevelData(levelName, CurrentLevelTagName);
+    }
+
+    public static int AllaMynt
+    {
+        get { return Get("AllaMynt"); }
+        set
+        {
+            int change = value - Get("AllaMynt");
+            if (change > 0)
+                AllCollectedCoins += change;
+            else
+                AllSpentCoins -= change;
+            Set("AllaMynt", value);
+        }
+    }
+
+    public static int AllaRubiner { get { return Get("AllaRubiner"); } set { Set("AllaRubiner", value); } }
+    public static int Stjarnor { get { return Get("Stjarnor"); } set { Set("Stjarnor", value); } }
+    public static int TotalAssignedStars { get { return Get("TotalAssignedStars"); } set { Set("TotalAssignedStars", value); } }
+    public static int AllCollectedCoins { get { return Get("AllCollectedCoins"); } set { Set("AllCollectedCoins", value); } }
+    public static int AllSpentCoins { get { return Get("AllSpentCoins"); } set { Set("AllSpentCoins", value); } }
+    public static int AllGameTime { get { return Get("AllGameTime"); } set { Set("AllGameTime", value); } }
+    public static int AllSniperShotsFired { get { return Get("AllSniperShotsFired"); } set { Set("AllSniperShotsFired", value); } }
+    public static int AllSniperShotHits { get { return Get("AllSniperShotHits"); } set { Set("AllSniperShotHits", value); } }
+    public static int TotalHits { get { return Get("TotalHits"); } set { Set("TotalHits", value); } }
+    public static int Reloads { get { return Get("Reloads"); } set { Set("Reloads", value); } }
+
+    /// <summary>The saved game time and the current run.</summary>
+    public static float TotalPlayTime
+    {
+        get { return AllGameTime + (CurrentLevel != null ? CurrentLevel.currentPlayTime : 0f); }
+    }
+
+    public static void FireBullet()
+    {
+        AllSniperShotsFired++;
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for NGUI's BetterList: a growable list whose size field the scripts read.
+using System.Collections.Generic;
+
+public class BetterList<T>
+{
+    readonly List<T> items = new List<T>();
+
+    public int size;
+
+    public T this[int i]
+    {
+        get { return items[i]; }
+        set { items[i] = value; }
+    }
+
+    public void Add(T item)
+    {
+        items.Add(item);
+        size = items.Count;
+    }
+
+    public bool Remove(T item)
+    {
+        bool removed = items.Remove(item);
+        size = items.Count;
+        return removed;
+    }
+
+    public void RemoveAt(int index)
+    {
+        items.RemoveAt(index);
+        size = items.Count;
+    }
+
+    public bool Contains(T item)
+    {
+        return items.Contains(item);
+    }
+
+    public void Clear()
+    {
+        items.Clear();
+        size = 0;
+    }
+
+    public IEnumerator<T> GetEnumerator()
+    {
+        return items.GetEnumerator();
+    }
+}
