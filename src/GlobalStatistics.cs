@@ -54,12 +54,21 @@ public static class GlobalStatistics
             CurrentLevel.LoadData();
     }
 
-    /// <summary>Starts the record of a level; an additive load keeps the level in play.</summary>
+    /// <summary>
+    /// Starts the record of a level, with the leaderboard and achievement of its entry in the
+    /// level list; an additive load keeps the level in play.
+    /// </summary>
     public static void OnLevelLoad(string levelName, bool additive)
     {
         if (additive && CurrentLevel != null)
             return;
         CurrentLevel = new JELevelData(levelName, CurrentLevelTagName);
+        JELevelData.JELevelRelationData data = levelList != null ? levelList.GetCurrentLevel(levelName, CurrentLevelTagName) : null;
+        if (data != null)
+        {
+            CurrentLevel.highScoreID = data.GetHighScoreID();
+            CurrentLevel.achievementID = data.GetAchievementID();
+        }
     }
 
     public static int AllaMynt
