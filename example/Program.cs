@@ -2,6 +2,7 @@
 // shipped), loads it, runs the player loop for a bounded number of frames and prints what the
 // scene's components did.
 using System;
+using Assets.Scripts.System.Level;
 using UnityEngine;
 
 public static class Program
@@ -34,6 +35,9 @@ public static class Program
         Console.WriteLine("Tags file read: tag 1001 is '" + JETagManager.GetItem(1001).item + "'.");
         Console.WriteLine("Pools registered: " + GameObject.Find("Pools").GetComponent<JERecyclePoolManager>().registeredPools + ".");
         Console.WriteLine("Launches counted by the rate prompt (saved): " + JEAppRate.TriggeredTimes + ".");
+        var record = new JELevelData("Level", LevelTag);
+        Console.WriteLine("Level record (saved): completed " + record.LevelCompleted + ", retries " + record.Retries + ", best score " + record.bestHighScore + ".");
+        Console.WriteLine("HUD shows " + GameObject.Find("Coins").GetComponent<UILabel>().text + " coins and " + GameObject.Find("Stars").GetComponent<UILabel>().text + " stars.");
         Console.WriteLine("Torch flickered between " + low.ToString("F3") + " and " + high.ToString("F3") + ".");
         Console.WriteLine("Unit walked to " + unit.transform.position + "; its health bar hangs at " + healthBar.transform.position + ".");
         Console.WriteLine("A kill worth 10 coins pays " + JETDUnitPreferenceManager.ModifiedValue(10) + " at this level's coin factor.");
@@ -44,8 +48,16 @@ public static class Program
         return PlayerLoop.errors.Count == 0 ? 0 : 1;
     }
 
+    static readonly JETag.JETagSimple LevelTag = new JETag.JETagSimple { idx = 1001 };
+
     static void BuildLevel()
     {
+        var levels = new GameObject("Levels").AddComponent<JELevelList>();
+        levels.levels.Add(new JELevelData.JELevelRelationData { title = "Farm", levelName = "Level", tagName = LevelTag });
+        var hud = new GameObject("HUD").AddComponent<JEGUIStars>();
+        hud.coins = new GameObject("Coins").AddComponent<UILabel>();
+        hud.stars = new GameObject("Stars").AddComponent<UILabel>();
+        hud.rubies = new GameObject("Rubies").AddComponent<UILabel>();
         new GameObject("Tags").AddComponent<JETagManager>();
         new GameObject("Pools").AddComponent<JERecyclePoolManager>();
         var spark = new GameObject("Spark");
