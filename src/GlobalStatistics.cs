@@ -30,6 +30,39 @@ public static class GlobalStatistics
         }
     }
 
+    /// <summary>One death: what died and the damage that killed it.</summary>
+    public class DeathDescriptor
+    {
+        public Globals.TargetType targetType;
+        public Globals.TargetExactType exactType;
+        public Globals.DamageType damageType;
+    }
+
+    /// <summary>
+    /// The deaths of the level being played; a level load clears them. Each death also raises
+    /// its saved lifetime count, keyed damage type + exact type + target type.
+    /// </summary>
+    public static class DeathDescGroup
+    {
+        internal static readonly List<DeathDescriptor> deaths = new List<DeathDescriptor>();
+
+        public static void AddDescriptor(Globals.TargetType targetType, Globals.TargetExactType exactType, Globals.DamageType damageType)
+        {
+            deaths.Add(new DeathDescriptor { targetType = targetType, exactType = exactType, damageType = damageType });
+            string key = damageType.ToString() + exactType.ToString() + targetType.ToString();
+            JEDataAccess.SetInt(key, JEDataAccess.GetInt(key, 0) + 1);
+        }
+
+        /// <summary>The deaths that match; with noneMatchesAll, a None argument matches any value.</summary>
+        public static List<DeathDescriptor> LookUpDescriptors(Globals.TargetType targetType, Globals.TargetExactType exactType, Globals.DamageType deathType, bool noneMatchesAll)
+        {
+            return deaths.FindAll(d =>
+                (d.targetType == targetType || noneMatchesAll && targetType == Globals.TargetType.None) &&
+                (d.exactType == exactType || noneMatchesAll && exactType == Globals.TargetExactType.None) &&
+                (d.damageType == deathType || noneMatchesAll && deathType == Globals.DamageType.None));
+        }
+    }
+
     public static JELevelList levelList;
     public static JELevelData CurrentLevel;
     public static JETag.JETagSimple CurrentLevelTagName;
@@ -54,11 +87,12 @@ public static class GlobalStatistics
             CurrentLevel.LoadData();
     }
 
-    /// <summary>Starts the record of a level; an additive load keeps the level in play.</summary>
+    /// <summary>Starts the record of a level and its deaths; an additive load keeps the level in play.</summary>
     public static void OnLevelLoad(string levelName, bool additive)
     {
         if (additive && CurrentLevel != null)
             return;
+        DeathDescGroup.deaths.Clear();
         CurrentLevel = new JELevelData(levelName, CurrentLevelTagName);
     }
 

@@ -109,6 +109,7 @@ public class JEChallangeKill : JEChallange{
 		if(killsFound.Count > lastKillCount && timerUsed == true && timerRunning == false){
 
 			timerRunning = true;
+			timer.Reset();
 			savedLastStart = killsFound.Count;
 
 		}

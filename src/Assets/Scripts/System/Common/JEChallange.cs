@@ -228,7 +228,7 @@ namespace Assets.Scripts.System.Common
 
         public void OnUnlockAchievement(bool result)
         {
-            Debug.Log("JELevelData: OnUnlockAchievement " + result);
+            Debug.Log("JEChallange: OnUnlockAchievement " + result);
         }
 
         public void SetCompleted()

@@ -1,0 +1,23 @@
+using Assets.Scripts.System.Security;
+
+/// <summary>
+/// Counts the uses of each god skill, saved per skill tag idx.
+/// </summary>
+public static class JETDGodObject
+{
+    static string Key(JETag.JETagSimple tag)
+    {
+        return "godSkillUsed" + tag.idx;
+    }
+
+    public static int SkillUsed(JETag.JETagSimple tag)
+    {
+        return JEDataAccess.GetInt(Key(tag), 0);
+    }
+
+    /// <summary>Counts one more use of the skill.</summary>
+    public static void AddSkillUsed(JETag.JETagSimple tag)
+    {
+        JEDataAccess.SetInt(Key(tag), SkillUsed(tag) + 1);
+    }
+}
