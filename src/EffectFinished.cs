@@ -1,5 +1,5 @@
 using UnityEngine;
-using ActionBase;
+using static ActionBase;
 using System;
 
 public class EffectFinished : MonoBehaviour {

@@ -34,5 +34,7 @@ public class FSMZombie : MonoBehaviour, IFSMSystem
 
     private void MakeFSM()
     {
+        fsm = new FSMSystem();
+        fsm.AddState(new FSMAttackingState());
     }
 }

@@ -1,3 +1,4 @@
+using Assets.Scripts.Base;
 using UnityEngine;
 
 /// <summary>
@@ -42,6 +43,12 @@ public static class Globals
         Stun,
     }
 
+    /// <summary>The size of a grid square in world units.</summary>
+    public static float GridSpacing = 2f;
+
+    /// <summary>The surfaces' hit effects that no bullet or weapon of their own holds.</summary>
+    public static JEMaterialManager.MaterialDictionary MaterialDictionary = new JEMaterialManager.MaterialDictionary();
+
     /// <summary>The pool manager of the level, set by the first JERecyclePoolManager.</summary>
     public static JERecyclePoolManager RecyclePool;
 
@@ -55,5 +62,79 @@ public static class Globals
         if (Physics.Raycast(new Ray(new Vector3(pos.x, 10000f, pos.z), Vector3.down), out hit, 20000f, 1 << TerrainLayer))
             return hit.point.y;
         return 0f;
+    }
+
+    /// <summary>One bit per target type, as ActionBase.TargetType holds them.</summary>
+    public static int SetupBits(TargetType[] types)
+    {
+        int bits = 0;
+        foreach (TargetType t in types)
+            bits |= 1 << (int)t;
+        return bits;
+    }
+
+    public static GameObject GetTopParent(GameObject obj)
+    {
+        return obj.transform.root.gameObject;
+    }
+
+    /// <summary>The component on the object or the nearest of its parents, or null.</summary>
+    static T InParents<T>(GameObject obj) where T : Component
+    {
+        for (Transform t = obj.transform; t != null; t = t.parent)
+        {
+            T found = t.GetComponent<T>();
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
+
+    public static bool GetHealthOnObject(GameObject obj, out HealthBase health)
+    {
+        health = InParents<HealthBase>(obj);
+        return health != null;
+    }
+
+    public static bool GetActionOnObject(GameObject obj, out ActionBase action)
+    {
+        action = InParents<ActionBase>(obj);
+        return action != null;
+    }
+
+    public static JEMaterial GetMaterial(GameObject obj)
+    {
+        return InParents<JEMaterial>(obj);
+    }
+
+    public static JEMaterialManager.MaterialType GetMaterialType(GameObject obj)
+    {
+        JEMaterial material = GetMaterial(obj);
+        return material != null ? material.material : JEMaterialManager.MaterialType.None;
+    }
+
+    /// <summary>An empty filter lets every material through.</summary>
+    public static bool AffectedMaterial(JEMaterialManager.MaterialType[] affected, JEMaterialManager.MaterialType material)
+    {
+        return affected == null || affected.Length == 0 || System.Array.IndexOf(affected, material) >= 0;
+    }
+
+    /// <summary>The smoothed normal of a mesh collider at a hit; there are no mesh colliders here, so none.</summary>
+    public static bool GetMeshColliderNormal(RaycastHit hit, out Vector3 normal)
+    {
+        normal = hit.normal;
+        return false;
+    }
+
+    /// <summary>The colour at factor 0..1 along the colours, evenly spaced.</summary>
+    public static Color InterpolateColors(float factor, Color[] colors)
+    {
+        if (colors.Length == 1)
+            return colors[0];
+        float place = Mathf.Clamp01(factor) * (colors.Length - 1);
+        int i = Mathf.Min((int)place, colors.Length - 2);
+        float t = place - i;
+        Color a = colors[i], b = colors[i + 1];
+        return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
     }
 }

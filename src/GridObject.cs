@@ -1,6 +1,4 @@
 using UnityEngine;
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
 
 /// <summary>
 /// Registers this object with GridManager under ObjectType and its radius, keeping the returned

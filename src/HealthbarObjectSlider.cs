@@ -1,7 +1,6 @@
 using Assets.Scripts.System.Security;
 using JetBrains.Annotations;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// A healthbar that can be used in 3D _projectSpecific so you can create healthbars displaing in a 2D view

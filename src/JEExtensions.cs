@@ -10,4 +10,14 @@ public static class JEExtensions
     {
         return curve.length == 0 ? 0f : curve.keys[curve.length - 1].time;
     }
+
+    public static bool GetActionOnObject(this GameObject obj, out ActionBase action)
+    {
+        return Globals.GetActionOnObject(obj, out action);
+    }
+
+    public static bool GetHealthOnObject(this GameObject obj, out HealthBase health)
+    {
+        return Globals.GetHealthOnObject(obj, out health);
+    }
 }

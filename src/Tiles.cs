@@ -291,6 +291,11 @@ public class Tiles : MonoBehaviour
 
     public void CreateGridManager()
     {
+        if (GridManager.Singleton == null)
+        {
+            GridManager.Singleton = gameObject.AddComponent<GridManager>();
+            GridManager.Singleton.SetSize(gameBoardSizeX, gameBoardSizeY);
+        }
     }
 
     /// <summary>

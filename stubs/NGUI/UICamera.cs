@@ -1,9 +1,34 @@
 // Stand-in for NGUI's UICamera: the host presses, releases, clicks and drags on a GameObject, and
 // the object receives OnPress(bool), OnClick() and OnDrag(Vector2) as NGUI sends them.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
+    static readonly List<UICamera> list = new List<UICamera>();
+
+    void OnEnable()
+    {
+        list.Add(this);
+    }
+
+    void OnDisable()
+    {
+        list.Remove(this);
+    }
+
+    /// <summary>The UI camera whose camera draws the layer, or null.</summary>
+    public static UICamera FindCameraForLayer(int layer)
+    {
+        foreach (UICamera ui in list)
+        {
+            Camera cam = ui.GetComponent<Camera>();
+            if (cam != null && (cam.cullingMask & (1 << layer)) != 0)
+                return ui;
+        }
+        return null;
+    }
+
     public class MouseOrTouch
     {
         public Vector2 pos;

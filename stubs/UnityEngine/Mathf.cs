@@ -9,6 +9,8 @@ namespace UnityEngine
         public const float Rad2Deg = (float)(180.0 / Math.PI);
         public const float Epsilon = float.Epsilon;
 
+        public static float Floor(float f) { return (float)Math.Floor(f); }
+
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int value) { return Math.Abs(value); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }

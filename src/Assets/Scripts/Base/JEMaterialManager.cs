@@ -55,8 +55,8 @@ namespace Assets.Scripts.Base
 
             var soundObjects = new List<GameObject>();
 
-            // Null sound entries are skipped, so the sound pool list can be shorter than
-            // bulletHitSounds and indices can shift past a null.
+            // A null sound entry keeps its place as an empty pool, so pool index i matches
+            // bulletHitSounds index i.
             foreach (var bulletHitSound in bulletHitSounds)
             {
                 if (bulletHitSound != null)
@@ -65,6 +65,10 @@ namespace Assets.Scripts.Base
                     // reused.
                     bulletHitSound.disableOnComplete = true;
                     soundObjects.Add(bulletHitSound.gameObject);
+                }
+                else
+                {
+                    soundObjects.Add(null);
                 }
             }
 
@@ -109,8 +113,6 @@ namespace Assets.Scripts.Base
             if (bulletHitSounds != null && bulletHitSounds.Count > 0)
             {
                 var i = UnityEngine.Random.Range(0, bulletHitSounds.Count);
-                // Indexing uses the raw list count, so a skipped null entry can push i past the
-                // pool list.
                 if (_instantiatedSounds[i] == null)
                 {
                     Debug.LogError("Material manager at " + gameObject.name + " has been setup with a null sound");

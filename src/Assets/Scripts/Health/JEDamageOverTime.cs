@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.Health
 {
-    [System.Serializable]
+    [global::System.Serializable]
     public class JEDamageOverTime
     {
         /// <summary>
@@ -19,9 +19,9 @@ namespace Assets.Scripts.Health
         [Tooltip("Amount of slow (0.5 = 50 % speed)")]
         public float effectFactor = 1;
 
-        [System.NonSerialized]
+        [global::System.NonSerialized]
         private float _effectFactor;
-        [System.NonSerialized]
+        [global::System.NonSerialized]
         public bool changedEffectFactor;
 
 

@@ -47,13 +47,12 @@ namespace Assets.Scripts.System.Common
             return pool;
         }
 
-        /// <summary>One pool per prefab; empty entries are skipped.</summary>
+        /// <summary>One pool per prefab, in the prefabs' order; an empty entry gives no pool (null).</summary>
         public static List<JERecyclePool> CreateRecyclePools(List<GameObject> prefabs, int preSpawn)
         {
             var result = new List<JERecyclePool>();
             foreach (GameObject prefab in prefabs)
-                if (prefab != null)
-                    result.Add(CreateRecyclePool(prefab, false, preSpawn));
+                result.Add(prefab != null ? CreateRecyclePool(prefab, false, preSpawn) : null);
             return result;
         }
 
