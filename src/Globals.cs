@@ -56,4 +56,11 @@ public static class Globals
             return hit.point.y;
         return 0f;
     }
+
+    /// <summary>Seconds left as h:mm:ss; below 0 shows 0:00:00.</summary>
+    public static string TimeLeftToString(int seconds)
+    {
+        if (seconds < 0) seconds = 0;
+        return string.Format("{0}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
+    }
 }

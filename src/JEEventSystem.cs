@@ -155,6 +155,7 @@ public class JEEventSystem : MonoBehaviour
             else
             {
                 current.tag.SetNotification(true);
+                OnTriggerExtensions.Trigger(onActive);
 
                 if (autoCompleteEventWhenFinished)
                 {

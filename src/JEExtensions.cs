@@ -10,4 +10,12 @@ public static class JEExtensions
     {
         return curve.length == 0 ? 0f : curve.keys[curve.length - 1].time;
     }
+
+    /// <summary>Sets the text of each label that is there; a missing array sets none.</summary>
+    public static void SafeSetUILabels(this UILabel[] labels, string text)
+    {
+        if (labels == null) return;
+        foreach (UILabel label in labels)
+            label.SafeSetText(text);
+    }
 }

@@ -12,4 +12,10 @@ public class JELocalizeString
     {
         return text;
     }
+
+    /// <summary>The text, so the string can be written where text is wanted.</summary>
+    public override string ToString()
+    {
+        return GetText();
+    }
 }

@@ -234,7 +234,7 @@ public class JEOfferManager : MonoBehaviour
 		// The per-offer last time is the end time, which Start compares against dayFreqLimit.
 		JEDataAccess.SetString("lastOfferTime" + ((int)of.offer).ToString(), dateTime.ToString());
 		JEOfferManager.offerLength = of.offerLengthSeconds;
-		JEOfferManager.nextOfferEnds = dateTime;
+		JEOfferManager.lastOfferEnded = (JEOfferManager.nextOfferEnds = dateTime);
 		JEOfferManager.currentOffer = of.offer;
 		this.activeOffer = of;
 		// Marks both caches as loaded so the values just stored are not read back.
