@@ -137,4 +137,11 @@ public static class Globals
         Color a = colors[i], b = colors[i + 1];
         return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
     }
+
+    /// <summary>Seconds left as h:mm:ss; below 0 shows 0:00:00.</summary>
+    public static string TimeLeftToString(int seconds)
+    {
+        if (seconds < 0) seconds = 0;
+        return string.Format("{0}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
+    }
 }

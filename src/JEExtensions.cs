@@ -20,4 +20,12 @@ public static class JEExtensions
     {
         return Globals.GetHealthOnObject(obj, out health);
     }
+
+    /// <summary>Sets the text of each label that is there; a missing array sets none.</summary>
+    public static void SafeSetUILabels(this UILabel[] labels, string text)
+    {
+        if (labels == null) return;
+        foreach (UILabel label in labels)
+            label.SafeSetText(text);
+    }
 }
