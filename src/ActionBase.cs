@@ -38,7 +38,7 @@ public class ActionBase : MonoBehaviour
         }
     }
 
-    /// <summary>The target-type bits of this object (Globals.SetupBits).</summary>
+    /// <summary>The Globals.TargetType of this object, as its number.</summary>
     public int TargetType;
     public Globals.TargetExactType exactType;
     public HealthBase health;
@@ -54,12 +54,18 @@ public class ActionBase : MonoBehaviour
         this.deathType = deathType;
     }
 
+    /// <summary>Whether the object is dying or gone.</summary>
+    protected bool Dying
+    {
+        get { return destroyIn >= 0f; }
+    }
+
     public virtual void OnDeath(float delay = 0f)
     {
-        if (destroyIn >= 0f)
+        if (Dying)
             return;
         if (deathType != Globals.DamageType.DontRegister)
-            GlobalStatistics.DeathDescGroup.AddDescriptor(FirstTargetType(), exactType, deathType);
+            GlobalStatistics.DeathDescGroup.AddDescriptor((Globals.TargetType)TargetType, exactType, deathType);
         if (OnDeathEvent != null)
             OnDeathEvent();
         destroyIn = delay;
@@ -93,11 +99,4 @@ public class ActionBase : MonoBehaviour
             Destroy(gameObject);
     }
 
-    Globals.TargetType FirstTargetType()
-    {
-        foreach (Globals.TargetType t in System.Enum.GetValues(typeof(Globals.TargetType)))
-            if ((TargetType & (1 << (int)t)) != 0)
-                return t;
-        return Globals.TargetType.None;
-    }
 }

@@ -144,4 +144,16 @@ public static class Globals
         if (seconds < 0) seconds = 0;
         return string.Format("{0}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
     }
+
+    /// <summary>The position set on the ground, raised by the offset and the extra height.</summary>
+    public static Vector3 UpdateHeight(Vector3 pos, float offset = 0f, float extra = 0f)
+    {
+        pos.y = SampleHeight(pos) + offset + extra;
+        return pos;
+    }
+
+    public static void UpdateHeight(ref Vector3 pos, float offset = 0f)
+    {
+        pos = UpdateHeight(pos, offset);
+    }
 }

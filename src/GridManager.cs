@@ -103,6 +103,7 @@ public class GridManager : MonoBehaviour
     }
 
     public static GridManager Singleton;
+    public static List<JETDUnitBeacon> beacons = new List<JETDUnitBeacon>();
 
     public bool allBlockedFromStart;
     public bool loadedData;
@@ -130,6 +131,7 @@ public class GridManager : MonoBehaviour
     public static void ClearAllStaticReferences()
     {
         objects.Clear();
+        beacons.Clear();
         Singleton = null;
     }
 
@@ -251,6 +253,16 @@ public class GridManager : MonoBehaviour
         for (int i = 0; i <= steps; i++)
             points.Add(Vector3.Lerp(from, to, (float)i / steps));
         return points;
+    }
+
+    /// <summary>The nearest beacon the unit may use, or null.</summary>
+    public static JETDUnitBeacon FindClosestBeacon(JETDUnit unit)
+    {
+        JETDUnitBeacon best = null;
+        foreach (JETDUnitBeacon b in beacons)
+            if (b != null && b.BeaconUsable(unit) && (best == null || Vector3.Distance(b.beaconLocation.transform.position, unit.transform.position) < Vector3.Distance(best.beaconLocation.transform.position, unit.transform.position)))
+                best = b;
+        return best;
     }
 
     public static SphereObject AddObject(Globals.TargetType type, GameObject obj, float radius)

@@ -477,7 +477,7 @@ public class JEDamageGroup : MonoBehaviour
             // The around-target area is active only when the curve ends after time 0; the default
             // curve, with both keys at 0 and a last key at time 1, passes this check but gives
             // range 0.
-            if (useAreaOfEffectAroundTarget && areaOfEffectAroundTarget.LastKeyFrameTime() > 0)
+            if (useAreaOfEffectAroundTarget && areaOfEffectAroundTarget.AnimationCurveTotalTime() > 0)
             {
                 if (!this.inheretTargets)
                 {
@@ -544,9 +544,10 @@ public class JEDamageGroup : MonoBehaviour
                             // their own AddDamageOverTime can reach this group's damage over time.
                             areaOfEffectDamageGroup.ExecuteDamage(gameObject, attacker, health, damage, targetTypes, list,
                                                                   currentDamageType, this);
-                            // Any delegated hit marks dealDamage, even for other targets, which
-                            // suppresses the direct hit on targetHealth.
-                            dealDamage = true;
+                            if (health == targetHealth)
+                            {
+                                dealDamage = true;
+                            }
                         }
                         else
                         {

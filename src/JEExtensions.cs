@@ -28,4 +28,24 @@ public static class JEExtensions
         foreach (UILabel label in labels)
             label.SafeSetText(text);
     }
+
+    /// <summary>The distance between two points seen from above.</summary>
+    public static float DistanceXZ(this Vector3 a, Vector3 b)
+    {
+        return new Vector2(a.x - b.x, a.z - b.z).magnitude;
+    }
+
+    /// <summary>The text padded with the padding up to the length.</summary>
+    public static string ExtendWith(this string text, string padding, int length)
+    {
+        while (text.Length < length && padding.Length > 0)
+            text += padding;
+        return text;
+    }
+
+    /// <summary>An object from the prefab's pool at the position.</summary>
+    public static GameObject Create(this GameObject prefab, Vector3 position, Quaternion rotation)
+    {
+        return Assets.Scripts.System.Common.JERecyclePool.Create(prefab, position, rotation);
+    }
 }

@@ -1,10 +1,8 @@
 using UnityEngine;
-using Assets.Scripts.Game_Entities.Pathfinding;
 using Assets.Scripts.System.Common;
 using System.Collections.Generic;
 using Assets.Scripts.GUI.NGUI;
 using Assets.Scripts.System;
-using Assets.Scripts.GUI.NGUI.Interactors;
 
 /// <summary>
 /// Builds a spawn system at spawnLocation that forks into the chosen lane and its siblings. It runs

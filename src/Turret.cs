@@ -1,4 +1,3 @@
-using Assets.Scripts.JE.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -859,7 +858,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
             Globals.DamageType damageOut;
             float damageAmountOut;
             UpdateAttack(currentDamageType, internalDamage, out damageOut, out damageAmountOut);
-            damageGroup[currentGroup].ExecuteDamage(this.gameObject, null, otherHealth, damageAmountOut, targetTypes, targets, damageOut );
+            damageGroup[currentGroup].ExecuteDamage(this.gameObject, null, otherHealth, damageAmountOut, targetTypes, targets, damageOut, null);
 			currentGroup++;
 		}
 	}

@@ -1,0 +1,166 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Moves its unit: along its lane from node to node (taking a lane's fork where there is one), or
+/// through a list of locations. At the end the unit hears of it with the lane's completion, or
+/// None after a list of locations. The unit stands while it attacks, unless it is forced to walk
+/// or walks and attacks.
+/// </summary>
+public class JETDFindClosestPath : MonoBehaviour
+{
+    public bool ChangeCurrentPath;
+    public bool FinderPathActive;
+    public JETDPath[] paths;
+
+    JETDUnit unit;
+    readonly List<Vector3> route = new List<Vector3>();
+    int next;
+    bool onLane;
+    bool notifyAtEnd;
+    Vector3 endDirection;
+
+    JETDUnit Unit
+    {
+        get
+        {
+            if (unit == null)
+            {
+                ActionBase action;
+                Globals.GetActionOnObject(gameObject, out action);
+                unit = action as JETDUnit;
+            }
+            return unit;
+        }
+    }
+
+    /// <summary>
+    /// Walks the lane: from its first node when moveToStart is set, else on from the unit's lane
+    /// node, joining a new lane at its point nearest the unit.
+    /// </summary>
+    public void FollowPath(JETDPath path, bool moveToStart)
+    {
+        if (moveToStart)
+        {
+            Unit.LaneNode = 0;
+        }
+        else if (Unit.lane != path)
+        {
+            Vector3 direction;
+            int node;
+            ClosestPointOnPath(Unit.transform.position, path, out direction, out node);
+            Unit.LaneNode = node;
+        }
+        Unit.lane = path;
+        route.Clear();
+        for (int i = Unit.LaneNode; i < path.locations.Count; i++)
+            route.Add(path.locations[i].pos);
+        next = 0;
+        onLane = FinderPathActive = notifyAtEnd = true;
+    }
+
+    public void GotoLocation(BetterList<Vector3> path)
+    {
+        route.Clear();
+        foreach (Vector3 p in path)
+            route.Add(p);
+        next = 0;
+        onLane = false;
+        notifyAtEnd = true;
+        endDirection = Vector3.zero;
+    }
+
+    /// <summary>Walks to one location, turning to the direction there; notifyAtEnd tells the unit when it arrives.</summary>
+    public void GotoLocation(Vector3 location, Vector3 direction, float stopDistance, bool notifyAtEnd = false)
+    {
+        route.Clear();
+        route.Add(location);
+        next = 0;
+        onLane = false;
+        this.notifyAtEnd = notifyAtEnd;
+        endDirection = direction;
+    }
+
+    void Update()
+    {
+        JETDUnit u = Unit;
+        if (u == null || JEEnginePause.SystemPaused || next >= route.Count || (u.health != null && u.health.IsDead))
+        {
+            if (u != null) u.isWalking = false;
+            return;
+        }
+        if (u.attackSystem != null && u.attackSystem.IsAttacking && !u.attackSystem.walkAndAttack && !u.forcedToFollowPath)
+        {
+            u.isWalking = false;
+            return;
+        }
+        Transform mover = u.transform;
+        Vector3 target = route[next];
+        Vector3 step = target - mover.position;
+        float move = u.walkSpeed * Time.deltaTime;
+        u.isWalking = true;
+        if (step.magnitude > move)
+        {
+            mover.position = mover.position + step.normalized * move;
+            if (new Vector3(step.x, 0f, step.z).sqrMagnitude > 0.0001f)
+                mover.rotation = Quaternion.LookRotation(new Vector3(step.x, 0f, step.z));
+            return;
+        }
+        mover.position = target;
+        next++;
+        if (onLane)
+        {
+            u.LaneNode++;
+            JETDPathNode.PathNodeData.JETDPathInfo fork = u.lane.locations[Mathf.Min(u.LaneNode - 1, u.lane.locations.Count - 1)].fork;
+            if (fork != null && fork.path != null)
+            {
+                u.lane = fork.path;
+                u.LaneNode = fork.nodeIndex;
+                FollowPath(fork.path, false);
+                return;
+            }
+        }
+        if (next < route.Count)
+            return;
+        if (endDirection != Vector3.zero)
+            mover.rotation = Quaternion.LookRotation(endDirection);
+        u.isWalking = false;
+        FinderPathActive = false;
+        if (notifyAtEnd)
+            u.PathCompleted(onLane ? u.lane.completion : JETDPath.OnCompletion.None);
+    }
+
+    /// <summary>
+    /// The nearest point to a position on a lane's line through its locations (or its nodes when
+    /// useNodes is set), the direction of the line there and the index of the point it leads to.
+    /// </summary>
+    public static Vector3 ClosestPointOnPath(Vector3 position, JETDPath path, out Vector3 direction, out int nodeIndex, bool useNodes = false)
+    {
+        var points = new List<Vector3>();
+        if (useNodes)
+            path.nodes.ForEach(n => points.Add(n.transform.position));
+        else
+            path.locations.ForEach(l => points.Add(l.pos));
+        direction = Vector3.forward;
+        nodeIndex = 0;
+        if (points.Count == 0)
+            return position;
+        Vector3 best = points[0];
+        float bestDistance = float.MaxValue;
+        for (int i = 1; i < points.Count; i++)
+        {
+            Vector3 a = points[i - 1], ab = points[i] - a;
+            float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(position - a, ab) / ab.sqrMagnitude) : 0f;
+            Vector3 p = a + ab * t;
+            float d = Vector3.Distance(p, position);
+            if (d < bestDistance)
+            {
+                bestDistance = d;
+                best = p;
+                direction = ab.normalized;
+                nodeIndex = i;
+            }
+        }
+        return best;
+    }
+}
