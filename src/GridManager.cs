@@ -31,7 +31,8 @@ public class GridManager : MonoBehaviour
 
     /// <summary>
     /// A* over a grid of squares: a square may be entered when it is walkable, diagonals only
-    /// when both squares beside them are, and no wall stands between two squares.
+    /// when both squares beside them are and no wall stands on the way round, and no wall stands
+    /// between two squares.
     /// </summary>
     public class MySolver
     {
@@ -81,7 +82,8 @@ public class GridManager : MonoBehaviour
                         GridSquare next = At(current.X + dx, current.Y + dy);
                         if (next == null || closed.Contains(next) || !current.LinkPassable(next))
                             continue;
-                        if (dx != 0 && dy != 0 && (At(current.X + dx, current.Y) == null || At(current.X, current.Y + dy) == null))
+                        GridSquare a = At(current.X + dx, current.Y), b = At(current.X, current.Y + dy);
+                        if (dx != 0 && dy != 0 && (a == null || b == null || !current.LinkPassable(a) || !current.LinkPassable(b) || !a.LinkPassable(next) || !b.LinkPassable(next)))
                             continue;
                         float c = cost[current] + (dx != 0 && dy != 0 ? 1.4142f : 1f);
                         float known;
@@ -209,7 +211,7 @@ public class GridManager : MonoBehaviour
         GridSquare square;
         if (!Square(location.Position, grid, out square))
             return;
-        square.blockedLocations.RemoveAll(b => b == location || b.Position == location.Position);
+        square.blockedLocations.Remove(location);
         square.IsWall = square.blockedLocations.Count > 0;
     }
 
