@@ -58,10 +58,24 @@ public static class Globals
     /// <summary>The height of the ground under a position: a ray cast down onto the terrain layer, 0 where there is none.</summary>
     public static float SampleHeight(Vector3 pos)
     {
+        Vector3 normal;
+        return SampleHeight(pos, out normal);
+    }
+
+    public static float SampleHeight(Vector3 pos, out Vector3 normal)
+    {
         RaycastHit hit;
-        if (Physics.Raycast(new Ray(new Vector3(pos.x, 10000f, pos.z), Vector3.down), out hit, 20000f, 1 << TerrainLayer))
-            return hit.point.y;
-        return 0f;
+        normal = Vector3.up;
+        if (!Physics.Raycast(new Ray(new Vector3(pos.x, 10000f, pos.z), Vector3.down), out hit, 20000f, 1 << TerrainLayer))
+            return 0f;
+        normal = hit.normal;
+        return hit.point.y;
+    }
+
+    /// <summary>The angle in degrees between two rotations.</summary>
+    public static float RotationDifference(Quaternion a, Quaternion b)
+    {
+        return Quaternion.Angle(a, b);
     }
 
     /// <summary>One bit per target type, as ActionBase.TargetType holds them.</summary>

@@ -48,4 +48,27 @@ public static class JEExtensions
     {
         return Assets.Scripts.System.Common.JERecyclePool.Create(prefab, position, rotation);
     }
+
+    public static void AddRange<T>(this BetterList<T> list, BetterList<T> other)
+    {
+        foreach (T item in other)
+            list.Add(item);
+    }
+
+    public enum RotationAxis
+    {
+        EulerX,
+        EulerY,
+    }
+
+    /// <summary>The rotation with one of its Euler angles set to the angle.</summary>
+    public static Quaternion UpdateTransformRotation(Quaternion rotation, float angle, RotationAxis axis)
+    {
+        Vector3 euler = rotation.eulerAngles;
+        if (axis == RotationAxis.EulerX)
+            euler.x = angle;
+        else
+            euler.y = angle;
+        return Quaternion.Euler(euler);
+    }
 }

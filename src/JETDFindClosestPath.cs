@@ -19,6 +19,7 @@ public class JETDFindClosestPath : MonoBehaviour
     bool onLane;
     bool notifyAtEnd;
     Vector3 endDirection;
+    float actionTime;
 
     JETDUnit Unit
     {
@@ -81,9 +82,46 @@ public class JETDFindClosestPath : MonoBehaviour
         endDirection = direction;
     }
 
+    /// <summary>Walks to a position (such as its hut's rally point) to wait there.</summary>
+    public void NewPathCheck(Vector3 position)
+    {
+        GotoLocation(position, Vector3.zero, 0f);
+    }
+
+    /// <summary>Walks to a target and then back to where it stands.</summary>
+    public void FollowTargetAndReturn(Vector3 target)
+    {
+        Vector3 home = Unit.transform.position;
+        GotoLocation(target, Vector3.zero, 0f);
+        route.Add(home);
+    }
+
+    /// <summary>Turns to the direction at the end of the walk.</summary>
+    public void AddExtraNodeRotation(Vector3 direction, float delay)
+    {
+        endDirection = direction;
+    }
+
+    /// <summary>
+    /// Walks by the offset and plays the intro, perform and exit actions there for their times;
+    /// the unit is playing an action meanwhile.
+    /// </summary>
+    public void SetAction(Vector3 offset, JETDUnit.JETDUnitActions intro, JETDUnit.JETDUnitActions perform, JETDUnit.JETDUnitActions exit, float introTime, float performTime, float exitTime, float introSpeed, float performSpeed, float exitSpeed)
+    {
+        GotoLocation(Unit.transform.position + offset, offset, 0f);
+        actionTime = introTime + performTime + exitTime;
+    }
+
     void Update()
     {
         JETDUnit u = Unit;
+        if (u != null && next >= route.Count && actionTime > 0f)
+        {
+            u.IsPlayingAction = true;
+            actionTime -= Time.deltaTime;
+            if (actionTime <= 0f)
+                u.IsPlayingAction = false;
+        }
         if (u == null || JEEnginePause.SystemPaused || next >= route.Count || (u.health != null && u.health.IsDead))
         {
             if (u != null) u.isWalking = false;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// A unit of the tower-defence battle. Its finder (JETDFindClosestPath) walks it along its lane;
 /// its attack system fights what comes in range. Initialize takes its health and walk speed from
-/// its base values. At its death it counts a kill of its unit type and
+/// its base values through its attack info. At its death it counts a kill of its unit type and
 /// tells OnDeathAlways; at the end of a walk it tells OnPathCompletion.
 /// </summary>
 public class JETDUnit : ActionBase
@@ -32,6 +32,9 @@ public class JETDUnit : ActionBase
     public JETDPath lane;
     public int LaneNode;
     public JETDUnitAttack attackSystem;
+    public JETDUnitAttackInfo attackInfo;
+    public Turret.UpdateAttackEvent attackEvent;
+    public List<JETDUnitFleeController> fleeControllers = new List<JETDUnitFleeController>();
     public JETDUnitSwitchAttack activeSwitch;
     public List<JETDUnitSwitchAttack> switchQueue = new List<JETDUnitSwitchAttack>();
     public List<AnimationClipTime> idleClips = new List<AnimationClipTime>();
@@ -78,14 +81,14 @@ public class JETDUnit : ActionBase
         return health;
     }
 
-    /// <summary>Health (keeping its share left) and walk speed from the base values.</summary>
+    /// <summary>Health (keeping its share left) and walk speed from the base values, through the attack info when there is one.</summary>
     public void Initialize()
     {
-        walkSpeed = baseWalkSpeed;
+        walkSpeed = attackInfo != null ? attackInfo.CalculateWalk(baseWalkSpeed) : baseWalkSpeed;
         if (health != null)
         {
             float share = health.MaxHealth > 0f ? health.CurrentHealth / health.MaxHealth : 1f;
-            health.MaxHealth = baseHealth;
+            health.MaxHealth = attackInfo != null ? attackInfo.CalculateHealth(baseHealth) : baseHealth;
             health.CurrentHealth = health.MaxHealth * share;
         }
         if (attackSystem != null)

@@ -5,8 +5,8 @@ using UnityEngine;
 /// <summary>
 /// A unit's attack: it takes the nearest target of its types within range (or the forced target,
 /// or those LimitingTargets allows), and every timeBetweenAttacks deals its damage through its
-/// damage groups. It keeps the totals for the UI: damage dealt, damage per second and attacks per
-/// minute. A forced target out of range is reported to
+/// damage groups, as the unit's attackEvent may change it. It keeps the totals for the UI: damage
+/// dealt, damage per second and attacks per minute. A forced target out of range is reported to
 /// OnTargetOutOfRange; a target killed, to OnTargetKilled.
 /// </summary>
 public class JETDUnitAttack : MonoBehaviour
@@ -45,12 +45,13 @@ public class JETDUnitAttack : MonoBehaviour
         OnTargetOutOfRange = TargetOutOfRange;
     }
 
-    /// <summary>Range, damage and attack time from the base values.</summary>
+    /// <summary>Range, damage and attack time from the base values through the unit's attack info.</summary>
     public void Initialize()
     {
-        calculatedAttackRange = attackRange;
-        calculatedDamage = damage;
-        timeBetween = timeBetweenAttacks;
+        JETDUnitAttackInfo info = unit != null ? unit.attackInfo : null;
+        calculatedAttackRange = info != null ? info.CalculateRange(attackRange) : attackRange;
+        calculatedDamage = info != null ? info.CalculateDamage(damage) : damage;
+        timeBetween = info != null ? info.CalculateTimeBetweenAttacks(timeBetweenAttacks) : timeBetweenAttacks;
         dps = timeBetween > 0f ? calculatedDamage / timeBetween : calculatedDamage;
         apm = timeBetween > 0f ? 60f / timeBetween : 0f;
     }
@@ -184,6 +185,8 @@ public class JETDUnitAttack : MonoBehaviour
             return;
         Globals.DamageType type = damageType;
         float amount = calculatedDamage;
+        if (unit.attackEvent != null)
+            unit.attackEvent(damageType, calculatedDamage, out type, out amount);
         float before = health.CurrentHealth;
         if (damageGroups.Count > 0)
         {

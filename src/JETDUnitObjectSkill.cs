@@ -148,7 +148,7 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 
 		// The skill can only be armed while it is idle. Once it is running or finished, presses
 		// are ignored.
-		if (CurrentState != State.NotInitialized)
+		if (CurrentState != SkillState.Charged)
 			return false;
 		// Each press toggles the build mode, so a second press before placing cancels it.
 		clicked = !clicked;
@@ -209,7 +209,7 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 		if (!CreateDragObject(position)) return;
 
 		//1.如果被鎖定、已經完成、已經死亡
-		if (locked || CurrentState != State.NotInitialized || unitToControl.GetHealth().IsDead)
+		if (locked || CurrentState != SkillState.Charged || unitToControl.GetHealth().IsDead)
 		{
 			// A locked, busy or dead hero hides the preview instead of moving it.
 			createdVisualDraggingObject.onFinished.Trigger();
@@ -237,7 +237,7 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 		if (!CreateDragObject(position)) return;
 
 		//1.如果被鎖定、已經完成、已經死亡
-		if (locked || CurrentState != State.NotInitialized || unitToControl.GetHealth().IsDead)
+		if (locked || CurrentState != SkillState.Charged || unitToControl.GetHealth().IsDead)
 		{
 			createdVisualDraggingObject.onFinished.Trigger();
 			return;
@@ -273,7 +273,7 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 	/// <param name="position"></param>
 	public override bool WorldClick(Vector3 position)
 	{
-		if (cState != State.NotInitialized)
+		if (cState != SkillState.Charged)
 			return false;
 
 		if (locked)

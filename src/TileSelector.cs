@@ -25,6 +25,24 @@ public static class TileSelector
         return centre;
     }
 
+    /// <summary>The centre of the square under a screen position, seen through the game camera; false when the view misses the ground.</summary>
+    public static bool ScreenPointOnGridPosition(Vector3 screenPos, out Vector3 gridPos)
+    {
+        Camera cam = JESwitchCamera.activeGameCamera != null ? JESwitchCamera.activeGameCamera : Camera.main;
+        gridPos = Vector3.zero;
+        if (cam == null)
+            return false;
+        Ray ray = cam.ScreenPointToRay(screenPos);
+        RaycastHit hit;
+        if (Physics.Raycast(ray, out hit, 10000f, 1 << Globals.TerrainLayer))
+            gridPos = SnapPositionToGridCenter(hit.point);
+        else if (ray.direction.y < 0f)
+            gridPos = SnapPositionToGridCenter(ray.GetPoint(-ray.origin.y / ray.direction.y));
+        else
+            return false;
+        return true;
+    }
+
     public static bool PositionCompareGrid(Vector3 a, Vector3 b)
     {
         return GetGridPositionFromPosition(a) == GetGridPositionFromPosition(b);

@@ -36,6 +36,15 @@ public class UICamera : MonoBehaviour
 
     public static MouseOrTouch currentTouch;
 
+    /// <summary>The camera of the touch being handled.</summary>
+    public static Camera currentCamera;
+
+    /// <summary>The camera of the first UI camera.</summary>
+    public static Camera mainCamera
+    {
+        get { return list.Count > 0 ? list[0].GetComponent<Camera>() : null; }
+    }
+
     public static void Press(GameObject go, bool pressed, Vector2 pos)
     {
         currentTouch = new MouseOrTouch { pos = pos };
