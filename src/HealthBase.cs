@@ -81,12 +81,12 @@ public class HealthBase : MonoBehaviour
             OnDamageEvent();
         if (CurrentHealth > 0f)
             return false;
+        ForceDead(damageType);
         if (ActionBase != null)
         {
             ActionBase.SetDeathType(damageType);
             ActionBase.OnDeath();
         }
-        ForceDead(damageType);
         return true;
     }
 
