@@ -149,7 +149,7 @@ public class JETDUnit : ActionBase
 
     public override void OnDeath(float delay = 0f)
     {
-        if (Dying || (health != null && health.IsDead))
+        if (Dying)
             return;
         Globals.DamageType type = deathType;
         base.OnDeath(delay);

@@ -384,7 +384,7 @@ namespace Game.Tests
         [Fact]
         public void DeathIsRecordedOnceUnderItsTypeUnlessDontRegister()
         {
-            ActionBase zombie = Unit("zombie", u => { u.TargetType = Globals.SetupBits(new[] { Globals.TargetType.Infantry }); u.exactType = Globals.TargetExactType.Zombie; });
+            ActionBase zombie = Unit("zombie", u => { u.TargetType = (int)Globals.TargetType.Infantry; u.exactType = Globals.TargetExactType.Zombie; });
             ActionBase decoy = Unit("decoy");
             GameObject zombieObject = zombie.gameObject;
             int events = 0;
