@@ -871,9 +871,8 @@ public class JEBuilderMenu : MonoBehaviour
                     {
                         ob.select.OnFullButtonClick += KeyObjectDragged;
                     }
+                    i++;
                 }
-
-                i++;
             }
         }
 

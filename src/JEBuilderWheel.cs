@@ -330,6 +330,7 @@ public class JEBuilderWheel : MonoBehaviour
                             var obj = JERecyclePool.Create(w.gameObject);
 
                             var wbutton = obj.GetComponent<JEBuilderWheelButton>();
+                            wbutton.menu = JEBuilderMenu.Active;
                             // Kept inactive here; Activate is expected to decide visibility.
                             wbutton.gameObject.SetActive(false);
                             
@@ -372,6 +373,8 @@ public class JEBuilderWheel : MonoBehaviour
     public void ActivateAndFollow(MouseRts controls, GameObject targetToFollow, JEBuilderObject builderObject, JETDCommonSelectionObject defSpawn)
     {
         rtsControls = controls;
+        cObj = builderObject;
+        follow = targetToFollow;
         
         // The old selection is told it lost selection before the new one is set, so two are never
         // marked selected at once.

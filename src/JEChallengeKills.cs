@@ -73,7 +73,7 @@ public class JEChallengeKills : JEChallange
             switch (actionType)
             {
                 case ActionTypes.UnitDeaths:
-                    totNbr += JETDUnit.KillsOfUnitType(tag);
+                    totNbr += JEDamageGroup.KillsOfType(tag);
                     break;
                 case ActionTypes.DamageGroup:
                     totNbr += JEDamageGroup.KillsOfType(tag);

@@ -45,18 +45,15 @@ public class JETDHeroSelectionGUI : MonoBehaviour
 			if(hero.select == sender) {
 			    // If the hero is already in another slot, the two slots swap heroes so a hero
 			    // never occupies two slots.
-			    if (JETDHeroManagerLogic.GetActiveHero(currentSlot) != null)
-			    {
-			        // Four party slots, 0 to 3.
-			        for (var i = 0; i < 4; i++)
+			    // Four party slots, 0 to 3; an empty target slot leaves the other slot empty.
+			    for (var i = 0; i < 4; i++)
+                {
+                    if (JETDHeroManagerLogic.GetActiveHero(i) != null && JETDHeroManagerLogic.GetActiveHero(i).hero == hero.heroTag)
                     {
-                        if (JETDHeroManagerLogic.GetActiveHero(i) != null && JETDHeroManagerLogic.GetActiveHero(i).hero == hero.heroTag)
-                        {
-                            JETDHeroManagerLogic.SetActiveHero(JETDHeroManagerLogic.GetActiveHero(currentSlot).hero, i);
-                            break;
-                        }
+                        JETDHeroManagerLogic.SetActiveHero(JETDHeroManagerLogic.GetActiveHero(currentSlot) != null ? JETDHeroManagerLogic.GetActiveHero(currentSlot).hero : JETDHero.Heroes.None, i);
+                        break;
                     }
-			    }
+                }
 			    JETDHeroManagerLogic.SetActiveHero(hero.heroTag, currentSlot);
 			}
 		}

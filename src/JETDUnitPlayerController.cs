@@ -724,6 +724,7 @@ public class JETDUnitPlayerController : JETDCommonSelectionObject {
     public bool CompletedSearch(Vector3 startPosition) {
       if (currentSearch == null) {
         funnelPath.Clear();
+        foundPath = false;
         return true;
       }
       if (!currentSearch.completed) {

@@ -323,7 +323,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 		// turret plays its wake-up clips.
 		if (useBirth && birthAnimation != null && birthAnimation.Length > 0)
 		{
-			PlayAnimation(CurrentState.wakeup, birthAnimation);
+			PlayAnimation(CurrentState.birth, birthAnimation);
 		}
 		else if (state == CurrentState.sleep)
 		{

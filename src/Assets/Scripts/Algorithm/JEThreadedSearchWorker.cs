@@ -4,8 +4,7 @@ using UnityEngine;
 namespace Assets.Scripts.Algorithm
 {
     /// <summary>
-    /// Path searches asked for now and polled later: a search runs when its result is first asked
-    /// for, and its time goes into the grid's average search time.
+    /// Path searches that the caller polls for their results.
     /// </summary>
     public class JEThreadedSearchWorker
     {
@@ -20,25 +19,24 @@ namespace Assets.Scripts.Algorithm
         public GridManager.MySolver _aStar;
         int searches;
 
+        /// <summary>Runs the search at once; its time goes into the grid's average search time.</summary>
         public SearchObject AddSearch(Vector3 from, Vector3 to, bool respectWalls, bool lineOfSight)
         {
-            return new SearchObject { from = from, to = to };
+            var obj = new SearchObject { from = from, to = to };
+            var watch = global::System.Diagnostics.Stopwatch.StartNew();
+            obj.path = _aStar.Search(TileSelector.GetGridPositionFromPosition(from), TileSelector.GetGridPositionFromPosition(to));
+            obj.completed = true;
+            searches++;
+            if (GridManager.Singleton != null)
+                GridManager.Singleton.averageSearchTime += ((float)watch.Elapsed.TotalMilliseconds - GridManager.Singleton.averageSearchTime) / searches;
+            return obj;
         }
 
         /// <summary>True with the path (null when there is none) once the search has run.</summary>
         public bool IsSearchComplete(SearchObject obj, out IEnumerable<GridSquare> path)
         {
-            if (!obj.completed)
-            {
-                var watch = global::System.Diagnostics.Stopwatch.StartNew();
-                obj.path = _aStar.Search(TileSelector.GetGridPositionFromPosition(obj.from), TileSelector.GetGridPositionFromPosition(obj.to));
-                obj.completed = true;
-                searches++;
-                if (GridManager.Singleton != null)
-                    GridManager.Singleton.averageSearchTime += ((float)watch.Elapsed.TotalMilliseconds - GridManager.Singleton.averageSearchTime) / searches;
-            }
             path = obj.path;
-            return true;
+            return obj.completed;
         }
     }
 }
