@@ -127,10 +127,10 @@ public class JEDamageGroup : MonoBehaviour
                 totalDamage = inDamage;
             }
 
-            // When split, the total is shared between projectiles, so no multiplier is applied.
+            // When split, the total is shared between projectiles, so only the split factor applies.
             if (splitDamagePerProjectile)
             {
-                return script.damage.GetDamage(totalDamage);
+                return script.damage.GetDamage(totalDamage*splitDamageFactor);
             }
             else
             {
@@ -314,9 +314,8 @@ public class JEDamageGroup : MonoBehaviour
             }
             else
             {
-                // The switch receives the original arguments but projectileFired is not passed, so
-                // it takes its default of false.
-                activeSwitch.ExecuteDamage(origin, attacker, targetHealth, inDamage, inTargetTypes, inTargets, currentDamageType, inheretedDamageGroup);
+                // The switch receives the original arguments, projectileFired included.
+                activeSwitch.ExecuteDamage(origin, attacker, targetHealth, inDamage, inTargetTypes, inTargets, currentDamageType, inheretedDamageGroup, projectileFired);
             }
 
             return;
