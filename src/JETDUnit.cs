@@ -156,7 +156,7 @@ public class JETDUnit : ActionBase
             OnDeathAlways(this);
     }
 
-    /// <summary>Runs the weapon switch under way, then the next one waiting.</summary>
+    /// <summary>Runs the weapon switch under way (its clip plays until it ends), then the next one waiting.</summary>
     protected override void Update()
     {
         base.Update();
@@ -168,6 +168,7 @@ public class JETDUnit : ActionBase
             switchQueue.RemoveAt(0);
             nextSwitch.gameObject.SetActive(true);
         }
-        TransitionManager.TransitionToState(isWalking ? AnimationTransition.Transitions.Walking : AnimationTransition.Transitions.Idle);
+        if (activeSwitch == null || TransitionManager.Current != AnimationTransition.Transitions.WeaponSwitch)
+            TransitionManager.TransitionToState(isWalking ? AnimationTransition.Transitions.Walking : AnimationTransition.Transitions.Idle);
     }
 }

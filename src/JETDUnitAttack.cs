@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A unit's attack: it takes the nearest target of its types within range (or the forced target,
-/// or those LimitingTargets allows), and every timeBetweenAttacks deals its damage through its
-/// damage groups. It keeps the totals for the UI: damage dealt, damage per second and attacks per
-/// minute. A forced target out of range is reported to
-/// OnTargetOutOfRange; a target killed, to OnTargetKilled.
+/// A unit's attack, while it is its unit's attack system: it takes the nearest living target of
+/// its types within range (or the forced target, or those LimitingTargets allows), and every
+/// timeBetweenAttacks deals its damage through its damage groups. It keeps the totals for the UI:
+/// damage dealt, damage per second and attacks per minute. A forced target out of range is
+/// reported to OnTargetOutOfRange; a target killed, to OnTargetKilled.
 /// </summary>
 public class JETDUnitAttack : MonoBehaviour
 {
@@ -137,7 +137,7 @@ public class JETDUnitAttack : MonoBehaviour
 
     void Update()
     {
-        if (unit == null || JEEnginePause.SystemPaused || (unit.health != null && unit.health.IsDead))
+        if (unit == null || unit.attackSystem != this || JEEnginePause.SystemPaused || (unit.health != null && unit.health.IsDead))
             return;
         cooldown -= Time.deltaTime;
         if (forcedTarget != null && !Alive(forcedTarget))
@@ -160,7 +160,10 @@ public class JETDUnitAttack : MonoBehaviour
         }
         else if (!Alive(target) || !Contains(inRange, target))
         {
-            target = inRange.size > 0 ? inRange[0] : null;
+            target = null;
+            foreach (GridManager.SphereObject s in inRange)
+                if (target == null && Alive(s))
+                    target = s;
         }
         IsAttacking = target != null;
         if (!IsAttacking || cooldown > 0f)

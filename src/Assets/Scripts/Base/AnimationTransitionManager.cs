@@ -5,7 +5,8 @@ namespace Assets.Scripts.Base
 {
     /// <summary>
     /// A unit's animation states by transition, and the one it is in: moving to a transition
-    /// plays its state at full weight and stops the others.
+    /// plays its state at full weight and stops the others. A new clip for the transition it is in
+    /// plays at once.
     /// </summary>
     public class AnimationTransitionManager
     {
@@ -27,6 +28,8 @@ namespace Assets.Scripts.Base
                 t.state = clip;
             else
                 transitions[state] = new AnimationTransition(state, clip, 0f, 0.1f);
+            if (state == Current)
+                TransitionToState(state, true, false);
         }
 
         public void TransitionToState(AnimationTransition.Transitions state)
