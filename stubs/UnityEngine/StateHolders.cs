@@ -46,25 +46,47 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
-    /// <summary>Holds its states by name; the host adds the clips that a saved object would hold.</summary>
+    /// <summary>
+    /// Holds its clips by name, as saved with the object (and copied by Instantiate), and a state
+    /// of its own for each; the host adds the clips that a saved object would hold.
+    /// </summary>
     public sealed class Animation : Behaviour, System.Collections.IEnumerable
     {
-        readonly System.Collections.Generic.Dictionary<string, AnimationState> states = new System.Collections.Generic.Dictionary<string, AnimationState>();
+        System.Collections.Generic.List<string> clipNames = new System.Collections.Generic.List<string>();
+        System.Collections.Generic.List<AnimationClip> clips = new System.Collections.Generic.List<AnimationClip>();
+        [System.NonSerialized]
+        System.Collections.Generic.Dictionary<string, AnimationState> states;
+
+        System.Collections.Generic.Dictionary<string, AnimationState> States
+        {
+            get
+            {
+                if (states == null)
+                {
+                    states = new System.Collections.Generic.Dictionary<string, AnimationState>();
+                    for (int i = 0; i < clips.Count; i++)
+                        states[clipNames[i]] = new AnimationState { name = clipNames[i], length = clips[i].length };
+                }
+                return states;
+            }
+        }
 
         public AnimationState this[string name]
         {
-            get { return states.TryGetValue(name, out AnimationState state) ? state : null; }
+            get { return States.TryGetValue(name, out AnimationState state) ? state : null; }
         }
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            states[newName] = new AnimationState { name = newName, length = clip.length };
+            clipNames.Add(newName);
+            clips.Add(clip);
+            States[newName] = new AnimationState { name = newName, length = clip.length };
         }
 
         /// <summary>Fades to the named state: it takes full weight from its start, the others stop.</summary>
         public void CrossFade(string animation, float fadeLength)
         {
-            foreach (AnimationState state in states.Values)
+            foreach (AnimationState state in States.Values)
             {
                 bool target = state.name == animation;
                 state.enabled = target;
@@ -75,7 +97,7 @@ namespace UnityEngine
 
         public System.Collections.IEnumerator GetEnumerator()
         {
-            return states.Values.GetEnumerator();
+            return States.Values.GetEnumerator();
         }
     }
 
