@@ -20,6 +20,26 @@ public static class GlobalStatistics
         }
     }
 
+    /// <summary>An item the player takes into a level, such as special ammo; itemsOnLevel are left.</summary>
+    [Serializable]
+    public class JEItem
+    {
+        public enum UsageForm
+        {
+            Consume,
+            Ammo,
+        }
+
+        public UsageForm usage;
+        public int itemsOnLevel;
+        public UnityEngine.GameObject throwItem;
+
+        public void UseItem(int amount)
+        {
+            itemsOnLevel = Math.Max(0, itemsOnLevel - amount);
+        }
+    }
+
     public class JEWeapon
     {
         public enum Weapons
@@ -69,6 +89,7 @@ public static class GlobalStatistics
     public static JETag.JETagSimple InfiniteLevelTagName;
     public static Action OnXpRecievedEvent;
     public static Dictionary<JESkill.Skills, JEGUISkillBinder> guiBinderSkills = new Dictionary<JESkill.Skills, JEGUISkillBinder>();
+    public static Dictionary<JEWeapon.Weapons, SniperWeapon> guiBinderWeapons = new Dictionary<JEWeapon.Weapons, SniperWeapon>();
 
     static int Get(string key)
     {

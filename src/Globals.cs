@@ -170,4 +170,11 @@ public static class Globals
     {
         pos = UpdateHeight(pos, offset);
     }
+
+    /// <summary>How far b is pitched from a, in degrees from -180 to 180.</summary>
+    public static float RotationDifferenceSignedX(Quaternion a, Quaternion b)
+    {
+        float d = (b.eulerAngles.x - a.eulerAngles.x) % 360f;
+        return d > 180f ? d - 360f : d < -180f ? d + 360f : d;
+    }
 }

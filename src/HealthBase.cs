@@ -21,8 +21,7 @@ public class HealthBase : MonoBehaviour
     public List<DamageReactions> reactions = new List<DamageReactions>();
 
     public ActionBase ActionBase;
-    /// <summary>The Healthbar that shows this health.</summary>
-    public MonoBehaviour connectedHealthBar;
+    public Healthbar connectedHealthBar;
     public JETDUnitDamageLocations locations;
     public List<JEDamageOverTime> damageOverTime = new List<JEDamageOverTime>();
 

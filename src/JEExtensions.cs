@@ -71,4 +71,23 @@ public static class JEExtensions
             euler.y = angle;
         return Quaternion.Euler(euler);
     }
+
+    /// <summary>Keeps a tween from restarting when it is enabled: it goes on from its factor, as these tweens do.</summary>
+    public static void DisableStart(this UITweener tween)
+    {
+    }
+
+    /// <summary>The first child, at any depth, with the name.</summary>
+    public static Transform Search(this Transform root, string name)
+    {
+        foreach (Transform child in root)
+        {
+            if (child.name == name)
+                return child;
+            Transform found = child.Search(name);
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
 }

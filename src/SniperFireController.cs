@@ -1,4 +1,3 @@
-using Assets.Scripts.GUIBase;
 using UnityEngine;
 
 public class SniperFireController : MonoBehaviour

@@ -526,7 +526,7 @@ public class SniperWeapon : MonoBehaviour {
 	public void SetZoomLevel(){
 		if(!reloadStarted){
 			
-			float lastTime = zoomRecoilCurve.LastKeyFrameTime();
+			float lastTime = zoomRecoilCurve.AnimationCurveTotalTime();
 			// Recoil zoom only applies while lastFireTime is within half a second past the curve's
 			// last key; with the default curve ending at 1, that is any time up to 1.5.
 			if(lastTime + 0.5f > lastFireTime){

@@ -41,6 +41,10 @@ namespace UnityEngine
         }
     }
 
+    public class Texture : Object
+    {
+    }
+
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }

@@ -20,6 +20,7 @@ namespace Assets.Scripts.Sniper
         public GameObject targetSpriteToInstatiate;
         private SniperHUDTargetObject[] targetsGenerated;
         private int targetsRemoved;
+        private int targetsMade;
 
         private void Start()
         {
@@ -49,11 +50,10 @@ namespace Assets.Scripts.Sniper
                 spawnSystem.OnZombieDeathEvent += OnZombieDeathComplete;
             }
 
-            // In generateBySpawn mode targetsGenerated is never allocated here, so the removal
-            // methods index it only in the other mode.
+            // In generateBySpawn mode the targets fill the array as the spawn system makes them.
+            targetsGenerated = new SniperHUDTargetObject[totalTargets];
             if (!generateBySpawn)
             {
-                targetsGenerated = new SniperHUDTargetObject[totalTargets];
                 for (int a = 0; a < totalTargets; ++a)
                 {
                     targetsGenerated[a] = GenerateTarget();
@@ -70,6 +70,8 @@ namespace Assets.Scripts.Sniper
             sniperTarget.targetSpriteToInstatiate = targetSpriteToInstatiate;
             sniperTarget.LazyGameObjectEvaluation = true;
             sniperTarget.enabled = true;
+            if (targetsGenerated != null && targetsMade < targetsGenerated.Length)
+                targetsGenerated[targetsMade++] = sniperTarget;
             return sniperTarget;
         }
 

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// The power charge on the scope: its levels switch on as the value rises past them; at full it
+/// fires onFull.
+/// </summary>
+public class SniperPowerUpScope : MonoBehaviour
+{
+    public GameObject[] levels = new GameObject[0];
+    public OnTriggerInteraction onFull;
+
+    /// <summary>Shows the levels up to the value, from 0 to 1.</summary>
+    public void SetValue(float value)
+    {
+        for (int i = 0; i < levels.Length; i++)
+            levels[i].SetActive(value >= (i + 1f) / levels.Length);
+    }
+
+    public void OnFull()
+    {
+        onFull.Trigger();
+    }
+
+    public void DisableAll()
+    {
+        foreach (GameObject level in levels)
+            level.SetActive(false);
+    }
+}
