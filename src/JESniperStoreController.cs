@@ -358,6 +358,8 @@ public class JESniperStoreController : MonoBehaviour {
         transform.parent = null;
         DontDestroyOnLoad(transform.gameObject);
         
+        // Current is set first so RegisterBuyItems can find the items to re-confirm.
+        Current = this;
         var data = new List<string>();
         // STORE HANDLED
         foreach (JEStoreItem item in storeItems) {
@@ -367,8 +369,6 @@ public class JESniperStoreController : MonoBehaviour {
         }
         
         arrayOfAllPurchases = data.ToArray();
-        
-        Current = this;
     }
     
     public void ReEvaluatePurchases() {

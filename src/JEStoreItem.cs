@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts.Shop;
 using Assets.Scripts.System.Security;
 using Soomla.Store;
 using UnityEngine;

@@ -1,10 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Cameras;
-using Assets.Scripts.EquipmentPackage;
-using Assets.Scripts.LevelGoal;
-using Assets.Scripts.Main_Menu.Shop;
-using Assets.Scripts.MissionPackage;
-using Assets.Scripts.NGUI;
 using Assets.Scripts.System.Security;
 
 using UnityEngine;

@@ -45,6 +45,24 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>A picture of a size; reading screen pixels only records the area read, as nothing is drawn.</summary>
+    public sealed class Texture2D : Texture
+    {
+        public readonly int width, height;
+        public Rect lastRead;
+
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            lastRead = source;
+        }
+    }
+
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
