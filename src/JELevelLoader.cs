@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets.Scripts.System.UI;
-using Motion;
 
 public class JELevelLoader : MonoBehaviour
 {
@@ -16,6 +15,7 @@ public class JELevelLoader : MonoBehaviour
 
     void Awake()
     {
+        ResetLevelData();
     }
 
     /// <summary>
@@ -33,6 +33,7 @@ public class JELevelLoader : MonoBehaviour
             JEHideHealth.HealthVisible = true;
 
             SpawnSystem.totalAlive = 0;
+            JETDDefenderSpawn.totalAlive = 0;
 
             // Events
             JESystemTriggerReceiver.receivers.Clear();
