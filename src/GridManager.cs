@@ -217,7 +217,7 @@ public class GridManager : MonoBehaviour
         square.IsWall = square.blockedLocations.Count > 0;
     }
 
-    /// <summary>The centre of the nearest free square within distance squares (of size squares across), searched ring by ring.</summary>
+    /// <summary>The centre of the nearest free block of size squares across (from its corner square) within distance squares, searched ring by ring.</summary>
     public static Vector3 GetClosestFreeSquareAround(Vector3 pos, int distance, GridSquare[,] grid, out bool found, int size = 1)
     {
         Vector2 p = TileSelector.GetGridPositionFromPosition(pos);
@@ -238,7 +238,7 @@ public class GridManager : MonoBehaviour
                     if (free)
                     {
                         found = true;
-                        Vector3 centre = TileSelector.GridPositionToWorldPosition(x, y);
+                        Vector3 centre = TileSelector.GridPositionToWorldPosition(x, y) + new Vector3(size - 1, 0f, size - 1) * (Globals.GridSpacing * 0.5f);
                         centre.y = pos.y;
                         return centre;
                     }

@@ -10,15 +10,16 @@ public static class JEBuilderActionPointManager
         CurrentActionPoints += points;
     }
 
-    public static bool IsOk(int cost)
+    /// <summary>Whether there are points enough for the cost.</summary>
+    public static bool Validate(int cost)
     {
         return CurrentActionPoints >= cost;
     }
 
     /// <summary>Spends the cost when there are points enough.</summary>
-    public static bool Validate(int cost)
+    public static bool IsOk(int cost)
     {
-        if (!IsOk(cost))
+        if (!Validate(cost))
             return false;
         CurrentActionPoints -= cost;
         return true;
