@@ -373,6 +373,8 @@ public class JEBuilderWheel : MonoBehaviour
     public void ActivateAndFollow(MouseRts controls, GameObject targetToFollow, JEBuilderObject builderObject, JETDCommonSelectionObject defSpawn)
     {
         rtsControls = controls;
+        if (!initalized)
+            Initialize();
         cObj = builderObject;
         follow = targetToFollow;
         

@@ -313,7 +313,6 @@ namespace Game.Tests
             Assert.True(shown.parent.activeSelf);
             Assert.Same(menu, shown.menu);
 
-            wheel.Initialize();
             UICamera.Click(wheel.upgradeButton.gameObject);
             PlayerLoop.Frame();
             UICamera.Click(wheel.upgradeConfirmDialog.confirm.gameObject);
