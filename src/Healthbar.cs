@@ -210,8 +210,8 @@ public class  Healthbar : MonoBehaviour
 			if(cPrefab != null)
 			{
 				prefabTrigger = cPrefab.GetComponentInChildren<OnTriggerInteraction>();
-				// Assumes the bar holds an OnTriggerInteraction; OnEnable, Start and Died call
-				// prefabTrigger without a null check.
+				// Assumes the bar holds an OnTriggerInteraction; Start calls prefabTrigger without a
+				// null check.
 				prefabTrigger.ResetTrigger();
 			}
 		}
@@ -228,7 +228,8 @@ public class  Healthbar : MonoBehaviour
 	
 	void OnEnable()
 	{
-		prefabTrigger.ResetTrigger();
+		if (prefabTrigger != null)
+			prefabTrigger.ResetTrigger();
 
 		if (!JEHideHealth.HealthVisible)
 		{

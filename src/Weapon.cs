@@ -38,14 +38,10 @@ public class Weapon : MonoBehaviour
     float cooldown;
     float reloading;
 
-    /// <summary>The clip holds at least the bullets it was loaded with.</summary>
-    void Start()
-    {
-        maxBulletsInMag = Mathf.Max(maxBulletsInMag, bulletsInMag);
-    }
-
+    /// <summary>The clip holds at least the bullets it was loaded with, also when its sniper weapon loads it in its Start.</summary>
     void Update()
     {
+        maxBulletsInMag = Mathf.Max(maxBulletsInMag, bulletsInMag);
         cooldown -= Time.deltaTime;
     }
 
