@@ -253,6 +253,9 @@ public class SniperWeapon : MonoBehaviour {
 			
 			weapon.weaponModel.transform.localPosition = weaponMovementSpring.Update(weapon.weaponModel.transform.localPosition);
 		}
+		if(SniperScope.instance.CurrentWeapon==this){
+			PowerCharge();
+		}
 		
 		if(!delayedFireActivated){
 			return;

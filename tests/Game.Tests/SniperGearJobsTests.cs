@@ -139,17 +139,14 @@ namespace Game.Tests
                 w.powerLevels.Add(Level(0.8f));
             });
             scope.holdBreath = true;
+            scope.CurrentWeapon = rifle;
             return rifle;
         }
 
-        /// <summary>Frames with the charge called in each, as the scope's loop would.</summary>
+        /// <summary>Frames in which the current weapon charges.</summary>
         static void Charge(SniperWeapon rifle, int frames)
         {
-            for (int i = 0; i < frames; i++)
-            {
-                PlayerLoop.Frame();
-                rifle.PowerCharge();
-            }
+            PlayerLoop.Run(frames);
         }
 
         [Fact]
