@@ -101,10 +101,13 @@ public static class GlobalStatistics
         JEDataAccess.SetInt(key, value);
     }
 
-    /// <summary>Reads the current level's record again from the saved data; the totals are read as they are asked for.</summary>
+    /// <summary>
+    /// Reads the current level's record again from the saved data; the totals are read as they are
+    /// asked for. Without a level list (a cloud load drops it) the record waits for the next level load.
+    /// </summary>
     public static void ReadLevelFile()
     {
-        if (CurrentLevel != null)
+        if (CurrentLevel != null && levelList != null)
             CurrentLevel.LoadData();
     }
 
