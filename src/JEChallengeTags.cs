@@ -90,12 +90,12 @@ public class JEChallengeTags : JEChallange
 				List<JEHeroItem> items = JETDHeroManagerLogic.GetAllItems();
 				foreach (JEHeroItem item in items)
 				{
-					JETag.JETagSimple newTag = new JETag.JETagSimple();
-					newTag.Copy(item.tag);
-					// The null check comes after item.tag has already been read, so a null entry
-					// fails before reaching it.
 					if (item!=null && !item.tag.IsEmpty())
+					{
+						JETag.JETagSimple newTag = new JETag.JETagSimple();
+						newTag.Copy(item.tag);
 						unitsToCheck.Add(newTag);
+					}
 				}
 			}
 			else
@@ -104,10 +104,12 @@ public class JEChallengeTags : JEChallange
 				List<JEBuilderObject> builds = JETDBuildingManagerLogic.GetAllBuildings();
 				foreach (JEBuilderObject build in builds)
 				{
-					JETag.JETagSimple newTag = new JETag.JETagSimple();
-					newTag.Copy(build.tag);
 					if (build!=null && !build.tag.IsEmpty())
+					{
+						JETag.JETagSimple newTag = new JETag.JETagSimple();
+						newTag.Copy(build.tag);
 						unitsToCheck.Add(newTag);
+					}
 				}
 			}
 			else

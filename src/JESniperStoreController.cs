@@ -191,6 +191,7 @@ public class JESniperStoreController : MonoBehaviour {
         public void onStoreControllerInitialized() {
 
             storeInitalized = true;
+            OnStoreControllerInitialized = true;
         }
         
         public void onIabServiceStarted() {

@@ -182,10 +182,12 @@ namespace Soomla.Store
             paid.Add(productId);
         }
 
-        /// <summary>For a test: forgets the items, balances and payments.</summary>
+        /// <summary>For a test: forgets the items, balances, payments and event listeners.</summary>
         public static void Reset()
         {
             paid.Clear();
+            foreach (var field in typeof(StoreEvents).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                field.SetValue(null, null);
             StoreInfo.byProductId.Clear();
             StoreInventory.balances.Clear();
         }
