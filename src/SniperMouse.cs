@@ -32,7 +32,7 @@ public class SniperMouse : MonoBehaviour
     /// <summary>Kicks the aim up by x and sideways by y.</summary>
     public static void Recoil(float x, float y)
     {
-        AddRotation(y, -x);
+        AddRotation(y, x);
     }
 
     /// <summary>The angle held within min and max; clamped tells whether it had to be.</summary>

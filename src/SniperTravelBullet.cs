@@ -20,6 +20,7 @@ public class SniperTravelBullet : MonoBehaviour
         public float damageModifier = 1f;
         public Globals.DamageType action = Globals.DamageType.Normal;
         public bool trackBullet;
+        public bool countHit;
         public GameObject projectile;
         public SniperTravelBullet owner;
         public SniperWeapon weapon;
@@ -43,7 +44,10 @@ public class SniperTravelBullet : MonoBehaviour
         this.weapon = weapon;
     }
 
-    /// <summary>Fires a bullet along the ray at speed times the bullet speed; damage scales the weapon's damage.</summary>
+    /// <summary>
+    /// Fires a bullet along the ray at speed times the bullet speed; damage scales the weapon's damage.
+    /// The kill-cam follows one bullet at a time, so of a volley only the first is tracked.
+    /// </summary>
     public Bullet FireBullet(Ray ray, float speed, float damage, bool trackBullet)
     {
         var bullet = new Bullet
@@ -51,7 +55,7 @@ public class SniperTravelBullet : MonoBehaviour
             ray = ray,
             speed = speed * bulletSpeed,
             factorNormalDamage = damage,
-            trackBullet = trackBullet && allowBulletTracking,
+            trackBullet = trackBullet && allowBulletTracking && !bullets.Exists(b => b.trackBullet),
             owner = this,
             weapon = weapon,
         };
@@ -65,6 +69,9 @@ public class SniperTravelBullet : MonoBehaviour
     {
         foreach (Bullet bullet in bullets.ToArray())
         {
+            // The kill-cam starts before this step's hits, so a hit on the first step is held on.
+            if (bullet.trackBullet && scope != null)
+                scope.TrackBullet(bullet);
             Vector3 from = bullet.projectile.transform.position;
             float step = bullet.speed * Time.deltaTime;
             var crossed = new List<RaycastHit>();
@@ -76,18 +83,11 @@ public class SniperTravelBullet : MonoBehaviour
                 }
             bool goesOn = true;
             if (crossed.Count > 0 && scope != null)
-            {
-                bool countHit = false;
-                goesOn = scope.OnBulletHit(crossed.ToArray(), crossed.Count, bullet, bullet.damageModifier, out bullet.damageModifier, ref countHit);
-            }
+                goesOn = scope.OnBulletHit(crossed.ToArray(), crossed.Count, bullet, bullet.damageModifier, out bullet.damageModifier, ref bullet.countHit);
             bullet.projectile.transform.position = from + bullet.ray.direction * step;
             bullet.distanceTraveled += step;
             if (goesOn && bullet.distanceTraveled < maxDistance)
-            {
-                if (bullet.trackBullet && scope != null)
-                    scope.TrackBullet(bullet);
                 continue;
-            }
             bullets.Remove(bullet);
             if (bullet.trackBullet && scope != null)
                 scope.TrackBulletFinished(bullet);

@@ -21,7 +21,8 @@ public class Weapon : MonoBehaviour
     public float PiercingAbility = 1f;
     public int bulletsFiredPerShot = 1;
     public int bulletsInMag = 5;
-    public int maxBulletsInMag = 5;
+    /// <summary>The clip's size; 0 takes the bullets it holds at its first frame, once SniperWeapon.Start has loaded its stats.</summary>
+    public int maxBulletsInMag;
     public float firePauseTime = 0.5f;
     public float reloadTime = 1f;
     public float magazineReload = 2f;
@@ -38,14 +39,10 @@ public class Weapon : MonoBehaviour
     float cooldown;
     float reloading;
 
-    /// <summary>The clip holds at least the bullets it was loaded with.</summary>
-    void Start()
-    {
-        maxBulletsInMag = Mathf.Max(maxBulletsInMag, bulletsInMag);
-    }
-
     void Update()
     {
+        if (maxBulletsInMag <= 0)
+            maxBulletsInMag = bulletsInMag;
         cooldown -= Time.deltaTime;
     }
 
