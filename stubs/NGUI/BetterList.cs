@@ -43,8 +43,10 @@ public class BetterList<T>
         size = 0;
     }
 
+    /// <summary>By index up to the current size, as NGUI's does, so the list may change meanwhile.</summary>
     public IEnumerator<T> GetEnumerator()
     {
-        return items.GetEnumerator();
+        for (int i = 0; i < size; i++)
+            yield return items[i];
     }
 }
