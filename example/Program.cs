@@ -1,108 +1,249 @@
-// The start: plays Unity's part. It registers the level scene (built in code, since scenes are not
-// shipped), loads it, runs the player loop for a bounded number of frames and prints what the
-// scene's components did.
+// The start: plays Unity's part. It registers the level scenes (built in code, since scenes are not
+// shipped), loads them, runs the player loop, moves and presses like a player and prints what the
+// game's own code did. It holds no game logic.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.System.Level;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 public static class Program
 {
-    const int MaxFrames = 300;
+    const int MaxFrames = 3000;
+    static readonly JETag.JETagSimple LevelTag = new JETag.JETagSimple { idx = 1001 }, Walker = new JETag.JETagSimple { idx = 2001 };
+    static GameObject hutPrefab;
 
     public static int Main()
     {
         PlayerLoop.Reset();
         PlayerLoop.RegisterScene("Level", BuildLevel);
+        PlayerLoop.RegisterScene("Sniper", BuildSniper);
         PlayerLoop.LoadScene("Level");
-        Console.WriteLine("Loaded scene '" + Application.loadedLevelName + "'.");
+        PlayerLoop.Frame();
+        JELevelData level = GlobalStatistics.CurrentLevel;
+        Console.WriteLine("Loaded '" + level.name + "', level tag " + LevelTag.idx + " ('" + JETagManager.GetItem(LevelTag.idx).item + "' in the tags file).");
+        Console.WriteLine("Record found: " + Record(level));
 
-        var torch = GameObject.Find("Torch").GetComponent<Light>();
-        var unit = GameObject.Find("Unit");
-        var healthBar = GameObject.Find("HealthBar");
-        float low = float.MaxValue, high = float.MinValue;
-        int frame = 0;
-        while (!Application.quitRequested && frame < MaxFrames)
+        // The player builds a defender hut by the lane, placed as the builder menu places a building.
+        var hut = ((GameObject)Object.Instantiate(hutPrefab, new Vector3(13f, 0f, 9f), Quaternion.identity)).GetComponent<JETDDefenderSpawn>();
+        hut.gameObject.SetActive(true);
+        HealthBase player = SniperHealth.Current.healthBase;
+        JETDSpawnSystem system = JETDSpawnSystem.ActiveMainSystem;
+        int coins = GlobalStatistics.AllaMynt, kills = JEDamageGroup.KillsOfType(Walker), spawned = 0, killed = 0, reached = 0, frame = 0;
+        var walking = new HashSet<JETDUnit>();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!system.Completed && frame++ < MaxFrames)
         {
-            unit.transform.position = unit.transform.position + new Vector3(0.1f, 0f, 0f);
+            // A player's frames take their time, and the hut keeps its target list by the wall clock.
+            while (clock.Elapsed.TotalSeconds < frame * PlayerLoop.frameDuration) System.Threading.Thread.Sleep(1);
+            float health = player.CurrentHealth;
             PlayerLoop.Frame();
-            frame++;
-            low = Mathf.Min(low, torch.intensity);
-            high = Mathf.Max(high, torch.intensity);
-            if (frame == 90) GameObject.Find("QuitButton").GetComponent<EnableDisableButton>().OnClick();
+            string at = "  " + Time.time.ToString("F1") + " s: ";
+            walking.RemoveWhere(u => !u.gameObject.activeInHierarchy || u.GetHealth().IsDead);
+            foreach (JETDUnit u in Object.FindObjectsOfType<JETDUnit>())
+                if (u.exactType == Globals.TargetExactType.Zombie && !u.GetHealth().IsDead && walking.Add(u))
+                    Console.WriteLine(at + "zombie " + ++spawned + " walks the lane from " + u.transform.position + ".");
+            int dead = GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.Zombie, Globals.DamageType.None, true).Count;
+            if (dead > killed) Console.WriteLine(at + "zombies killed: " + (killed = dead) + "; coins " + GlobalStatistics.AllaMynt + ".");
+            if (player.CurrentHealth < health) Console.WriteLine(at + "a zombie reached the base (" + ++reached + "); its health is " + player.CurrentHealth + ".");
         }
+        float troops = Object.FindObjectsOfType<JETDUnitAttack>().Sum(a => a.totalDamage);
+        Console.WriteLine("Wave " + (system.Completed ? "completed" : "NOT completed") + " after " + frame + " frames: " + spawned + " zombies spawned, " + killed + " killed, " + reached + " reached the base.");
+        Console.WriteLine("The turret hits for " + Object.FindObjectOfType<Turret>().totalDamage + " a shot; the hut sent out " + hut.spawned + " troops, who dealt " + troops + " damage.");
+        Console.WriteLine("Coins " + coins + " -> " + GlobalStatistics.AllaMynt + " (" + level.CoinsCollected + " this level); base health " + player.MaxHealth + " -> " + player.CurrentHealth + ".");
+        Console.WriteLine("Kills saved for '" + JETagManager.GetItem(Walker.idx).item + "': " + kills + " -> " + JEDamageGroup.KillsOfType(Walker) + " (saved only while JESniperAdditiveGameLoading.gameIsActive, which no script sets).");
 
-        Console.WriteLine("Game camera registered: " + JECameraManager.GameCamera.name);
-        Console.WriteLine("Tags file read: tag 1001 is '" + JETagManager.GetItem(1001).item + "'.");
-        Console.WriteLine("Pools registered: " + GameObject.Find("Pools").GetComponent<JERecyclePoolManager>().registeredPools + ".");
-        Console.WriteLine("Launches counted by the rate prompt (saved): " + JEAppRate.TriggeredTimes + ".");
-        var record = new JELevelData("Level", LevelTag);
-        Console.WriteLine("Level record (saved): completed " + record.LevelCompleted + ", retries " + record.Retries + ", best score " + record.bestHighScore + ".");
-        Console.WriteLine("HUD shows " + GameObject.Find("Coins").GetComponent<UILabel>().text + " coins and " + GameObject.Find("Stars").GetComponent<UILabel>().text + " stars.");
-        Console.WriteLine("Torch flickered between " + low.ToString("F3") + " and " + high.ToString("F3") + ".");
-        Console.WriteLine("Unit walked to " + unit.transform.position + "; its health bar hangs at " + healthBar.transform.position + ".");
-        Console.WriteLine("A kill worth 10 coins pays " + JETDUnitPreferenceManager.ModifiedValue(10) + " at this level's coin factor.");
-        var wave = GameObject.Find("Wave").GetComponent<JETDSpawnGroup>();
-        Console.WriteLine("Wave lanes laid out; the wave releases over " + wave.CalculateReleaseDuration() + " s.");
-        Console.WriteLine(Application.quitRequested ? "Quit after " + frame + " frames." : "Stopped after " + frame + " frames.");
-        foreach (Exception e in PlayerLoop.errors) Console.WriteLine("Script error: " + e.Message);
+        // No script holds the level's end screen, so the host records the end as such a screen would.
+        level.LevelCompleted = true;
+        level.currentHighScore = killed;
+        level.WriteAllData(true);
+        Console.WriteLine("Record saved: " + Record(new JELevelData(level.name, null)));
+
+        PlayerLoop.LoadScene("Sniper");
+        Console.WriteLine("Loaded '" + Application.loadedLevelName + "'; kept through the load: store controller " + (JESniperStoreController.Current != null) + ", ad system " + (JEVungleAds.adSystem != null) + ".");
+        PlaySniper();
+
+        GameObject.Find("Quit Button").GetComponent<EnableDisableButton>().OnClick();
+        PlayerLoop.Frame();
+        Console.WriteLine(Application.quitRequested ? "Quit." : "Still running.");
+        foreach (Exception e in PlayerLoop.errors) Console.WriteLine("Script error: " + e);
         return PlayerLoop.errors.Count == 0 ? 0 : 1;
     }
 
-    static readonly JETag.JETagSimple LevelTag = new JETag.JETagSimple { idx = 1001 };
+    static string Record(JELevelData d) =>
+        "completed " + d.LevelCompleted + ", best score " + d.bestHighScore + ", best time " + d.bestCompletionTime + " s, retries " + d.Retries + ".";
+
+    static GameObject Go(string name, GameObject parent = null, float x = 0f, float z = 0f, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        go.transform.position = new Vector3(x, 0f, z);
+        go.SetActive(active);
+        return go;
+    }
+
+    static JETDUnit Unit(GameObject go, Globals.TargetType type, Globals.TargetExactType exact, float health)
+    {
+        var unit = go.AddComponent<JETDUnit>();
+        unit.TargetType = (int)type;
+        unit.exactType = exact;
+        unit.baseHealth = health;
+        go.AddComponent<HealthBase>();
+        return unit;
+    }
 
     static void BuildLevel()
     {
-        var levels = new GameObject("Levels").AddComponent<JELevelList>();
-        levels.levels.Add(new JELevelData.JELevelRelationData { title = "Farm", levelName = "Level", tagName = LevelTag });
-        var hud = new GameObject("HUD").AddComponent<JEGUIStars>();
-        hud.coins = new GameObject("Coins").AddComponent<UILabel>();
-        hud.stars = new GameObject("Stars").AddComponent<UILabel>();
-        hud.rubies = new GameObject("Rubies").AddComponent<UILabel>();
-        new GameObject("Tags").AddComponent<JETagManager>();
-        new GameObject("Pools").AddComponent<JERecyclePoolManager>();
-        var spark = new GameObject("Spark");
-        spark.SetActive(false);
-        new GameObject("PreSpawn").AddComponent<JEPreSpawnManager>().preSpawns.Add(new JEPreSpawnManager.PreSpawnItem { prefab = spark, nbrToPreSpawn = 3 });
-        var rate = new GameObject("RatePrompt").AddComponent<JEAppRate>();
-        rate.rateButton = new GameObject("Rate").AddComponent<ButtonClicked>();
-        rate.neverRateButton = new GameObject("Never").AddComponent<ButtonClicked>();
-        rate.notRightNowButton = new GameObject("NotNow").AddComponent<ButtonClicked>();
-        rate.timesReachedBeforeTrigger = 3;
+        Go("Level Loader").AddComponent<JELevelLoader>();
+        Go("Levels").AddComponent<JELevelList>().levels.Add(new JELevelData.JELevelRelationData { title = "Farm", levelName = "Level", tagName = LevelTag });
+        Go("Tags").AddComponent<JETagManager>();
+        Go("Store").AddComponent<JESniperStoreController>();
+        Go("Ads").AddComponent<JEVungleAds>();
+        Go("Cameras").AddComponent<JECameraManager>().gameCamera = Go("Main Camera").AddComponent<Camera>();
+        Go("Preferences").AddComponent<JETDUnitPreferenceManager>().coinFactor = 1.5f;
+        var tiles = Go("Tiles").AddComponent<Tiles>();
+        tiles.gameBoardSizeX = tiles.gameBoardSizeY = 16;
+        GameObject home = Go("Base");
+        home.AddComponent<HealthBase>().MaxHealth = 20f;
+        home.AddComponent<SniperHealth>();
+        var lane = Go("Lane").AddComponent<JETDPath>();
+        foreach (float x in new[] { 1f, 9f, 19f })
+            lane.nodes.Add(Go("Node", lane.gameObject, x, 3f).AddComponent<JETDPathNode>());
+        GameObject zombie = Go("Zombie", null, 0f, 0f, false);
+        JETDUnit unit = Unit(zombie, Globals.TargetType.Infantry, Globals.TargetExactType.Zombie, 30f);
+        unit.baseWalkSpeed = 3f;
+        unit.unitType = Walker;
+        zombie.AddComponent<GridObject>().ObjectType = Globals.TargetType.Infantry;
+        zombie.AddComponent<JETDFindClosestPath>();
+        var prefs = zombie.AddComponent<JETDUnitPreferences>();
+        prefs.owner = unit;
+        prefs.lifesTaken = 3;
+        prefs.coinsReceived = 2;
+        var group = Go("Group").AddComponent<JETDSpawnGroup>();
+        group.paths.Add(new JETDSpawnGroup.PathNode { spawnObjects = { zombie, zombie, zombie, zombie, zombie }, releaseTime = { 0f, 1.2f, 2.4f, 3.6f, 4.8f } });
+        var list = new JETDSpawnSystem.SpawnGroupList { path = lane };
+        list.groups.Add(new JETDSpawnSystem.TDSpawnGroupWithTime { group = group, offsetTime = 1f });
+        var wave = Go("Wave").AddComponent<JETDSpawnGroupWave>();
+        wave.spawnGroupList = new[] { list };
+        Go("Spawns").AddComponent<JETDSpawnSystem>().waves = new[] { new JETDSpawnSystem.Wave { wave = wave, additonalOutroTime = 1f } };
 
-        var camera = new GameObject("Main Camera").AddComponent<Camera>();
-        camera.gameObject.AddComponent<JESwitchCamera>();
-        var manager = new GameObject("Cameras").AddComponent<JECameraManager>();
-        manager.gameCamera = camera;
+        GameObject head = Go("Head", Go("Tower", null, 7f, 7f));
+        var turret = head.AddComponent<Turret>();
+        turret.turretBall = Go("Ball", head).transform;
+        turret.animationObject = head;
+        head.AddComponent<Animation>();
+        turret.TargetTypes = new[] { Globals.TargetType.Infantry };
+        turret.damageGroup = new[] { Go("Shot", head).AddComponent<JEDamageGroup>() };
+        turret.damageGroup[0].muzzlePosition = new GameObject[0];
+        turret.damageGroup[0].damageType = new JETag.JETagSimple(); // a serialized field: never null in a saved scene
+        turret.fireDelay = 0f;
+        turret.turnSpeed = 30f;
+        turret.damage = 10f;
+        turret.sightRange = 8f;
 
-        new GameObject("Torch").AddComponent<SoftFlicker>();
-        new GameObject("Preferences").AddComponent<JETDUnitPreferenceManager>().coinFactor = 1.5f;
+        GameObject soldier = Go("Soldier", null, 0f, 0f, false);
+        JETDUnit trooper = Unit(soldier, Globals.TargetType.Building, Globals.TargetExactType.Soldier, 50f);
+        soldier.AddComponent<GridObject>().ObjectType = Globals.TargetType.Building;
+        soldier.AddComponent<JETDFindClosestPath>().ChangeCurrentPath = true;
+        trooper.attackSystem = soldier.AddComponent<JETDUnitAttack>();
+        trooper.attackSystem.targetTypes = new[] { Globals.TargetType.Infantry };
+        hutPrefab = Go("Hut", null, 0f, 0f, false);
+        var builder = hutPrefab.AddComponent<JEBuilderObject>();
+        var hut = hutPrefab.AddComponent<JETDDefenderSpawn>();
+        hut.rallyPoint = Go("Flag");
+        hut.productionSpeed = 1f;
+        hut.levelGroups = new[] { new JETDDefenderSpawn.DefenderGroup { defenderPrefab = new[] { soldier }, maxDefenders = 2, spawnPos = new[] { Go("Door", null, 13f, 8f) }, range = 8f } };
+        hut.statObject = builder;
+        builder.objectDefaultRange = 8f;
+        builder.tag = new JETag.JETagSimple();
+        builder.upgradeables = new JEBuilderObject.UpgradeAbleObject[] { hut };
+        builder.levels = new[] { new JEBuilderObject.ObjectLevel { activate = new GameObject[0], deactivate = new GameObject[0] } };
+    }
 
-        var unit = new GameObject("Unit");
-        var offset = unit.AddComponent<JETDUnitHeightOffset>();
-        offset.height = 2f;
-        offset.objectsToRaise = new[] { new GameObject("HealthBar") };
+    /// <summary>A part of the interface, far below the shooting range.</summary>
+    static T Ui<T>(string name, GameObject parent = null) where T : Component => Go(name, parent, 0f, -500f).AddComponent<T>();
 
-        var wave = new GameObject("Wave").AddComponent<JETDSpawnGroup>();
-        for (int lane = 0; lane < 2; lane++)
-        {
-            var path = new JETDSpawnGroup.PathNode();
-            for (int i = 0; i < 3; i++)
-            {
-                path.spawnObjects.Add(new GameObject("Zombie " + lane + "." + i));
-                path.positions.Add(Vector3.zero);
-                path.releaseTime.Add(i * 1.5f + lane);
-            }
-            wave.paths.Add(path);
-        }
-        wave.FixPositions();
+    static void BuildSniper()
+    {
+        var camera = Go("Main Camera").AddComponent<Camera>();
+        camera.gameObject.AddComponent<SniperMouse>();
+        var cameras = Go("Cameras").AddComponent<JECameraManager>();
+        cameras.gameCamera = camera;
+        cameras.uiCamera = UICamera.currentCamera = Ui<Camera>("UI Camera");
+        Go("Player").AddComponent<SniperHealth>().vignette = Ui<UIWidget>("Vignette");
 
-        var quit = new GameObject("Quit");
+        var fire = Ui<SniperFireController>("Fire");
+        fire.buttonClicked = Ui<ButtonClicked>("Fire Button", fire.gameObject);
+        fire.activationObjects = new GameObject[0];
+        fire.activationTweens = fire.fadeTweens = new UITweener[0];
+        fire.collisionButton = Ui<SphereCollider>("Button Area");
+        fire.collisionButton.radius = 20f;
+        fire.collisionLimit = Ui<SphereCollider>("Drag Limit");
+        fire.collisionLimit.radius = 60f;
+        var stats = Go("Rifle Stats").AddComponent<JESniperWeaponAttackInfo>();
+        stats.info = new JESniperWeaponAttackInfo.Info { damage = 25f, fireRate = 6f, reload = 1f, clipSize = 3, zoom = 2 };
+        stats.gameObject.AddComponent<JESniperWeaponContainer>().baseStats = stats;
+        var gui = Ui<SniperGUIInteraction>("Sniper GUI");
+        gui.reloadAnimation = Go("Reload", gui.gameObject, 0f, -500f);
+        Ui<UISlider>("Reload Bar", gui.reloadAnimation);
+        gui.reloadButton = Ui<ButtonClicked>("Reload Button");
+        gui.bulletNbr = Ui<UILabel>("Bullets");
+        gui.useBulletTextRepresentation = true;
+        gui.bulletSprite = Go("Bullet Icon", null, 0f, -500f);
+        gui.emptyBulletSprite = Go("Empty Icon", null, 0f, -500f);
+        var weapon = Go("Rifle").AddComponent<Weapon>();
+        weapon.muzzleEffect = weapon.muzzleFollowCamEffect = Go("Muzzle Flash", null, 0f, 0f, false);
+        weapon.muzzlePosition = Go("Muzzle");
+        var rifle = weapon.gameObject.AddComponent<SniperWeapon>();
+        rifle.guiInteraction = gui;
+        rifle.bulletCode = Go("Rifle Bullets").AddComponent<SniperTravelBullet>();
+        rifle.extraTrigger = new SniperWeapon.AWeaponTrigger[0];
+        rifle.ZoomLevels = new[] { 40f, 20f };
+        rifle.sensitivity = new[] { 4f, 2f };
+        rifle.vignetteZoomAlpha = new[] { 0.5f, 0.8f };
+        var scope = Go("Scope").AddComponent<SniperScope>();
+        fire.sniperScope = gui.sniperScope = scope;
+        scope.guiFireButton = fire;
+        scope.mainCamera = scope.scopeCamera = camera;
+        scope.joystickControl = Ui<UIJoystick>("Joystick").gameObject;
+        scope.JEGUICamera = Ui<Camera>("GUI Camera");
+        scope.bulletFollowCam = Go("Follow Camera", Go("Follow Rig", null, 0f, 0f, false)).AddComponent<Camera>();
+        scope.bulletFollowCamStartPosition = Go("Follow Start");
+        scope.bulletCatchUpCurve = scope.speedUpCurve = scope.slowDownCurve = new AnimationCurve();
+
+        GameObject zombie = Go("Target Zombie", null, 2f, 10f);
+        Unit(zombie, Globals.TargetType.Infantry, Globals.TargetExactType.Zombie, 20f);
+        zombie.AddComponent<SphereCollider>().radius = 1f;
+
+        GameObject quit = Go("Quit", null, 0f, 0f, false);
         quit.AddComponent<JEApplicationQuit>();
-        quit.SetActive(false);
-        var button = new GameObject("QuitButton").AddComponent<EnableDisableButton>();
-        button.activate = new UnityEngine.Object[] { quit };
-        button.delayActivate = new float[0];
-        button.deactivate = new UnityEngine.Object[0];
-        button.delayDeactivate = new float[0];
+        var button = Ui<EnableDisableButton>("Quit Button");
+        button.activate = new Object[] { quit };
+        button.delayActivate = button.delayDeactivate = new float[0];
+        button.deactivate = new Object[0];
+    }
+
+    static void PlaySniper()
+    {
+        SniperScope scope = SniperScope.instance;
+        scope.CurrentWeapon = Object.FindObjectOfType<SniperWeapon>(); // the rifle in hand; no script of src/ hands it over
+        PlayerLoop.Frame();
+        scope.enableAimClick = true;
+        HealthBase target = GameObject.Find("Target Zombie").GetComponent<HealthBase>();
+        Camera camera = JECameraManager.GameCamera;
+        // The player moves the mouse until the zombie is under the crosshair.
+        for (int i = 0; i < 200 && camera.WorldToScreenPoint(target.transform.position).x > Screen.width / 2f + 4f; i++)
+        {
+            Input.mousePosition = Input.mousePosition + new Vector3(20f, 0f, 0f);
+            PlayerLoop.Frame();
+        }
+        Console.WriteLine("Scope up: the mouse turned the aim " + camera.transform.eulerAngles.y.ToString("F1") + " degrees onto the zombie at " + target.transform.position + " (health " + target.CurrentHealth + ").");
+        int shots = GlobalStatistics.AllSniperShotsFired;
+        Input.SetMouseButton(0, true);
+        PlayerLoop.Frame();
+        Input.SetMouseButton(0, false);
+        for (int i = 0; i < 300 && !(target.IsDead && Time.timeScale == 1f); i++) PlayerLoop.Frame();
+        Console.WriteLine("Shots fired: " + (GlobalStatistics.AllSniperShotsFired - shots) + "; the zombie " + (target.IsDead ? "is dead" : "has " + target.CurrentHealth + " health") + "; the kill cam is over (time scale " + Time.timeScale + ").");
     }
 }

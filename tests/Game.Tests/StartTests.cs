@@ -5,11 +5,17 @@ namespace Game.Tests
 {
     public class StartTests : SceneTest
     {
+        public StartTests()
+        {
+            GlobalStatistics.CurrentLevelTagName = null; // as a fresh start has it: no level picked in a menu
+        }
+
         [Fact]
-        public void StartPlaysTheLevelSceneAndQuitsCleanly()
+        public void StartPlaysATowerDefenceLevelThenASniperLevelAndQuitsCleanly()
         {
             Assert.Equal(0, Program.Main());
-            Assert.Equal("Level", Application.loadedLevelName);
+            Assert.True(GlobalStatistics.CurrentLevel.LevelCompleted);
+            Assert.Equal("Sniper", Application.loadedLevelName);
             Assert.True(Application.quitRequested);
         }
     }
