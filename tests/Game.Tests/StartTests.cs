@@ -7,7 +7,9 @@ namespace Game.Tests
     {
         public StartTests()
         {
-            GlobalStatistics.CurrentLevelTagName = null; // as a fresh start has it: no level picked in a menu
+            // as a fresh start has it: no level picked in a menu
+            GlobalStatistics.CurrentLevelTagName = null;
+            Assets.Scripts.System.UI.JEStartLevel.isActive = false;
         }
 
         [Fact]
