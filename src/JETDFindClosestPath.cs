@@ -10,6 +10,7 @@ using UnityEngine;
 public class JETDFindClosestPath : MonoBehaviour
 {
     public bool ChangeCurrentPath;
+    /// <summary>Set on a unit that its controller walks by searched paths (a hero), which keeps re-planning it.</summary>
     public bool FinderPathActive;
     public JETDPath[] paths;
 
@@ -35,6 +36,13 @@ public class JETDFindClosestPath : MonoBehaviour
         }
     }
 
+    /// <summary>Where the walk under way ends; false when the unit has nowhere left to walk.</summary>
+    public bool WalkEnd(out Vector3 end)
+    {
+        end = next < route.Count ? route[route.Count - 1] : Vector3.zero;
+        return next < route.Count;
+    }
+
     /// <summary>
     /// Walks the lane: from its first node when moveToStart is set, else on from the unit's lane
     /// node, joining a new lane at its point nearest the unit.
@@ -57,7 +65,7 @@ public class JETDFindClosestPath : MonoBehaviour
         for (int i = Unit.LaneNode; i < path.locations.Count; i++)
             route.Add(path.locations[i].pos);
         next = 0;
-        onLane = FinderPathActive = notifyAtEnd = true;
+        onLane = notifyAtEnd = true;
     }
 
     public void GotoLocation(BetterList<Vector3> path)
@@ -88,10 +96,10 @@ public class JETDFindClosestPath : MonoBehaviour
         GotoLocation(position, Vector3.zero, 0f);
     }
 
-    /// <summary>Walks to a target and then back to where it stands.</summary>
+    /// <summary>Walks to a target and then back to where it was going (or stands), however often it is called.</summary>
     public void FollowTargetAndReturn(Vector3 target)
     {
-        Vector3 home = Unit.transform.position;
+        Vector3 home = route.Count > 0 ? route[route.Count - 1] : Unit.transform.position;
         GotoLocation(target, Vector3.zero, 0f);
         route.Add(home);
     }
@@ -104,12 +112,13 @@ public class JETDFindClosestPath : MonoBehaviour
 
     /// <summary>
     /// Walks by the offset and plays the intro, perform and exit actions there for their times;
-    /// the unit is playing an action meanwhile.
+    /// the unit is playing an action from now until they end.
     /// </summary>
     public void SetAction(Vector3 offset, JETDUnit.JETDUnitActions intro, JETDUnit.JETDUnitActions perform, JETDUnit.JETDUnitActions exit, float introTime, float performTime, float exitTime, float introSpeed, float performSpeed, float exitSpeed)
     {
         GotoLocation(Unit.transform.position + offset, offset, 0f);
         actionTime = introTime + performTime + exitTime;
+        Unit.IsPlayingAction = true;
     }
 
     void Update()
@@ -163,7 +172,6 @@ public class JETDFindClosestPath : MonoBehaviour
         if (endDirection != Vector3.zero)
             mover.rotation = Quaternion.LookRotation(endDirection);
         u.isWalking = false;
-        FinderPathActive = false;
         if (notifyAtEnd)
             u.PathCompleted(onLane ? u.lane.completion : JETDPath.OnCompletion.None);
     }

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Brings the hero of its slot into the level: the selected hero, or overrideHero when the level
-/// sets one. It spawns the hero's unit at its position and keeps it.
+/// sets one. It spawns the hero's unit at its position, active (a prefab kept in the scene is
+/// inactive), and keeps it.
 /// </summary>
 public class JETDHeroManager : MonoBehaviour
 {
@@ -34,6 +35,7 @@ public class JETDHeroManager : MonoBehaviour
         if (hero == null || hero.heroPrefab == null)
             return;
         GameObject obj = (GameObject)Instantiate(hero.heroPrefab, transform.position, transform.rotation);
+        obj.SetActive(true);
         spawned = obj.GetComponent<JETDUnit>();
     }
 

@@ -114,9 +114,13 @@ public class JETDUnit : ActionBase
         forcedToFollowPath = forced;
     }
 
-    /// <summary>Where the unit is walking to: the end of its lane, or where it stands.</summary>
+    /// <summary>Where the unit is walking to: the end of its walk, else of its lane, or where it stands.</summary>
     public Vector3 Destination()
     {
+        Vector3 end;
+        JETDFindClosestPath finder = gameObject.GetCachedComponentInChildren<JETDFindClosestPath>();
+        if (finder != null && finder.WalkEnd(out end))
+            return end;
         if (lane != null && lane.locations.Count > 0)
             return lane.locations[lane.locations.Count - 1].pos;
         return transform.position;

@@ -7,7 +7,8 @@ using UnityEngine;
 /// or those LimitingTargets allows), and every timeBetweenAttacks deals its damage through its
 /// damage groups, as the unit's attackEvent may change it. It keeps the totals for the UI: damage
 /// dealt, damage per second and attacks per minute. A forced target out of range is reported to
-/// OnTargetOutOfRange; a target killed, to OnTargetKilled.
+/// OnTargetOutOfRange (as is a target beyond range that LimitingTargets allows); a kill, to
+/// OnTargetKilled with the attacking unit.
 /// </summary>
 public class JETDUnitAttack : MonoBehaviour
 {
@@ -161,13 +162,29 @@ public class JETDUnitAttack : MonoBehaviour
         }
         else if (!Alive(target) || !Contains(inRange, target))
         {
-            target = inRange.size > 0 ? inRange[0] : null;
+            target = null;
+            foreach (GridManager.SphereObject s in inRange)
+                if (target == null && Alive(s))
+                    target = s;
+        }
+        if (target != null && forcedTarget == null && Vector3.Distance(Flat(target.gameObject.transform.position), Flat(unit.transform.position)) - target.radius > calculatedAttackRange)
+        {
+            // A target allowed beyond the unit's own range is walked to first.
+            IsAttacking = false;
+            if (OnTargetOutOfRange != null)
+                OnTargetOutOfRange(target.gameObject.transform.position, unit);
+            return;
         }
         IsAttacking = target != null;
         if (!IsAttacking || cooldown > 0f)
             return;
         cooldown = timeBetween;
         Attack(target);
+    }
+
+    static Vector3 Flat(Vector3 v)
+    {
+        return new Vector3(v.x, 0f, v.z);
     }
 
     static bool Contains(BetterList<GridManager.SphereObject> list, GridManager.SphereObject s)
@@ -201,11 +218,10 @@ public class JETDUnitAttack : MonoBehaviour
         totalDamage += before - health.CurrentHealth;
         if (health.IsDead)
         {
-            JETDUnit killed = health.ActionBase as JETDUnit;
             target = null;
             IsAttacking = false;
             if (OnTargetKilled != null)
-                OnTargetKilled(killed);
+                OnTargetKilled(unit);
         }
     }
 

@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The RTS camera and pointer. The camera looks down on its zero position from a height that
 /// grows with the zoom level. A dragged selection follows the pointer on the grid until the
-/// pointer is let go. Before the pointer acts on its touch area, inputBlock's handlers may each
-/// take the touch for themselves.
+/// pointer is let go. Before the pointer acts on its touch area, inputBlock's handlers, which
+/// see both its presses and its releases, may each take the touch for themselves.
 /// </summary>
 public class MouseRts : MonoBehaviour
 {
@@ -92,7 +92,7 @@ public class MouseRts : MonoBehaviour
 
     void Update()
     {
-        if (touchArea != null && touchArea.isPushed && inputBlock != null)
+        if (touchArea != null && inputBlock != null)
             foreach (Func<JEMultiTouchArea, bool> handler in inputBlock.GetInvocationList())
                 if (handler(touchArea))
                     return;
