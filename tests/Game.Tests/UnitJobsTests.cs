@@ -511,7 +511,8 @@ namespace Game.Tests
             Assert.Equal(20f, Health(near));
             Assert.True(attack.IsAttacking);
             PlayerLoop.Run(4);
-            Assert.Equal(new[] { near }, killed);
+            Assert.Equal(new[] { attack.GetComponent<JETDUnit>() }, killed);
+            Assert.True(near.GetHealth().IsDead);
             Assert.Equal(50f, Health(far));
             PlayerLoop.Run(31);
 
