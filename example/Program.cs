@@ -12,7 +12,7 @@ public static class Program
 {
     const int MaxFrames = 3000;
     static readonly JETag.JETagSimple LevelTag = new JETag.JETagSimple { idx = 1001 }, Walker = new JETag.JETagSimple { idx = 2001 };
-    static GameObject hutPrefab;
+    const int HutCost = 5;
 
     public static int Main()
     {
@@ -25,9 +25,7 @@ public static class Program
         Console.WriteLine("Loaded '" + level.name + "', level tag " + LevelTag.idx + " ('" + JETagManager.GetItem(LevelTag.idx).item + "' in the tags file).");
         Console.WriteLine("Record found: " + Record(level));
 
-        // The player builds a defender hut by the lane, placed as the builder menu places a building.
-        var hut = ((GameObject)Object.Instantiate(hutPrefab, new Vector3(13f, 0f, 9f), Quaternion.identity)).GetComponent<JETDDefenderSpawn>();
-        hut.gameObject.SetActive(true);
+        JETDDefenderSpawn hut = null;
         HealthBase player = SniperHealth.Current.healthBase;
         JETDSpawnSystem system = JETDSpawnSystem.ActiveMainSystem;
         int coins = GlobalStatistics.AllaMynt, kills = JEDamageGroup.KillsOfType(Walker), spawned = 0, killed = 0, reached = 0, frame = 0;
@@ -47,6 +45,19 @@ public static class Program
             int dead = GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.Zombie, Globals.DamageType.None, true).Count;
             if (dead > killed) Console.WriteLine(at + "zombies killed: " + (killed = dead) + "; coins " + GlobalStatistics.AllaMynt + ".");
             if (player.CurrentHealth < health) Console.WriteLine(at + "a zombie reached the base (" + ++reached + "); its health is " + player.CurrentHealth + ".");
+            if (hut == null && JEBuilderActionPointManager.CurrentActionPoints >= HutCost)
+            {
+                // The kill paid the action points for a hut: the player picks it in the builder menu and presses Done.
+                JEBuilderMenu menu = Object.FindObjectOfType<JEBuilderMenu>();
+                GameObject entry = menu.objects[0].select.gameObject;
+                UICamera.Press(entry, true, new Vector2(Screen.width / 2f, Screen.height / 2f));
+                UICamera.Press(entry, false, new Vector2(Screen.width / 2f, Screen.height / 2f));
+                PlayerLoop.Frame();
+                UICamera.Click(menu.done.gameObject);
+                PlayerLoop.Frame();
+                hut = Object.FindObjectOfType<JETDDefenderSpawn>();
+                Console.WriteLine(at + "the builder menu built a defender hut at " + hut.transform.position + "; action points left: " + JEBuilderActionPointManager.CurrentActionPoints + ".");
+            }
         }
         float troops = Object.FindObjectsOfType<JETDUnitAttack>().Sum(a => a.totalDamage);
         Console.WriteLine("Wave " + (system.Completed ? "completed" : "NOT completed") + " after " + frame + " frames: " + spawned + " zombies spawned, " + killed + " killed, " + reached + " reached the base.");
@@ -100,10 +111,18 @@ public static class Program
         Go("Tags").AddComponent<JETagManager>();
         Go("Store").AddComponent<JESniperStoreController>();
         Go("Ads").AddComponent<JEVungleAds>();
-        Go("Cameras").AddComponent<JECameraManager>().gameCamera = Go("Main Camera").AddComponent<Camera>();
+        var camera = Go("Main Camera", null, 13f, 9f).AddComponent<Camera>();
+        camera.transform.position += new Vector3(0f, 20f, 0f);
+        camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+        camera.gameObject.AddComponent<JESwitchCamera>();
+        Go("Cameras").AddComponent<JECameraManager>().gameCamera = camera;
+        Go("Dialogs").AddComponent<JEModalDialogManager>();
         Go("Preferences").AddComponent<JETDUnitPreferenceManager>().coinFactor = 1.5f;
         var tiles = Go("Tiles").AddComponent<Tiles>();
         tiles.gameBoardSizeX = tiles.gameBoardSizeY = 16;
+        for (int x = 0; x < 16; x++)
+            for (int y = 0; y < 3; y++)
+                tiles.pathSquareList.Add(new Tiles.Square(x, y) { position = TileSelector.GridPositionToWorldPosition(x, y) }); // the ground troops walk on
         GameObject home = Go("Base");
         home.AddComponent<HealthBase>().MaxHealth = 20f;
         home.AddComponent<SniperHealth>();
@@ -111,7 +130,7 @@ public static class Program
         foreach (float x in new[] { 1f, 9f, 19f })
             lane.nodes.Add(Go("Node", lane.gameObject, x, 3f).AddComponent<JETDPathNode>());
         GameObject zombie = Go("Zombie", null, 0f, 0f, false);
-        JETDUnit unit = Unit(zombie, Globals.TargetType.Infantry, Globals.TargetExactType.Zombie, 30f);
+        JETDUnit unit = Unit(zombie, Globals.TargetType.Infantry, Globals.TargetExactType.Zombie, 20f);
         unit.baseWalkSpeed = 3f;
         unit.unitType = Walker;
         zombie.AddComponent<GridObject>().ObjectType = Globals.TargetType.Infantry;
@@ -120,6 +139,7 @@ public static class Program
         prefs.owner = unit;
         prefs.lifesTaken = 3;
         prefs.coinsReceived = 2;
+        prefs.apsRecievedOnDeath = HutCost;
         var group = Go("Group").AddComponent<JETDSpawnGroup>();
         group.paths.Add(new JETDSpawnGroup.PathNode { spawnObjects = { zombie, zombie, zombie, zombie, zombie }, releaseTime = { 0f, 1.2f, 2.4f, 3.6f, 4.8f } });
         var list = new JETDSpawnSystem.SpawnGroupList { path = lane };
@@ -144,21 +164,61 @@ public static class Program
 
         GameObject soldier = Go("Soldier", null, 0f, 0f, false);
         JETDUnit trooper = Unit(soldier, Globals.TargetType.Building, Globals.TargetExactType.Soldier, 50f);
+        trooper.baseWalkSpeed = 5f;
         soldier.AddComponent<GridObject>().ObjectType = Globals.TargetType.Building;
         soldier.AddComponent<JETDFindClosestPath>().ChangeCurrentPath = true;
         trooper.attackSystem = soldier.AddComponent<JETDUnitAttack>();
         trooper.attackSystem.targetTypes = new[] { Globals.TargetType.Infantry };
-        hutPrefab = Go("Hut", null, 0f, 0f, false);
+        GameObject hutPrefab = Go("Hut", null, 0f, 0f, false);
+        hutPrefab.AddComponent<PlacementBase>();
+        hutPrefab.AddComponent<MeshRenderer>().material = new Material();
         var builder = hutPrefab.AddComponent<JEBuilderObject>();
-        var hut = hutPrefab.AddComponent<JETDDefenderSpawn>();
+        GameObject barracks = Go("Barracks", hutPrefab, 0f, 0f, false); // the part that the hut's first level switches on
+        var hut = barracks.AddComponent<JETDDefenderSpawn>();
         hut.rallyPoint = Go("Flag");
         hut.productionSpeed = 1f;
-        hut.levelGroups = new[] { new JETDDefenderSpawn.DefenderGroup { defenderPrefab = new[] { soldier }, maxDefenders = 2, spawnPos = new[] { Go("Door", null, 13f, 8f) }, range = 8f } };
+        hut.levelGroups = new[] { new JETDDefenderSpawn.DefenderGroup { defenderPrefab = new[] { soldier }, maxDefenders = 2, spawnPos = new[] { Go("Door", hutPrefab, 0f, -3f) }, range = 8f } };
         hut.statObject = builder;
         builder.objectDefaultRange = 8f;
         builder.tag = new JETag.JETagSimple();
+        builder.buildOnStart = false;
+        builder.newBuildingMaterial = new Material();
         builder.upgradeables = new JEBuilderObject.UpgradeAbleObject[] { hut };
-        builder.levels = new[] { new JEBuilderObject.ObjectLevel { activate = new GameObject[0], deactivate = new GameObject[0] } };
+        builder.levels = new[] { new JEBuilderObject.ObjectLevel { cost = HutCost, title = new JELocalizeString { text = "Hut" }, description = new JELocalizeString(), activate = new[] { barracks }, deactivate = new GameObject[0] } };
+
+        var wheel = Go("Wheel").AddComponent<JEBuilderWheel>();
+        wheel.godSkillsContainer = Go("God Skills").AddComponent<JETDBuilding>();
+        wheel.godSkillsContainer.buttons.Add(null);
+        wheel.main = Go("Wheel Main", wheel.gameObject);
+        wheel.sell = Go("Wheel Sell", wheel.gameObject);
+        wheel.rallyFollowTarget = Go("Rally Follow").AddComponent<JEFollowTarget>();
+        wheel.upgradeButton = Ui<ButtonClicked>("Upgrade");
+        wheel.sellButton = Ui<ButtonClicked>("Sell");
+        wheel.rallyButton = new ButtonClicked[0];
+        wheel.buttonLocations = new[] { Go("Wheel Slot", wheel.gameObject) };
+        var menu = Go("Builder Menu").AddComponent<JEBuilderMenu>();
+        menu.main = camera;
+        menu.rtsControls = Go("RTS").AddComponent<MouseRts>();
+        menu.gridDisplay = Go("Grid Display").AddComponent<GridDisplay>();
+        menu.selectWheel = wheel;
+        menu.moveArrowPrefab = Go("Arrow", null, 0f, 0f, false);
+        menu.prefabGridAvailable = Go("Free Square", null, 0f, 0f, false);
+        menu.prefabGridUnavailable = Go("Blocked Square", null, 0f, 0f, false);
+        menu.prefabGridSelected = Go("Selected Square", null, 0f, 0f, false);
+        menu.done = Ui<ButtonClicked>("Done");
+        menu.cancel = Ui<ButtonClicked>("Cancel");
+        menu.rotate = Ui<ButtonClicked>("Rotate");
+        menu.speedUpButton = Ui<ButtonClicked>("Speed Up");
+        menu.fastForwardModal = Go("Fast Forward", null, 0f, 0f, false).AddComponent<JEModalDialog>();
+        menu.followTargetCancel = Go("Cancel Follows").AddComponent<JEFollowTarget>();
+        menu.followTargetDone = Go("Done Follows").AddComponent<JEFollowTarget>();
+        menu.doneEnabled = Go("Done On");
+        menu.doneDisabled = Go("Done Off");
+        menu.rangeObjects = new[] { new JEBuilderMenu.JETDTowerRange { endRange = 100f, exactRange = 10f, circleObject = Go("Range Circle", null, 0f, 0f, false) } };
+        var entry = Ui<JEBuilderMenuObject>("Hut Entry");
+        entry.select = entry.gameObject.AddComponent<ButtonClicked>();
+        entry.buildObjectPrefab = hutPrefab;
+        menu.objects.Add(entry);
     }
 
     /// <summary>A part of the interface, far below the shooting range.</summary>
