@@ -28,7 +28,7 @@ public static class Program
         JETDDefenderSpawn hut = null;
         HealthBase player = SniperHealth.Current.healthBase;
         JETDSpawnSystem system = JETDSpawnSystem.ActiveMainSystem;
-        int coins = GlobalStatistics.AllaMynt, kills = JEDamageGroup.KillsOfType(Walker), spawned = 0, killed = 0, reached = 0, frame = 0;
+        int coins = GlobalStatistics.AllaMynt, kills = JEDamageGroup.KillsOfType(Walker), spawned = 0, killed = 0, reached = 0, frame = 0, troopKills = 0;
         var walking = new HashSet<JETDUnit>();
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!system.Completed && frame++ < MaxFrames)
@@ -44,6 +44,8 @@ public static class Program
                     Console.WriteLine(at + "zombie " + ++spawned + " walks the lane from " + u.transform.position + ".");
             int dead = GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.Zombie, Globals.DamageType.None, true).Count;
             if (dead > killed) Console.WriteLine(at + "zombies killed: " + (killed = dead) + "; coins " + GlobalStatistics.AllaMynt + ".");
+            foreach (JETDUnitAttack a in Object.FindObjectsOfType<JETDUnitAttack>()) // a troop reports its kills to its hut; the host listens too
+                if (a.OnTargetKilled != null && a.OnTargetKilled.GetInvocationList().Length == 1) a.OnTargetKilled += u => Console.WriteLine("  " + Time.time.ToString("F1") + " s: a defender killed a zombie (" + ++troopKills + ").");
             if (player.CurrentHealth < health) Console.WriteLine(at + "a zombie reached the base (" + ++reached + "); its health is " + player.CurrentHealth + ".");
             if (hut == null && JEBuilderActionPointManager.CurrentActionPoints >= HutCost)
             {
@@ -62,6 +64,7 @@ public static class Program
         float troops = Object.FindObjectsOfType<JETDUnitAttack>().Sum(a => a.totalDamage);
         Console.WriteLine("Wave " + (system.Completed ? "completed" : "NOT completed") + " after " + frame + " frames: " + spawned + " zombies spawned, " + killed + " killed, " + reached + " reached the base.");
         Console.WriteLine("The turret hits for " + Object.FindObjectOfType<Turret>().totalDamage + " a shot; the hut sent out " + hut.spawned + " troops, who dealt " + troops + " damage.");
+        Console.WriteLine("Kills: the turret " + (killed - troopKills) + ", the hut's troops " + troopKills + ".");
         Console.WriteLine("Coins " + coins + " -> " + GlobalStatistics.AllaMynt + " (" + level.CoinsCollected + " this level); base health " + player.MaxHealth + " -> " + player.CurrentHealth + ".");
         Console.WriteLine("Kills saved for '" + JETagManager.GetItem(Walker.idx).item + "': " + kills + " -> " + JEDamageGroup.KillsOfType(Walker) + " (saved only while JESniperAdditiveGameLoading.gameIsActive, which no script sets).");
 
@@ -177,6 +180,7 @@ public static class Program
         var hut = barracks.AddComponent<JETDDefenderSpawn>();
         hut.rallyPoint = Go("Flag");
         hut.productionSpeed = 1f;
+        hut.checkForMovement = true; // the rally point follows the hut to where the menu places it
         hut.levelGroups = new[] { new JETDDefenderSpawn.DefenderGroup { defenderPrefab = new[] { soldier }, maxDefenders = 2, spawnPos = new[] { Go("Door", hutPrefab, 0f, -3f) }, range = 8f } };
         hut.statObject = builder;
         builder.objectDefaultRange = 8f;

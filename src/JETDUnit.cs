@@ -67,6 +67,10 @@ public class JETDUnit : ActionBase
         deathType = Globals.DamageType.Normal;
         Initialize();
         hasBeenEnabled = true;
+        // A pooled unit handed out again rejoins the grid that its disable left (GridObject adds only in Start).
+        GridObject grid = GetComponent<GridObject>();
+        if (hasBeenActivated && grid != null && grid.autoAddToGrid)
+            grid.AddToGrid();
     }
 
     void Start()

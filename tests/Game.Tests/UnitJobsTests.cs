@@ -396,6 +396,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RecycledUnitRejoinsTheGridWhenHandedOutAgain()
+        {
+            GameObject prefab = UnitPrefab("zombie");
+            JETDUnit first = Place(prefab, Vector3.zero);
+            PlayerLoop.Frame();
+            first.gameObject.SetActive(false);
+            Assert.False(OnGrid(Globals.TargetType.Infantry, first));
+
+            JETDUnit again = Place(prefab, new Vector3(3f, 0f, 0f));
+            Assert.Same(first, again);
+            Assert.True(OnGrid(Globals.TargetType.Infantry, again));
+        }
+
+        [Fact]
         public void DisabledAttacksKeepTheUnitOffTheGridUntilDisabledUnlessDead()
         {
             JETDUnit zombie = Place(UnitPrefab("zombie"), new Vector3(1f, 0f, 0f));
