@@ -143,8 +143,11 @@ public static class Program
         prefs.lifesTaken = 3;
         prefs.coinsReceived = 2;
         prefs.apsRecievedOnDeath = HutCost;
+        var runner = (GameObject)Object.Instantiate(zombie);
+        runner.GetComponent<JETDUnit>().baseWalkSpeed = 6f;
+        runner.GetComponent<JETDUnit>().baseHealth = 60f;
         var group = Go("Group").AddComponent<JETDSpawnGroup>();
-        group.paths.Add(new JETDSpawnGroup.PathNode { spawnObjects = { zombie, zombie, zombie, zombie, zombie }, releaseTime = { 0f, 1.2f, 2.4f, 3.6f, 4.8f } });
+        group.paths.Add(new JETDSpawnGroup.PathNode { spawnObjects = { zombie, zombie, zombie, zombie, runner, runner }, releaseTime = { 0f, 1.2f, 2.4f, 3.6f, 4.8f, 5f } });
         var list = new JETDSpawnSystem.SpawnGroupList { path = lane };
         list.groups.Add(new JETDSpawnSystem.TDSpawnGroupWithTime { group = group, offsetTime = 1f });
         var wave = Go("Wave").AddComponent<JETDSpawnGroupWave>();
