@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Each frame, pushes the object up to the sampled terrain height and fires onGround; also fires
-/// while its Rigidbody sleeps above ground.
+/// while its Rigidbody sleeps above ground, when triggerWhenPhysicsSleeping is set.
 /// </summary>
 public class JEOnGroundLimiter : MonoBehaviour {
     public OnTriggerInteraction onGround;
@@ -15,10 +15,9 @@ public class JEOnGroundLimiter : MonoBehaviour {
             this.transform.position = trans;
             // Fires on every frame the object is below ground, not once per landing.
             onGround.Trigger();
-        } else if (this.transform.GetComponent<Rigidbody>()!=null && this.transform.GetComponent<Rigidbody>().IsSleeping()){
+        } else if (triggerWhenPhysicsSleeping && this.transform.GetComponent<Rigidbody>()!=null && this.transform.GetComponent<Rigidbody>().IsSleeping()){
            
-            // A sleeping Rigidbody keeps firing each frame; triggerWhenPhysicsSleeping is not read
-            // here.
+            // A sleeping Rigidbody keeps firing each frame while triggerWhenPhysicsSleeping is set.
             onGround.Trigger();
         }
 	}

@@ -30,7 +30,7 @@ public class JEUIGroupTweenControl : MonoBehaviour
 
     void Update()
     {
-    
+        UpdateTweens();
     }
 
     /// <summary>
@@ -61,8 +61,8 @@ public class JEUIGroupTweenControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Nothing in this class calls this, so the owner must call it once per frame; each call moves
-    /// every tween by one unscaled-by-factor delta step.
+    /// Update calls this once per frame; each call moves every tween by one unscaled-by-factor
+    /// delta step.
     /// </summary>
     public void UpdateTweens()
     {

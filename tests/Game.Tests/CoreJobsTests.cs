@@ -219,6 +219,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SleepingBodyAboveGroundFiresOnlyWhenSetTo()
+        {
+            var asked = Relay(out GameObject askedLanded);
+            var unasked = Relay(out GameObject unaskedLanded);
+            Make<JEOnGroundLimiter>("asked", b => { b.onGround = asked; b.transform.position = new Vector3(0f, 5f, 0f); b.gameObject.AddComponent<Rigidbody>(); });
+            Make<JEOnGroundLimiter>("unasked", b => { b.onGround = unasked; b.triggerWhenPhysicsSleeping = false; b.transform.position = new Vector3(0f, 5f, 0f); b.gameObject.AddComponent<Rigidbody>(); });
+            PlayerLoop.Frame();
+
+            Assert.True(askedLanded.activeSelf);
+            Assert.False(unaskedLanded.activeSelf);
+        }
+
+        [Fact]
         public void RelaysFireUnderTheirConditions()
         {
             var levelRelay = Relay(out GameObject levelReached);

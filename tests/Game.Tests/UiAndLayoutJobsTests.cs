@@ -130,7 +130,7 @@ namespace Game.Tests
 
             group.AddTime(0.1f);
             Assert.True(group.gameObject.activeSelf);
-            group.UpdateTweens();
+            PlayerLoop.Frame();
 
             Assert.Equal(0.25f + 2f / 30f, fade.tweenFactor, 4);
             Assert.Equal(0.25f + 2f / 30f, fade.value, 4);
