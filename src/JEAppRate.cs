@@ -203,7 +203,9 @@ public class JEAppRate : MonoBehaviour
 
     public void NotNowRateButtonClicked(ButtonClicked sender, bool Clicked)
     {
-        // Resets the launch count so the threshold is counted again from zero.
+        // Resets the launch count so the threshold is counted again from zero; the reset is stored
+        // even after this run's launch was counted.
+        onlyOncePerStart = false;
         TriggeredTimes = 0;
         TriggerRateNextMenu = false;
         OnTriggerExtensions.Trigger(onNotRightNow);

@@ -202,6 +202,7 @@ namespace Game.Tests
             UICamera.Click(rate.notRightNowButton.gameObject);
             Assert.True(rate.onNotRightNow.triggered);
             Assert.False(JEAppRate.TriggerRateNextMenu);
+            Assert.Equal(0, JEDataAccess.GetInt("triggeredRate", -1));
             UICamera.Click(rate.neverRateButton.gameObject);
             Assert.True(rate.onNeverRate.triggered);
             Assert.True(JEDataAccess.GetBool("neverRate", false));
