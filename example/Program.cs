@@ -66,7 +66,7 @@ public static class Program
         Console.WriteLine("The turret hits for " + Object.FindObjectOfType<Turret>().totalDamage + " a shot; the hut sent out " + hut.spawned + " troops, who dealt " + troops + " damage.");
         Console.WriteLine("Kills: the turret " + (killed - troopKills) + ", the hut's troops " + troopKills + ".");
         Console.WriteLine("Coins " + coins + " -> " + GlobalStatistics.AllaMynt + " (" + level.CoinsCollected + " this level); base health " + player.MaxHealth + " -> " + player.CurrentHealth + ".");
-        Console.WriteLine("Kills saved for '" + JETagManager.GetItem(Walker.idx).item + "': " + kills + " -> " + JEDamageGroup.KillsOfType(Walker) + " (saved only while JESniperAdditiveGameLoading.gameIsActive, which no script sets).");
+        Console.WriteLine("Kills saved for '" + JETagManager.GetItem(Walker.idx).item + "': " + kills + " -> " + JEDamageGroup.KillsOfType(Walker) + ".");
 
         // No script holds the level's end screen, so the host records the end as such a screen would.
         level.LevelCompleted = true;
@@ -110,6 +110,7 @@ public static class Program
     static void BuildLevel()
     {
         Go("Level Loader").AddComponent<JELevelLoader>();
+        Go("Game").AddComponent<JESniperAdditiveGameLoading>();
         Go("Levels").AddComponent<JELevelList>().levels.Add(new JELevelData.JELevelRelationData { title = "Farm", levelName = "Level", tagName = LevelTag });
         Go("Tags").AddComponent<JETagManager>();
         Go("Store").AddComponent<JESniperStoreController>();

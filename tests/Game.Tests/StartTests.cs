@@ -17,6 +17,7 @@ namespace Game.Tests
         {
             Assert.Equal(0, Program.Main());
             Assert.True(GlobalStatistics.CurrentLevel.LevelCompleted);
+            Assert.True(JEDamageGroup.KillsOfType(new JETag.JETagSimple { idx = 2001 }) > 0); // counted while the game runs
             Assert.Equal("Sniper", Application.loadedLevelName);
             Assert.True(Application.quitRequested);
         }
