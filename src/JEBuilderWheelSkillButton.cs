@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class JEBuilderWheelSkillButton : JEBuilderWheelButton
 {
+    public JETDActivationSkillSelectionButton.SkillSelectionButtonSubType subType;
     public UISlider durationSlider;
     public UILabel titleLabel;
     public UILabel descriptionLabel;
@@ -14,6 +15,11 @@ public class JEBuilderWheelSkillButton : JEBuilderWheelButton
     public OnTriggerInteraction onSkillCompleted;
     public OnTriggerInteraction onSkillEffectActive;
     public OnTriggerInteraction onSkillRecharging;
+
+    public override int ButtonSubType()
+    {
+        return (int)subType;
+    }
 
     public void SetInfo(string title, string description, UISprite icon)
     {

@@ -5,6 +5,7 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
+    /// <summary>The enabled UI cameras; a destroyed one (a test's reset sends no OnDisable) is dropped when read.</summary>
     static readonly List<UICamera> list = new List<UICamera>();
 
     void OnEnable()
@@ -20,6 +21,7 @@ public class UICamera : MonoBehaviour
     /// <summary>The UI camera whose camera draws the layer, or null.</summary>
     public static UICamera FindCameraForLayer(int layer)
     {
+        list.RemoveAll(ui => ui == null);
         foreach (UICamera ui in list)
         {
             Camera cam = ui.GetComponent<Camera>();
@@ -42,7 +44,7 @@ public class UICamera : MonoBehaviour
     /// <summary>The camera of the first UI camera.</summary>
     public static Camera mainCamera
     {
-        get { return list.Count > 0 ? list[0].GetComponent<Camera>() : null; }
+        get { list.RemoveAll(ui => ui == null); return list.Count > 0 ? list[0].GetComponent<Camera>() : null; }
     }
 
     public static void Press(GameObject go, bool pressed, Vector2 pos)

@@ -290,6 +290,8 @@ namespace Game.Tests
                 w.upgradeButton = new GameObject("upgrade").AddComponent<ButtonClicked>();
                 w.sellButton = new GameObject("sell button").AddComponent<ButtonClicked>();
                 w.rallyButton = new ButtonClicked[0];
+                w.buttonLocations = new[] { new GameObject("location") };
+                w.buttonLocations[0].transform.parent = w.transform;
             });
             Make<JEBuilderMenu>("menu", m =>
             {
@@ -312,13 +314,20 @@ namespace Game.Tests
             PlayerLoop.Frame();
         }
 
-        /// <summary>A wheel button showing the skill button, as the wheel connects it.</summary>
-        static JEBuilderWheelSkillButton Show(MouseRts rts, JETDCommonSelectionObject owner, JETDActivationSkillSelectionButton skill)
+        /// <summary>Selects the owner: the wheel connects a clone of its skill template to the owner's spike trap entry and shows it.</summary>
+        static JEBuilderWheelSkillButton Show(MouseRts rts, JETDCommonSelectionObject owner)
         {
-            JEBuilderWheelSkillButton wheel = Make<JEBuilderWheelSkillButton>("skill button", w =>
+            JEBuilderWheel wheel = JEBuilderMenu.Active.selectWheel;
+            wheel.transform.position = new Vector3(-1000f, 0f, 0f);
+            Make<UICamera>("ui camera", u => u.gameObject.AddComponent<Camera>().transform.position = new Vector3(-1000f, 0f, -10f));
+            JEBuilderWheelSkillButton template = Make<JEBuilderWheelSkillButton>("skill button", w =>
             {
+                w.buttonType = JEBuilderWheelButton.ButtonTypes.Skill;
+                w.subType = JETDActivationSkillSelectionButton.SkillSelectionButtonSubType.Sheriff_SpikeTrap;
                 w.button = w.gameObject.AddComponent<ButtonClicked>();
-                w.parent = new GameObject("shown");
+                w.parent = w.gameObject;
+                w.noDragInArea.Add(w.gameObject.AddComponent<SphereCollider>());
+                w.GetComponent<SphereCollider>().radius = 10f;
                 w.durationSlider = new GameObject("slider").AddComponent<UISlider>();
                 w.onAvailable = Relay("available");
                 w.onNotAvailable = Relay("not available");
@@ -326,10 +335,11 @@ namespace Game.Tests
                 w.onSkillEffectActive = Relay("effect");
                 w.onSkillRecharging = Relay("recharging");
                 w.onSkillCompleted = Relay("completed");
-            });
-            wheel.onButtonFocusRequestAction = b => b.HasFocus();
-            wheel.Activate(rts, owner, skill);
-            return wheel;
+                wheel.autoConnectedButtons.Add(w);
+            }, wheel.gameObject);
+            template.gameObject.SetActive(false);
+            wheel.ActivateAndFollow(rts, null, null, owner);
+            return wheel.buttonLocations[0].GetComponentInChildren<JEBuilderWheelSkillButton>();
         }
 
         static JETDUnitSkillSpawnObject Placed(string name)
@@ -355,8 +365,13 @@ namespace Game.Tests
                 k.rechargeTime = 3f;
                 k.introTime = k.exitTime = 0.5f;
             }, control.gameObject);
-            JETDActivationSkillSelectionButton button = Make<JETDActivationSkillSelectionButton>("trap", b => b.skillObject = skill, control.gameObject);
-            JEBuilderWheelSkillButton shown = Show(rts, control, button);
+            JETDActivationSkillSelectionButton button = Make<JETDActivationSkillSelectionButton>("trap", b =>
+            {
+                b.skillObject = skill;
+                b.subType = JETDActivationSkillSelectionButton.SkillSelectionButtonSubType.Sheriff_SpikeTrap;
+                control.buttons.Add(b);
+            }, control.gameObject);
+            JEBuilderWheelSkillButton shown = Show(rts, control);
             Assert.True(shown.onAvailable.triggered);
             Assert.False(shown.onSkillCompleted.triggered);
 
@@ -370,6 +385,7 @@ namespace Game.Tests
             GameObject placed = Object.FindObjectsOfType<JETDUnitSkillSpawnObject>().Single(o => o.name == "trap" && o.gameObject.activeSelf).gameObject;
             Assert.Equal(At(9f, 3f), placed.transform.position);
             Assert.Equal(JETDUnitSkill.SkillState.EffectRunning, skill.CurrentState);
+            JEBuilderMenu.Active.selectWheel.ActivateAndFollow(rts, null, null, control); // placing closed the selection; the hero is selected again
             PlayerLoop.Frame();
             Assert.True(shown.onNotAvailable.triggered && shown.onSkillActivated.triggered && shown.onSkillEffectActive.triggered);
             Assert.False(button.hasFocus);
