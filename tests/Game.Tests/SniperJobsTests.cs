@@ -298,12 +298,13 @@ namespace Game.Tests
             s.scope.criticalStrikeMin = s.scope.criticalStrikeMax = 2f;
             s.scope.killShot = true;
             Aim(s);
+            int headshots = GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.None, Globals.DamageType.Headshot, true).Count;
 
             Shoot(s);
             PlayerLoop.Run(5);
 
             Assert.True(first.IsDead);
-            Assert.Single(GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.None, Globals.DamageType.Headshot, true));
+            Assert.Equal(headshots + 1, GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.None, Globals.TargetExactType.None, Globals.DamageType.Headshot, true).Count);
             Assert.True(surface.onBulletImpact.triggered);
             Assert.Equal(2, Active("Blood"));
             Assert.Equal(60f, second.CurrentHealth, 3);
