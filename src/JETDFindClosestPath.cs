@@ -21,6 +21,7 @@ public class JETDFindClosestPath : MonoBehaviour
     bool notifyAtEnd;
     Vector3 endDirection;
     float actionTime;
+    float startDelay;
 
     JETDUnit Unit
     {
@@ -66,6 +67,7 @@ public class JETDFindClosestPath : MonoBehaviour
             route.Add(path.locations[i].pos);
         next = 0;
         onLane = notifyAtEnd = true;
+        startDelay = 0f;
     }
 
     public void GotoLocation(BetterList<Vector3> path)
@@ -77,10 +79,14 @@ public class JETDFindClosestPath : MonoBehaviour
         onLane = false;
         notifyAtEnd = true;
         endDirection = Vector3.zero;
+        startDelay = 0f;
     }
 
-    /// <summary>Walks to one location, turning to the direction there; notifyAtEnd tells the unit when it arrives.</summary>
-    public void GotoLocation(Vector3 location, Vector3 direction, float stopDistance, bool notifyAtEnd = false)
+    /// <summary>
+    /// Walks to one location after waiting startDelay seconds, turning to the direction there;
+    /// notifyAtEnd tells the unit when it arrives.
+    /// </summary>
+    public void GotoLocation(Vector3 location, Vector3 direction, float startDelay, bool notifyAtEnd = false)
     {
         route.Clear();
         route.Add(location);
@@ -88,6 +94,7 @@ public class JETDFindClosestPath : MonoBehaviour
         onLane = false;
         this.notifyAtEnd = notifyAtEnd;
         endDirection = direction;
+        this.startDelay = startDelay;
     }
 
     /// <summary>Walks to a position (such as its hut's rally point) to wait there.</summary>
@@ -138,6 +145,12 @@ public class JETDFindClosestPath : MonoBehaviour
         }
         if (u.attackSystem != null && u.attackSystem.IsAttacking && !u.attackSystem.walkAndAttack && !u.forcedToFollowPath)
         {
+            u.isWalking = false;
+            return;
+        }
+        if (startDelay > 0f)
+        {
+            startDelay -= Time.deltaTime;
             u.isWalking = false;
             return;
         }

@@ -103,7 +103,7 @@ public class JETDUnitAttack : MonoBehaviour
     {
         JETDFindClosestPath finder = unit.gameObject.GetCachedComponentInChildren<JETDFindClosestPath>();
         if (finder != null)
-            finder.GotoLocation(targetPos, targetPos - unit.transform.position, calculatedAttackRange);
+            finder.GotoLocation(targetPos, targetPos - unit.transform.position, 0f);
     }
 
     int TargetBits()

@@ -467,6 +467,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WalkToALocationWaitsItsStartDelayThenTellsTheUnitOnArrival()
+        {
+            JETDUnit unit = Place(UnitPrefab("soldier"), Vector3.zero);
+            var ends = new List<JETDPath.OnCompletion>();
+            unit.OnPathCompletion += (u, c) => ends.Add(c);
+            unit.GetComponent<JETDFindClosestPath>().GotoLocation(new Vector3(5f, 0f, 0f), Vector3.right, 1f, true);
+
+            PlayerLoop.Run(29);
+            Assert.Equal(Vector3.zero, unit.transform.position);
+            PlayerLoop.Run(40);
+            Assert.Equal(new Vector3(5f, 0f, 0f), unit.transform.position);
+            Assert.Equal(new[] { JETDPath.OnCompletion.None }, ends);
+        }
+
+        [Fact]
         public void ClosestPointOnPathProjectsOntoTheNearestSegment()
         {
             JETDPath lane = Lane(JETDPath.OnCompletion.None, Vector3.zero, new Vector3(10f, 0f, 0f), new Vector3(10f, 0f, 10f));
