@@ -4,11 +4,11 @@ using UnityEngine;
 
 /// <summary>
 /// A unit's attack, while it is its unit's attack system: it takes the nearest living target of
-/// its types within range (or the forced target, or those LimitingTargets allows), and every timeBetweenAttacks deals its damage through its
-/// damage groups, as the unit's attackEvent may change it. It keeps the totals for the UI: damage
-/// dealt, damage per second and attacks per minute. A forced target out of range is reported to
-/// OnTargetOutOfRange (as is a target beyond range that LimitingTargets allows); a kill, to
-/// OnTargetKilled with the attacking unit.
+/// its types within range (or the forced target, or those LimitingTargets allows), and every
+/// timeBetweenAttacks deals its damage through its damage groups, as the unit's attackEvent may
+/// change it. It keeps the totals for the UI: damage dealt, damage per second and attacks per
+/// minute. A forced target out of range is reported to OnTargetOutOfRange (as is a target beyond
+/// range that LimitingTargets allows); a kill, to OnTargetKilled with the attacking unit.
 /// </summary>
 public class JETDUnitAttack : MonoBehaviour
 {
@@ -167,7 +167,7 @@ public class JETDUnitAttack : MonoBehaviour
                 if (target == null && Alive(s))
                     target = s;
         }
-        if (target != null && forcedTarget == null && Vector3.Distance(Flat(target.gameObject.transform.position), Flat(unit.transform.position)) - target.radius > calculatedAttackRange)
+        if (target != null && forcedTarget == null && target.gameObject.transform.position.DistanceXZ(unit.transform.position) - target.radius > calculatedAttackRange)
         {
             // A target allowed beyond the unit's own range is walked to first.
             IsAttacking = false;
@@ -180,11 +180,6 @@ public class JETDUnitAttack : MonoBehaviour
             return;
         cooldown = timeBetween;
         Attack(target);
-    }
-
-    static Vector3 Flat(Vector3 v)
-    {
-        return new Vector3(v.x, 0f, v.z);
     }
 
     static bool Contains(BetterList<GridManager.SphereObject> list, GridManager.SphereObject s)
