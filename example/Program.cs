@@ -250,7 +250,7 @@ public static class Program
         fire.collisionLimit = Ui<SphereCollider>("Drag Limit");
         fire.collisionLimit.radius = 60f;
         var stats = Go("Rifle Stats").AddComponent<JESniperWeaponAttackInfo>();
-        stats.info = new JESniperWeaponAttackInfo.Info { damage = 25f, fireRate = 6f, reload = 1f, clipSize = 3, zoom = 2 };
+        stats.info = new JESniperWeaponAttackInfo.Info { damage = 25f, fireRate = 6f, reload = 1f, clipSize = 3, zoom = 3 };
         stats.gameObject.AddComponent<JESniperWeaponContainer>().baseStats = stats;
         var gui = Ui<SniperGUIInteraction>("Sniper GUI");
         gui.reloadAnimation = Go("Reload", gui.gameObject, 0f, -500f);
@@ -266,10 +266,14 @@ public static class Program
         var rifle = weapon.gameObject.AddComponent<SniperWeapon>();
         rifle.guiInteraction = gui;
         rifle.bulletCode = Go("Rifle Bullets").AddComponent<SniperTravelBullet>();
-        rifle.extraTrigger = new SniperWeapon.AWeaponTrigger[0];
-        rifle.ZoomLevels = new[] { 40f, 20f };
-        rifle.sensitivity = new[] { 4f, 2f };
-        rifle.vignetteZoomAlpha = new[] { 0.5f, 0.8f };
+        rifle.extraTrigger = new SniperWeapon.AWeaponTrigger[] { Ui<JEWeaponHandgunTriggers>("Zoom Switch") };
+        rifle.touchZoomSlider = Ui<UISlider>("Zoom Slider");
+        rifle.touchZoomSlider.value = 0f;
+        rifle.touchZoomJoystick = Ui<UIJoystick>("Zoom Stick");
+        rifle.zoomTextLabel = Ui<UILabel>("Zoom Label");
+        rifle.ZoomLevels = new[] { 40f, 30f, 20f };
+        rifle.sensitivity = new[] { 4f, 3f, 2f };
+        rifle.vignetteZoomAlpha = new[] { 0.5f, 0.65f, 0.8f };
         var scope = Go("Scope").AddComponent<SniperScope>();
         fire.sniperScope = gui.sniperScope = scope;
         scope.guiFireButton = fire;
@@ -295,7 +299,6 @@ public static class Program
     static void PlaySniper()
     {
         SniperScope scope = SniperScope.instance;
-        scope.CurrentWeapon = Object.FindObjectOfType<SniperWeapon>(); // the rifle in hand; no script of src/ hands it over
         PlayerLoop.Frame();
         scope.enableAimClick = true;
         HealthBase target = GameObject.Find("Target Zombie").GetComponent<HealthBase>();
@@ -313,5 +316,9 @@ public static class Program
         Input.SetMouseButton(0, false);
         for (int i = 0; i < 300 && !(target.IsDead && Time.timeScale == 1f); i++) PlayerLoop.Frame();
         Console.WriteLine("Shots fired: " + (GlobalStatistics.AllSniperShotsFired - shots) + "; the zombie " + (target.IsDead ? "is dead" : "has " + target.CurrentHealth + " health") + "; the kill cam is over (time scale " + Time.timeScale + ").");
+        SniperWeapon rifle = scope.CurrentWeapon;
+        rifle.touchZoomSlider.value = 1f; // the player pushes the zoom slider up
+        PlayerLoop.Run(40);
+        Console.WriteLine("Zoom slider pushed up: touch zoom " + rifle.enableTouchZoom + ", " + rifle.zoomTextLabel.text + ", field of view " + camera.fieldOfView + ".");
     }
 }

@@ -1,12 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// A weapon's page in the store: the part being looked at shows its next level on the weapon
-/// model.
+/// A weapon's page in the store: it sets up its upgrade panels with itself and its weapon, and the
+/// part being looked at shows its next level on the weapon model.
 /// </summary>
 public class JESniperWeaponContainerGUI : MonoBehaviour
 {
     public GlobalStatistics.JEWeapon.Weapons weapon;
+
+    void Start()
+    {
+        foreach (JESniperWeaponUpgradeGUI panel in GetComponentsInChildren<JESniperWeaponUpgradeGUI>(true))
+            panel.Setup(this, weapon);
+    }
 
     public void SetCurrentUpgrade(JESniperWeaponParts.PartNames part)
     {

@@ -1,16 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// A weapon add-on that switches to the handgun: its button (or the zoom leaving the scope) fires
-/// onSwitch; it tells the weapon's events through its triggers.
+/// A weapon add-on that switches the weapon in and out of touch zoom: its button, or the zoom
+/// slider pushed up or back to 0, toggles the owner's touch zoom and fires onSwitch.
 /// </summary>
 public class JEWeaponHandgunTriggers : SniperWeapon.AWeaponTrigger
 {
     public ButtonClicked switchButton;
     public OnTriggerInteraction onSwitch;
-    public OnTriggerInteraction onFired;
-    public OnTriggerInteraction onReloadStarted;
-    public OnTriggerInteraction onReloadEnded;
 
     void Start()
     {
@@ -19,22 +16,20 @@ public class JEWeaponHandgunTriggers : SniperWeapon.AWeaponTrigger
 
     public void NotificationStatus(ButtonClicked sender, bool Clicked)
     {
+        owner.enableTouchZoom = !owner.enableTouchZoom;
         onSwitch.Trigger();
     }
 
     public override void WeaponFired(bool followCam)
     {
-        onFired.Trigger();
     }
 
     public override void WeaponReloadStarted()
     {
-        onReloadStarted.Trigger();
     }
 
     public override void WeaponReloadEnded()
     {
-        onReloadEnded.Trigger();
     }
 
     public override void FireButtonPressed()

@@ -306,6 +306,10 @@ public class SniperScope : MonoBehaviour
 		SniperMouse.touchController = controller;
 
 		currentFieldOfView = mainCamera.fieldOfView;
+		foreach (ButtonClicked button in itemButtonSelection)
+		{
+			button.SafeBindButtonClicked(ClickStatus);
+		}
 		// Flips the field and then sets it back through the property, so the matching enable or
 		// disable trigger fires once at start.
 		bool saveTox = _enableAim;

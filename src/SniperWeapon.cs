@@ -237,6 +237,11 @@ public class SniperWeapon : MonoBehaviour {
 		}
 		bulletCode.SetOwner(SniperScope.instance,this);
 		SetWeaponValues();
+		// The scene's weapon takes the scope's hand when none is in it.
+		if(SniperScope.instance.CurrentWeapon==null){
+			SniperScope.instance.CurrentWeapon=this;
+			WeaponActive();
+		}
 	}
 	
 	void Update () {

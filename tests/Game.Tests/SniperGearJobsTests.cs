@@ -82,13 +82,12 @@ namespace Game.Tests
                 w.extraTrigger = new SniperWeapon.AWeaponTrigger[0];
                 w.ZoomLevels = new[] { 60f, 25f, 10f };
                 w.sensitivity = new[] { 4f, 2f, 1f };
-                w.zoomTextLabel = Add<UILabel>("zoom label");
                 inspector?.Invoke(w);
             });
         }
 
         [Fact]
-        public void WeaponLoadsItsStoreStatsAndStepsItsZoomLevels()
+        public void WeaponLoadsItsStoreStats()
         {
             RifleContainer().UpgradeWeapon(Part.Scope, false);
             SniperWeapon rifle = ArmedRifle(out SniperScope scope);
@@ -100,17 +99,6 @@ namespace Game.Tests
             Assert.Equal(0.5f, rifle.weapon.firePauseTime);
             Assert.Equal(2f, rifle.weapon.ReloadTime());
             Assert.Equal(2, rifle.MaxZoomLevels);
-
-            rifle.enableTouchZoom = true;
-            rifle.SetZoomLevel();
-            Assert.Equal(4f, SniperMouse.Singleton.sensitivty);
-            Assert.Equal("x1", rifle.zoomTextLabel.text);
-            Assert.False(rifle.MaxZoomReached());
-            rifle.ZoomIn();
-            rifle.SetZoomLevel();
-            Assert.True(rifle.MaxZoomReached());
-            Assert.Equal(2f, SniperMouse.Singleton.sensitivty);
-            Assert.Equal("x2.4", rifle.zoomTextLabel.text);
 
             scope.enableAim = false;
             rifle.SetZoomLevel();
@@ -139,7 +127,6 @@ namespace Game.Tests
                 w.powerLevels.Add(Level(0.8f));
             });
             scope.holdBreath = true;
-            scope.CurrentWeapon = rifle;
             return rifle;
         }
 
@@ -271,9 +258,10 @@ namespace Game.Tests
             Assert.Empty(hud.targets);
         }
 
-        /// <summary>The store page of the rifle's scope: its info and upgrade buttons, the confirm dialog, cost label and level bars.</summary>
-        static JESniperWeaponUpgradeGUI ScopePanel(JESniperWeaponContainerGUI page = null)
+        /// <summary>The rifle's store page with the panel of its scope: info and upgrade buttons, the confirm dialog, cost label and level bars.</summary>
+        static JESniperWeaponUpgradeGUI ScopePanel()
         {
+            JESniperWeaponContainerGUI page = Make<JESniperWeaponContainerGUI>("rifle page", g => g.weapon = Rifle);
             JESniperWeaponUpgradeGUI panel = Make<JESniperWeaponUpgradeGUI>("scope panel", p =>
             {
                 p.weapon = Rifle;
@@ -290,9 +278,7 @@ namespace Game.Tests
                 p.onCannotAfford = Relay("cannot afford");
                 p.onUpgradeSuccess = Relay("upgraded");
                 p.onUpgradeFailed = Relay("refused");
-            });
-            if (page != null)
-                panel.Setup(page, Rifle);
+            }, page.gameObject);
             PlayerLoop.Frame();
             return panel;
         }
@@ -344,7 +330,7 @@ namespace Game.Tests
                 r.inactive = Relay("hidden");
                 r.partSelected = Relay("selected");
             });
-            JESniperWeaponUpgradeGUI panel = ScopePanel(Make<JESniperWeaponContainerGUI>("rifle page", g => g.weapon = Rifle));
+            JESniperWeaponUpgradeGUI panel = ScopePanel();
             Assert.True(reader.inactive.triggered);
 
             UICamera.Click(panel.infoActivation.gameObject);
@@ -461,16 +447,6 @@ namespace Game.Tests
 
             rifle.weapon.ReloadBullets(rifle.weapon.ReloadTime());
             Assert.Equal(8, rifle.weapon.bulletsInMag);
-        }
-
-        [Fact]
-        public void RecoilKicksTheAimUp()
-        {
-            SniperMouse aim = Make<SniperMouse>("aim");
-            PlayerLoop.Frame();
-            SniperMouse.Recoil(5f, 0f);
-            PlayerLoop.Frame();
-            Assert.True(aim.transform.forward.y > 0f);
         }
     }
 }

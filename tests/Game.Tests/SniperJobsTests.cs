@@ -42,10 +42,10 @@ namespace Game.Tests
         /// <summary>
         /// A sniper level as its scene holds it: the camera with the mouse aim, the fire button, a rifle
         /// (stats from its store container: 10 damage, 0.1 s fire pause, clip of 3, 1 s reload, zoom 40 and
-        /// 20 degrees) with its ammo GUI and bullets, and the scope; the rifle is in hand and the level has
+        /// 20 degrees) with its ammo GUI and bullets, and the scope, and the parts a test adds; the level has
         /// run its first frame.
         /// </summary>
-        static Sniper Scene(Action<Weapon> weapon = null)
+        static Sniper Scene(Action<Weapon> weapon = null, Action<Sniper> parts = null)
         {
             SniperScope.instance = null;
             SniperMouse.Singleton = null;
@@ -81,7 +81,7 @@ namespace Game.Tests
                 s.fire.collisionLimit.radius = 60f;
 
                 var stats = new GameObject("Rifle Stats").AddComponent<JESniperWeaponAttackInfo>();
-                stats.info = new JESniperWeaponAttackInfo.Info { damage = 10f, fireRate = 6f, reload = 1f, clipSize = 3, zoom = 2 };
+                stats.info = new JESniperWeaponAttackInfo.Info { damage = 10f, fireRate = 6f, reload = 1f, clipSize = 3, zoom = 3 };
                 stats.gameObject.AddComponent<JESniperWeaponContainer>().baseStats = stats;
 
                 s.gui = UiPart("Sniper GUI").AddComponent<SniperGUIInteraction>();
@@ -137,8 +137,8 @@ namespace Game.Tests
                 s.scope.onDisableAim = s.aimOff = Relay("Aim Off");
                 s.scope.onBulletFollowStarted = s.followStarted = Relay("Follow Started");
                 s.scope.onBulletFollowEnded = s.followEnded = Relay("Follow Ended");
+                parts?.Invoke(s);
             });
-            s.scope.CurrentWeapon = s.rifle;
             PlayerLoop.Frame();
             return s;
         }
@@ -393,12 +393,12 @@ namespace Game.Tests
             Assert.Equal(1, GlobalStatistics.Reloads);
         }
 
-        /// <summary>An item button of the HUD, bound to the scope as the level's item bar binds it.</summary>
+        /// <summary>An item button of the HUD with its count label and binder, in the scope's item lists as the level's item bar fills them.</summary>
         static ButtonClicked ItemButton(Sniper s, GlobalStatistics.JEItem item, SniperTravelBullet bullet, out UILabel count, out JEGUIItemBinder binder)
         {
-            var button = Make<ButtonClicked>("Item");
-            count = Make<UILabel>("Item Count");
-            binder = Make<JEGUIItemBinder>("Item Binder");
+            var button = UiPart("Item").AddComponent<ButtonClicked>();
+            count = UiPart("Item Count").AddComponent<UILabel>();
+            binder = UiPart("Item Binder").AddComponent<JEGUIItemBinder>();
             binder.onConsumed = Relay("consumed");
             binder.onEmpty = Relay("empty");
             s.scope.itemsBound.Add(item);
@@ -406,22 +406,34 @@ namespace Game.Tests
             s.scope.itemNbrLabel.Add(count);
             s.scope.itemButtonSelection.Add(button);
             s.scope.guiItemBinder.Add(binder);
-            button.OnFullButtonClick += s.scope.ClickStatus;
             return button;
         }
 
         [Fact]
         public void SpecialAmmoIsSpentPerShotUntilItRunsOutAndItsCountFollows()
         {
-            var s = Scene();
-            var round = new GameObject("Explosive Round");
-            round.SetActive(false);
-            var explosive = Make<SniperTravelBullet>("Explosive Bullets", b => b.bulletPrefab = round);
-            var item = new GlobalStatistics.JEItem { usage = GlobalStatistics.JEItem.UsageForm.Ammo, itemsOnLevel = 2 };
-            ButtonClicked button = ItemButton(s, item, explosive, out UILabel count, out JEGUIItemBinder binder);
+            ButtonClicked button = null, grenadeButton = null;
+            UILabel count = null;
+            JEGUIItemBinder binder = null, grenadeBinder = null;
+            GameObject round = null, blast = null;
+            var s = Scene(parts: p =>
+            {
+                round = new GameObject("Explosive Round");
+                round.SetActive(false);
+                var explosive = new GameObject("Explosive Bullets").AddComponent<SniperTravelBullet>();
+                explosive.bulletPrefab = round;
+                button = ItemButton(p, new GlobalStatistics.JEItem { usage = GlobalStatistics.JEItem.UsageForm.Ammo, itemsOnLevel = 2 }, explosive, out count, out binder);
+                var grenade = new GameObject("Grenade").AddComponent<JEConsumeItem>();
+                grenade.effect = blast = new GameObject("Blast");
+                blast.SetActive(false);
+                grenadeButton = ItemButton(p, new GlobalStatistics.JEItem { usage = GlobalStatistics.JEItem.UsageForm.Consume, itemsOnLevel = 1, throwItem = grenade.gameObject }, explosive, out UILabel grenades, out grenadeBinder);
+            });
             Aim(s);
             Assert.Equal("2", count.text);
 
+            UICamera.Click(grenadeButton.gameObject);
+            Assert.True(blast.activeSelf);
+            Assert.True(grenadeBinder.onConsumed.triggered && grenadeBinder.onEmpty.triggered);
             UICamera.Click(button.gameObject);
             Shoot(s);
             Assert.Equal("1", count.text);
@@ -433,6 +445,43 @@ namespace Game.Tests
             Assert.Equal(3, GlobalStatistics.AllSniperShotsFired);
             Assert.Equal(2, Active("Explosive Round"));
             Assert.Equal(1, Active("Bullet"));
+        }
+
+        [Fact]
+        public void ZoomSliderPushedUpSwitchesToTouchZoomAndBackToZeroSwitchesOut()
+        {
+            UISlider slider = null;
+            UILabel label = null;
+            var s = Scene(parts: p =>
+            {
+                p.rifle.ZoomLevels = new[] { 40f, 30f, 20f };
+                p.rifle.sensitivity = new[] { 4f, 3f, 2f };
+                p.rifle.vignetteZoomAlpha = p.rifle.springMovementFactorZoom = new[] { 1f, 1f, 1f };
+                p.rifle.touchZoomSlider = slider = UiPart("Zoom Slider").AddComponent<UISlider>();
+                slider.value = 0f;
+                p.rifle.touchZoomJoystick = UiPart("Zoom Stick").AddComponent<UIJoystick>();
+                p.rifle.zoomTextLabel = label = UiPart("Zoom").AddComponent<UILabel>();
+                p.rifle.extraTrigger = new SniperWeapon.AWeaponTrigger[] { UiPart("Zoom Switch").AddComponent<JEWeaponHandgunTriggers>() };
+            });
+            Aim(s);
+            Assert.Equal("x1.0", label.text);
+
+            slider.value = 0.5f;
+            PlayerLoop.Run(2);
+            Assert.True(s.rifle.enableTouchZoom);
+            Assert.Equal(3f, SniperMouse.Singleton.sensitivty);
+            Assert.Equal("x1.3", label.text);
+            slider.value = 1f;
+            PlayerLoop.Run(30);
+            Assert.Equal(2f, SniperMouse.Singleton.sensitivty);
+            Assert.Equal("x2", label.text);
+            Assert.Equal(20f, s.camera.fieldOfView, 3);
+
+            slider.value = 0f;
+            PlayerLoop.Run(2);
+            Assert.False(s.rifle.enableTouchZoom);
+            Assert.Equal("x1.0", label.text);
+            Assert.False(s.rifle.touchZoomJoystick.gameObject.activeSelf);
         }
     }
 }
