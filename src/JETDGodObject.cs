@@ -14,10 +14,4 @@ public static class JETDGodObject
     {
         return JEDataAccess.GetInt(Key(tag), 0);
     }
-
-    /// <summary>Counts one more use of the skill.</summary>
-    public static void AddSkillUsed(JETag.JETagSimple tag)
-    {
-        JEDataAccess.SetInt(Key(tag), SkillUsed(tag) + 1);
-    }
 }

@@ -4,9 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The sniper level's spawner: every spawnInterval it brings one of its prefabs to one of its
-/// spawn points, while fewer than maxAlive are alive and until spawnMax have come. Each spawn
-/// gets a marker from the target generator; each death tells OnZombieDeathEvent. totalAlive
-/// counts the living of all spawners.
+/// spawn points until spawnMax have come. Each spawn gets a marker from the target generator;
+/// each death tells OnZombieDeathEvent. totalAlive counts the living of all spawners.
 /// </summary>
 public class SpawnSystem : MonoBehaviour
 {
@@ -16,13 +15,11 @@ public class SpawnSystem : MonoBehaviour
     public Transform[] spawnPoints = new Transform[0];
     public float spawnInterval = 2f;
     public int spawnMax = 10;
-    public int maxAlive = 5;
     public SniperHUDTargetGenerator targetGenerator;
 
     public event Action OnZombieDeathEvent;
 
     int spawned;
-    int alive;
     float timer;
 
     /// <summary>Starts counting the spawns again.</summary>
@@ -35,13 +32,12 @@ public class SpawnSystem : MonoBehaviour
     void Update()
     {
         timer += Time.deltaTime;
-        if (timer < spawnInterval || spawned >= spawnMax || alive >= maxAlive || prefabs.Length == 0 || spawnPoints.Length == 0)
+        if (timer < spawnInterval || spawned >= spawnMax || prefabs.Length == 0 || spawnPoints.Length == 0)
             return;
         timer = 0f;
         Transform point = spawnPoints[spawned % spawnPoints.Length];
         GameObject obj = Assets.Scripts.System.Common.JERecyclePool.Create(prefabs[spawned % prefabs.Length], point.position, point.rotation);
         spawned++;
-        alive++;
         totalAlive++;
         if (targetGenerator != null)
             targetGenerator.GenerateTarget();
@@ -55,7 +51,6 @@ public class SpawnSystem : MonoBehaviour
 
     void Died()
     {
-        alive--;
         totalAlive--;
         if (OnZombieDeathEvent != null)
             OnZombieDeathEvent();

@@ -56,6 +56,12 @@ namespace Game.Tests
             PlayerLoop.Run(61);
         }
 
+        /// <summary>One more use of a god skill, in its saved count as the game saves it.</summary>
+        static void UseSkill(JETag.JETagSimple tag)
+        {
+            JEDataAccess.SetInt("godSkillUsed" + tag.idx, JETDGodObject.SkillUsed(tag) + 1);
+        }
+
         static void Kill(Globals.TargetType target, Globals.TargetExactType exact = Globals.TargetExactType.Zombie, Globals.DamageType damage = Globals.DamageType.Normal)
         {
             GlobalStatistics.DeathDescGroup.AddDescriptor(target, exact, damage);
@@ -68,8 +74,8 @@ namespace Game.Tests
             var manager = Manager();
             var earth = EarthSkills(manager);
             PlayerLoop.Frame();
-            JETDGodObject.AddSkillUsed(Earth);
-            JETDGodObject.AddSkillUsed(Earth);
+            UseSkill(Earth);
+            UseSkill(Earth);
             PlayerLoop.Run(50);
             Assert.False(earth.completed);
 
@@ -89,8 +95,8 @@ namespace Game.Tests
         {
             var manager = Manager();
             var earth = EarthSkills(manager);
-            JETDGodObject.AddSkillUsed(Earth);
-            JETDGodObject.AddSkillUsed(Earth);
+            UseSkill(Earth);
+            UseSkill(Earth);
             Poll();
             GlobalStatistics.AllaMynt = 40;
 
@@ -100,7 +106,7 @@ namespace Game.Tests
             Assert.Equal(1, earth.step);
             Assert.False(earth.completed);
             Assert.Equal("Earth II", earth.ChallengeTitleText());
-            JETDGodObject.AddSkillUsed(Earth);
+            UseSkill(Earth);
             PlayerLoop.Reset();
             PlayerPrefs.Reload();
             JEAchievementManager.manager = null;
@@ -125,12 +131,12 @@ namespace Game.Tests
                 c.skillsToCheck.AddRange(new[] { Earth, Spirit });
                 c.achievements.Add(new JEChallengeGodSkills.BuildChallenge { nbrTimes = 2 });
             });
-            JETDGodObject.AddSkillUsed(Earth);
-            JETDGodObject.AddSkillUsed(new JETag.JETagSimple { idx = 7003 });
+            UseSkill(Earth);
+            UseSkill(new JETag.JETagSimple { idx = 7003 });
             Poll();
             Assert.False(spirit.completed);
 
-            JETDGodObject.AddSkillUsed(Spirit);
+            UseSkill(Spirit);
             Poll();
 
             Assert.True(spirit.completed);
@@ -255,8 +261,8 @@ namespace Game.Tests
         {
             var manager = Manager();
             var earth = EarthSkills(manager);
-            JETDGodObject.AddSkillUsed(Earth);
-            JETDGodObject.AddSkillUsed(Earth);
+            UseSkill(Earth);
+            UseSkill(Earth);
             Poll();
 
             Assert.True(earth.completed);
@@ -270,11 +276,11 @@ namespace Game.Tests
         {
             var earth = EarthSkills(Manager());
             PlayerLoop.Frame();
-            JETDGodObject.AddSkillUsed(Earth);
-            JETDGodObject.AddSkillUsed(Earth);
+            UseSkill(Earth);
+            UseSkill(Earth);
             earth.Collect();
             for (int i = 0; i < 3; i++)
-                JETDGodObject.AddSkillUsed(Earth);
+                UseSkill(Earth);
             earth.Collect();
 
             earth.Collect();

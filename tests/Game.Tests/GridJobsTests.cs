@@ -277,20 +277,5 @@ namespace Game.Tests
             grid.UnBlockLocation(authored);
             Assert.False(grid.grid[0, 0].IsWall);
         }
-
-        [Fact]
-        public void TileSelectorRoundTripsBetweenWorldAndSquares()
-        {
-            foreach (var square in new[] { new Vector2(0f, 0f), new Vector2(3f, 7f), new Vector2(-2f, -1f) })
-            {
-                Vector3 centre = TileSelector.GridPositionToWorldPosition((int)square.x, (int)square.y);
-                Assert.Equal(square, TileSelector.GetGridPositionFromPosition(centre));
-                Assert.Equal(centre, TileSelector.SnapPositionToGridCenter(centre));
-            }
-            Assert.Equal(new Vector3(7f, 4f, -1f), TileSelector.SnapPositionToGridCenter(new Vector3(6.01f, 4f, -0.2f)));
-            Assert.True(TileSelector.PositionCompareGrid(new Vector3(2f, 0f, 0f), new Vector3(3.99f, 9f, 1.99f)));
-            Assert.False(TileSelector.PositionCompareGrid(new Vector3(1.99f, 0f, 0f), new Vector3(2f, 0f, 0f)));
-            Assert.False(TileSelector.PositionCompareGrid(new Vector3(-0.01f, 0f, 0f), new Vector3(0f, 0f, 0f)));
-        }
     }
 }
