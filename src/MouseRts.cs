@@ -4,8 +4,10 @@ using UnityEngine;
 /// <summary>
 /// The RTS camera and pointer. The camera looks down on its zero position from a height that
 /// grows with the zoom level. A dragged selection follows the pointer on the grid until the
-/// pointer is let go. Before the pointer acts on its touch area, inputBlock's handlers, which
-/// see both its presses and its releases, may each take the touch for themselves.
+/// pointer is let go. A tap, a press let go where it was pressed while nothing is dragged, selects
+/// the placed building on that square through the builder menu. Before the pointer acts on its
+/// touch area, inputBlock's handlers, which see both its presses and its releases, may each take
+/// the touch for themselves.
 /// </summary>
 public class MouseRts : MonoBehaviour
 {
@@ -20,8 +22,9 @@ public class MouseRts : MonoBehaviour
     public event Func<JEMultiTouchArea, bool> inputBlock;
 
     PlacementBase selected;
-    bool dragging;
+    bool dragging, wasPushed;
     GameObject dragged;
+    Vector3 pushedAt, lastAt;
     Vector3 zeroPosition;
 
     Camera Cam
@@ -96,14 +99,26 @@ public class MouseRts : MonoBehaviour
             foreach (Func<JEMultiTouchArea, bool> handler in inputBlock.GetInvocationList())
                 if (handler(touchArea))
                     return;
+        bool pushed = Input.GetMouseButton(0) || (touchArea != null && touchArea.isPushed);
+        Vector3 screen = touchArea != null && touchArea.isPushed && touchArea.currentTouch != null ? (Vector3)touchArea.currentTouch.pos : Input.mousePosition;
+        if (pushed && !wasPushed)
+            pushedAt = screen;
+        if (!pushed && wasPushed && lastAt == pushedAt && !dragging)
+        {
+            Vector3 ground = ConvertScreenPosToWorld(pushedAt);
+            PlacementBase tapped = Array.Find(FindObjectsOfType<PlacementBase>(), p => p.locationsToBlock.Exists(l => TileSelector.PositionCompareGrid(l, ground)));
+            if (tapped != null)
+                JEBuilderMenu.Active.SetSelectedObject(tapped);
+        }
+        wasPushed = pushed;
+        lastAt = screen;
         if (!dragging || selected == null)
             return;
-        if (!Input.GetMouseButton(0) && (touchArea == null || !touchArea.isPushed))
+        if (!pushed)
         {
             dragging = false;
             return;
         }
-        Vector3 screen = touchArea != null && touchArea.isPushed && touchArea.currentTouch != null ? (Vector3)touchArea.currentTouch.pos : Input.mousePosition;
         selected.transform.position = ConvertScreenPosToGridPos(screen);
         selected.ReCalculatePosition();
     }

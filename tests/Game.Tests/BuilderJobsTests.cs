@@ -195,7 +195,11 @@ namespace Game.Tests
         {
             JEBuilderActionPointManager.CurrentActionPoints = 15;
             JEBuilderObject prefab = Building("tower", 7, 10, 20);
-            JEBuilderMenu menu = Level(new[] { prefab });
+            JEBuilderMenu menu = Level(new[] { prefab }, m =>
+            {
+                m.selectWheel.upgradeConfirmDialog = Go("upgrade?", null, false).AddComponent<JEConfirmDialog>();
+                m.selectWheel.upgradeConfirmDialog.confirm = Part<ButtonClicked>("yes", m.selectWheel.upgradeConfirmDialog.gameObject);
+            });
             JEBuilderMenuObject entry = menu.objects[0];
             Assert.True(entry.onBuildable.triggered && entry.CanBuild);
             Assert.Equal("tower 1", entry.title);
@@ -221,6 +225,26 @@ namespace Game.Tests
 
             Pick(menu, 0);
             Assert.Null(menu.rtsControls.CurrentSelection());
+
+            // A press dragged off the building leaves it; a tap on it opens its wheel, whose upgrade spends the points.
+            JEBuilderActionPointManager.CurrentActionPoints += 20;
+            Vector3 at = menu.main.WorldToScreenPoint(built.transform.position);
+            foreach (Vector3 to in new[] { at + new Vector3(60f, 0f, 0f), at })
+            {
+                Input.mousePosition = at;
+                Input.SetMouseButton(0, true);
+                PlayerLoop.Frame();
+                Input.mousePosition = to;
+                PlayerLoop.Frame();
+                Input.SetMouseButton(0, false);
+                PlayerLoop.Frame();
+                Assert.Equal(to == at, built.isSelected && menu.selectWheel.main.activeSelf);
+            }
+            UICamera.Click(menu.selectWheel.upgradeButton.gameObject);
+            PlayerLoop.Frame();
+            UICamera.Click(menu.selectWheel.upgradeConfirmDialog.confirm.gameObject);
+            Assert.True(built.transform.GetChild(1).gameObject.activeSelf);
+            Assert.Equal(5, JEBuilderActionPointManager.CurrentActionPoints);
         }
 
         [Fact]
