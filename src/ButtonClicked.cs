@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Receives NGUI's OnPress, OnClick and OnDrag messages, and its clickTrigger key, and raises its
 /// delegate fields. isPushed follows the press; isClicked is latched by a click until a reader
-/// clears it.
+/// clears it. A click that a ButtonClickedGroup in its parents refuses is dropped.
 /// </summary>
 public class ButtonClicked : MonoBehaviour
 {
@@ -59,6 +59,9 @@ public class ButtonClicked : MonoBehaviour
 
     void Click(bool keyboard)
     {
+        ButtonClickedGroup group = GetComponentInParent<ButtonClickedGroup>();
+        if (group != null && group.oneClickPerFrameLimit && !group.AllowClick())
+            return;
         keyboardActivated = keyboard;
         isClicked = true;
         if (OnFullButtonClick != null)

@@ -28,6 +28,14 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+
+        /// <summary>The first one on this object or up its parents.</summary>
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (t.GetComponent<T>() is T found) return found;
+            return default(T);
+        }
     }
 
     public class Behaviour : Component

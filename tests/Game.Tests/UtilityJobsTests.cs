@@ -32,16 +32,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClickGroupGrantsOneClickUntilTheBlockedFramesPass()
+        public void ClickGroupLetsOneButtonClickUntilTheBlockedFramesPass()
         {
             var group = Make<ButtonClickedGroup>("group");
+            var (play, quit) = (Make<ButtonClicked>("play", null, group.gameObject), Make<ButtonClicked>("quit", null, group.gameObject));
+            int clicks = 0;
+            play.OnFullButtonClick = quit.OnFullButtonClick = (b, c) => clicks++;
 
-            Assert.True(group.AllowClick());
-            Assert.False(group.AllowClick());
+            UICamera.Click(play.gameObject);
+            UICamera.Click(quit.gameObject);
+            Assert.Equal(1, clicks);
             PlayerLoop.Run(2);
-            Assert.False(group.AllowClick());
+            UICamera.Click(quit.gameObject);
+            Assert.Equal(1, clicks);
             PlayerLoop.Run(1);
-            Assert.True(group.AllowClick());
+            UICamera.Click(quit.gameObject);
+            Assert.Equal(2, clicks);
         }
 
         [Fact]
