@@ -10,16 +10,6 @@ namespace Game.Tests
 {
     public class CoreJobsTestsB : SceneTest
     {
-        public class TriggerLog : MonoBehaviour
-        {
-            public List<JESystemTrigger.Triggers> seen = new List<JESystemTrigger.Triggers>();
-
-            void OnSystemTrigger(JESystemTrigger.Triggers trigger)
-            {
-                seen.Add(trigger);
-            }
-        }
-
         static OnTriggerInteraction Relay(string name, GameObject parent = null)
         {
             return Make<OnTriggerInteraction>(name, null, parent);
@@ -53,21 +43,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SystemTriggersReachTheReceiversOnEnableOrOnClick()
+        public void SystemTriggersFireTheEnabledReceiversOfTheirTriggerOnEnableOrOnClick()
         {
             JESystemTriggerReceiver.receivers.Clear();
-            var hud = Make<TriggerLog>("hud");
-            JESystemTriggerReceiver.receivers.Add(hud);
+            JESystemTriggerReceiver Receiver(JESystemTrigger.Triggers trigger) => Make<JESystemTriggerReceiver>("hud", r => { r.trigger = trigger; r.relay = Relay("relay"); });
+            var (objectives, gamebar, hiddenGamebar) = (Receiver(JESystemTrigger.Triggers.ShowObjectives), Receiver(JESystemTrigger.Triggers.HideGamebar), Receiver(JESystemTrigger.Triggers.HideGamebar));
+            hiddenGamebar.enabled = false;
             var button = Make<ButtonClicked>("objectives button");
             var onClick = Make<JESystemTrigger>("show objectives", t => { t.trigger = JESystemTrigger.Triggers.ShowObjectives; t.triggerOnClick = button; });
             var onEnable = Make<JESystemTrigger>("hide gamebar", t => t.trigger = JESystemTrigger.Triggers.HideGamebar);
 
-            Assert.Equal(new[] { JESystemTrigger.Triggers.HideGamebar }, hud.seen);
+            Assert.True(gamebar.relay.triggered);
+            Assert.False(objectives.relay.triggered || hiddenGamebar.relay.triggered);
             Assert.False(onEnable.enabled);
             Assert.False(onClick.enabled);
             UICamera.Click(button.gameObject);
 
-            Assert.Equal(new[] { JESystemTrigger.Triggers.HideGamebar, JESystemTrigger.Triggers.ShowObjectives }, hud.seen);
+            Assert.True(objectives.relay.triggered);
         }
 
         [Fact]
