@@ -441,7 +441,9 @@ namespace Game.Tests
             Lane(JETDPath.OnCompletion.None, Vector3.zero, new Vector3(20f, 0f, 0f));
             var rock = new GameObject("rock");
             rock.SetActive(false);
-            var done = Make<OnTriggerInteraction>("done");
+            var gate = new GameObject("gate");
+            gate.SetActive(false);
+            var done = Make<OnTriggerInteraction>("done", r => r.activate.Add(new JEOnTriggerInteraction.JETrigger { triggerObject = gate, time = 0.5f }));
             Make<JEPrefabGenerator>("generator", g =>
             {
                 g.transform.position = new Vector3(10f, 0f, 10f);
@@ -464,6 +466,8 @@ namespace Game.Tests
             Assert.True(done.triggered);
             Assert.Equal(5, Rocks().Length);
             Assert.All(Rocks(), r => Assert.True(Mathf.Abs(r.transform.position.z) <= 2f && r.transform.position.y == 0f));
+            PlayerLoop.Run(16);
+            Assert.True(gate.activeSelf);
         }
 
         [Fact]

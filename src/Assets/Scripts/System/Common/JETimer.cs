@@ -11,6 +11,7 @@ namespace Assets.Scripts.System.Common
         public float time;
         public float Factor;
         float elapsed;
+        bool passed;
 
         public JETimer(float duration)
         {
@@ -21,6 +22,7 @@ namespace Assets.Scripts.System.Common
         {
             elapsed = 0f;
             Factor = 0f;
+            passed = false;
         }
 
         public void Reset()
@@ -28,12 +30,14 @@ namespace Assets.Scripts.System.Common
             Start();
         }
 
-        /// <summary>Adds this frame's time; true once the duration has passed.</summary>
+        /// <summary>Adds this frame's time; true once when the duration has passed, then false until Start or Reset.</summary>
         public bool CheckAndUpdate()
         {
             elapsed += Time.deltaTime;
             Factor = time > 0f ? Mathf.Clamp01(elapsed / time) : 1f;
-            return elapsed >= time;
+            if (passed || elapsed < time)
+                return false;
+            return passed = true;
         }
     }
 }
