@@ -122,6 +122,9 @@ namespace Game.Tests
             part.transform.parent = prefab.transform;
             part.transform.localPosition = new Vector3(0f, 1f, 0f);
             part.AddComponent<JEResetPosition>();
+            var marker = new GameObject("marker");
+            marker.transform.parent = prefab.transform;
+            marker.AddComponent<JEBindToObjectByPositionOnly>().boundTo = new GameObject("target");
             prefab.AddComponent<Counted>();
             prefab.SetActive(false);
             PlayerLoop.BuildScene(() =>
@@ -142,6 +145,7 @@ namespace Game.Tests
             Assert.Same(first, second);
             Assert.True(second.activeSelf);
             Assert.Equal(new Vector3(4f, 1f, 0f), second.transform.GetChild(0).position);
+            Assert.Equal(Vector3.zero, second.transform.GetChild(1).position);
             Assert.Equal(2, Counted.made);
         }
 

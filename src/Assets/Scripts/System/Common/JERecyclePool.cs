@@ -105,11 +105,11 @@ namespace Assets.Scripts.System.Common
             instances.Remove(obj);
             instances.Add(obj);
             obj.SetActive(false);
+            obj.transform.position = position;
+            obj.transform.rotation = rotation;
             if (!used.Add(obj))
                 foreach (JEResetableMonoObject reset in obj.GetComponentsInChildren<JEResetableMonoObject>(true))
                     reset.ResetMemory();
-            obj.transform.position = position;
-            obj.transform.rotation = rotation;
             if (lifeTime > 0f)
                 expiry[obj] = Time.time + lifeTime;
             else
