@@ -268,6 +268,23 @@ namespace Game.Tests
             Assert.Same(escape, zombie.lane);
         }
 
+        [Fact]
+        public void SearchTimeOfALaterLevelAveragesThatLevelsSearchesOnly()
+        {
+            var searcher = new JETDUnitPlayerController.Searcher();
+            Level();
+            for (int i = 0; i < 50; i++)
+                searcher.SearchPath(At(1f, 3f), At(19f, 3f));
+            float firstLevel = GridManager.Singleton.averageSearchTime;
+            PlayerLoop.RegisterScene("next", () => { });
+            PlayerLoop.LoadScene("next");
+            Level();
+
+            searcher.SearchPath(At(1f, 3f), At(19f, 3f));
+            // The same search takes about as long, so its time is not divided by the 51 searches run.
+            Assert.True(GridManager.Singleton.averageSearchTime > firstLevel / 10);
+        }
+
         static OnTriggerInteraction Relay(string name = "relay")
         {
             return Make<OnTriggerInteraction>(name);

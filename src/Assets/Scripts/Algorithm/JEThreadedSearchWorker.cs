@@ -17,16 +17,18 @@ namespace Assets.Scripts.Algorithm
         }
 
         public GridManager.MySolver _aStar;
+        GridManager grid;
         int searches;
 
-        /// <summary>Runs the search at once; its time goes into the grid's average search time.</summary>
+        /// <summary>Runs the search at once; its time goes into the average of the grid's own searches.</summary>
         public SearchObject AddSearch(Vector3 from, Vector3 to, bool respectWalls, bool lineOfSight)
         {
             var obj = new SearchObject { from = from, to = to };
             var watch = global::System.Diagnostics.Stopwatch.StartNew();
             obj.path = _aStar.Search(TileSelector.GetGridPositionFromPosition(from), TileSelector.GetGridPositionFromPosition(to));
             obj.completed = true;
-            searches++;
+            searches = grid == GridManager.Singleton ? searches + 1 : 1;
+            grid = GridManager.Singleton;
             if (GridManager.Singleton != null)
                 GridManager.Singleton.averageSearchTime += ((float)watch.Elapsed.TotalMilliseconds - GridManager.Singleton.averageSearchTime) / searches;
             return obj;
