@@ -19,7 +19,10 @@ public class UIWidget : UIRect
 
 public class UILabel : UIWidget
 {
-    public string text { get; set; } = string.Empty;
+    string mText = string.Empty;
+
+    /// <summary>As NGUI, null is stored as "".</summary>
+    public string text { get { return mText; } set { mText = value ?? string.Empty; } }
 }
 
 public class UISprite : UIWidget

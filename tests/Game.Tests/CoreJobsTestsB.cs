@@ -304,6 +304,9 @@ namespace Game.Tests
             label.SafeSetText("Wave 3");
             ((UILabel)null).SafeSetText("ignored");
             Assert.Equal("Wave 3", label.text);
+            label.SafeSetText(null);
+            label.SafeSetText("Wave 4");
+            Assert.Equal("Wave 4", label.text);
 
             var icon = Make<UISprite>("icon");
             var coin = Make<UISprite>("coin", s => { s.spriteName = "coin"; s.atlas = Make<UIAtlas>("atlas"); });
