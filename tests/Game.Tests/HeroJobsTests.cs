@@ -272,17 +272,20 @@ namespace Game.Tests
         public void SearchTimeOfALaterLevelAveragesThatLevelsSearchesOnly()
         {
             var searcher = new JETDUnitPlayerController.Searcher();
+            PlayerLoop.RegisterScene("next", () => { });
+            Level();
+            searcher.SearchPath(At(1f, 3f), At(19f, 3f)); // a first level takes the slow first run
+            PlayerLoop.LoadScene("next");
             Level();
             for (int i = 0; i < 50; i++)
                 searcher.SearchPath(At(1f, 3f), At(19f, 3f));
-            float firstLevel = GridManager.Singleton.averageSearchTime;
-            PlayerLoop.RegisterScene("next", () => { });
+            float earlier = GridManager.Singleton.averageSearchTime;
             PlayerLoop.LoadScene("next");
             Level();
 
             searcher.SearchPath(At(1f, 3f), At(19f, 3f));
-            // The same search takes about as long, so its time is not divided by the 51 searches run.
-            Assert.True(GridManager.Singleton.averageSearchTime > firstLevel / 10);
+            // The same search takes about as long, so its time is not divided by the 52 searches run before.
+            Assert.True(GridManager.Singleton.averageSearchTime > earlier / 10);
         }
 
         static OnTriggerInteraction Relay(string name = "relay")
