@@ -104,14 +104,16 @@ public class JEChallangeKill : JEChallange{
 
 		}
 
-		// The first new kill after the last window starts the timer and records the count it
-		// started from.
+		// The first new kill after the last window starts the timer.
 		if(killsFound.Count > lastKillCount && timerUsed == true && timerRunning == false){
 
 			timerRunning = true;
 			timer.Reset();
-			savedLastStart = killsFound.Count;
 
+		}
+		// The count is kept while the window runs, so its kills stop counting once it expires.
+		if(timerRunning){
+			savedLastStart = killsFound.Count;
 		}
 
 		// Timed mode needs the required number beyond the count kept when the last timer expired,
@@ -131,7 +133,7 @@ public class JEChallangeKill : JEChallange{
 		if(timerRunning && timerUsed){
 			if(timer.CheckAndUpdate()){
 				timerRunning = false;
-				// When the timer expires, kills up to the window start no longer count toward the
+				// When the timer expires, the kills counted up to then no longer count toward the
 				// next run.
 				lastKillCount = savedLastStart;
 			}

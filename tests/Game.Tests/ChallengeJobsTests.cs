@@ -237,6 +237,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void KillsOfAnExpiredWindowDoNotCountInTheNext()
+        {
+            var kills = InfantryKills(Manager(), true);
+            kills.nbrRequired = 3;
+            Kill(Globals.TargetType.Infantry);
+            Poll();
+            Kill(Globals.TargetType.Infantry);
+            Poll();
+            PlayerLoop.Run(30 * 300);
+            Kill(Globals.TargetType.Infantry);
+            Kill(Globals.TargetType.Infantry);
+            Poll();
+
+            Assert.False(kills.completed);
+        }
+
+        [Fact]
         public void DeathRecordsMatchNoneOnlyWhenAskedAndLifetimeCountsOutliveTheLevel()
         {
             Kill(Globals.TargetType.Infantry, Globals.TargetExactType.Soldier, Globals.DamageType.Fire);
