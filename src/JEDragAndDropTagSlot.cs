@@ -50,10 +50,12 @@ public class JEDragAndDropTagSlot : MonoBehaviour
             return intOverrideItem;
         }
 
-        // Activates the object and component so Update runs and RedoPlace picks up the override.
+        // Activates the object and component and asks for a placement, so Update runs and
+        // RedoPlace picks up the override.
         set
         {
             intOverrideItem = value;
+            findContainerAndPlace = true;
 
             if (!gameObject.activeSelf)
             {

@@ -150,6 +150,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DragAndDropSlotPlacesAnOverrideGivenAfterItsPlacement()
+        {
+            var sword = Make<JETag>("sword", t => t.simple.idx = 3001);
+            var bow = Make<JETag>("bow", t => t.simple.idx = 3002);
+            JEDragAndDropTagSlot.WritePlaceTag(Tag(7), sword);
+            var slot = Make<JEDragAndDropTagSlot>("slot", s => { s.slotName = Tag(7); s.possibleTags.Add(sword); s.possibleTags.Add(bow); s.trashbin = new GameObject("trash"); });
+            PlayerLoop.Frame();
+
+            slot.overrideItem = bow;
+            PlayerLoop.Frame();
+
+            Assert.Same(slot.transform, bow.transform.parent);
+        }
+
+        [Fact]
         public void InfiniteModeShowsTheNextStageStartsItAndCountsCompletions()
         {
             Levels();
