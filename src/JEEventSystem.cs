@@ -179,10 +179,11 @@ public class JEEventSystem : MonoBehaviour
             start = 0;
         }
 
-        // Scans from start to the end without wrapping, and clears repeatable tags on the way.
+        // Scans from start round to the one before it, and clears repeatable tags on the way.
         // Returns -1 when none is free, and SetNewEventStart then does nothing.
-        for (int i = start; i < events.Count; i++)
+        for (int n = 0; n < events.Count; n++)
         {
+            int i = (start + n) % events.Count;
             EventTag et = events[i];
             if (!et.onlyOnce)
             {

@@ -173,6 +173,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RepeatableEventComesRoundAgainPastDoneOnlyOnceEventsAndWaits()
+        {
+            new JETag.JETagSimple { idx = 5002 }.Set(true);
+            var events = Events(false, true, out _);
+            events.events[1].onlyOnce = true;
+            JEDataAccess.SetDateTime(EventDate, DateTime.UtcNow.AddSeconds(-1));
+            Restart(events);
+            PlayerLoop.Frame();
+
+            Assert.True(events.onCompleted.triggered);
+            Assert.Equal(5001, JEDataAccess.GetInt(EventTag, -1));
+            Assert.InRange((JEDataAccess.GetDateTime(EventDate, DateTime.MinValue) - DateTime.UtcNow).TotalSeconds, 58, 60);
+        }
+
+        [Fact]
         public void TimedOfferStartsShowsItsCountdownAndPricesEndsAndOnlyOneRuns()
         {
             var prices = new[] { new JEOfferManager.CoinOffer { offer = Offers.CoinOffer1, factor = 0.5f } };
