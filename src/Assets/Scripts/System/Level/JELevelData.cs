@@ -172,9 +172,9 @@ namespace Assets.Scripts.System.Level
             SavedStarsAchieved = starsAchieved;
 
             SavedBestHighScore = bestHighScore;
-            // Unlike the LevelCompleted setter, this dereferences data without a null check, so it
-            // throws when the level has no relation data.
-            data.tagName.Set(levelComplete);
+            // Like the LevelCompleted setter, nothing is written when the level has no relation data.
+            if (data != null)
+                data.tagName.Set(levelComplete);
             SavedBestCompletionTime = bestCompletionTime;
         }
 
@@ -231,8 +231,9 @@ namespace Assets.Scripts.System.Level
                     if (achievementID != string.Empty && Social.localUser.authenticated)
                         Social.ReportProgress(this.achievementID, 100.0f, this.OnUnlockAchievement);
                     // The flag is set once the report calls are made, without waiting for their
-                    // callbacks.
-                    JEDataAccess.SetBool("levelPosted" + name, true);
+                    // callbacks; while not authenticated it stays unset so a later call reports.
+                    if (Social.localUser.authenticated)
+                        JEDataAccess.SetBool("levelPosted" + name, true);
                 }
                 catch (Exception)
                 {
@@ -296,7 +297,8 @@ namespace Assets.Scripts.System.Level
             }
             set
             {
-                // Unlike the other setters, this one has no null check on data.
+                if (data == null)
+                    return;
                 JEDataAccess.SetInt("bestHighScore" + data.tagName.idx, value);
             }
         }
