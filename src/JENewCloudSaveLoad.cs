@@ -611,7 +611,7 @@ public class JENewCloudSaveLoad : MonoBehaviour {
         int width = 1024;
         int height = 700;
         Texture2D image = new Texture2D(width, height);
-        image.ReadPixels(new Rect(0, 0, Screen.width, Screen.width / 1024 * 700), 0, 0);
+        image.ReadPixels(new Rect(0, 0, Screen.width, Screen.width * 700 / 1024), 0, 0);
         return image;
     }
     /// <summary>

@@ -81,6 +81,13 @@ public class JEVungleAd : MonoBehaviour
     {
     }
 
+    void OnDestroy()
+    {
+        // A result that never came (no ad played, or the scene changed) must not reach this
+        // destroyed component.
+        JEVungleAds.completedSuccessFully -= completedSuccessFully;
+    }
+
     /// <summary>
     /// Raise the ad available events and not available from looking at the class status
     /// </summary>
