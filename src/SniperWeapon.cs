@@ -583,7 +583,9 @@ public class SniperWeapon : MonoBehaviour {
 					foreach(AWeaponTrigger trigger in extraTrigger){
 						JEWeaponHandgunTriggers sniperSniperGUIInteractionTrigger = trigger as JEWeaponHandgunTriggers;
 						
-						sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+						if(sniperSniperGUIInteractionTrigger!=null){
+							sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+						}
 					}
 				}
 				
@@ -606,7 +608,9 @@ public class SniperWeapon : MonoBehaviour {
 					if(newValue > 0){
 						foreach(AWeaponTrigger trigger in extraTrigger){
 							JEWeaponHandgunTriggers sniperSniperGUIInteractionTrigger = trigger as JEWeaponHandgunTriggers;
-							sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+							if(sniperSniperGUIInteractionTrigger!=null){
+								sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+							}
 						}	
 					}
 			}

@@ -447,8 +447,22 @@ namespace Game.Tests
             Assert.Equal(1, Active("Bullet"));
         }
 
-        [Fact]
-        public void ZoomSliderPushedUpSwitchesToTouchZoomAndBackToZeroSwitchesOut()
+        /// <summary>A weapon add-on of another kind than the zoom switch; it does nothing.</summary>
+        public class Lamp : SniperWeapon.AWeaponTrigger
+        {
+            public override void WeaponFired(bool followCam) { }
+            public override void WeaponReloadStarted() { }
+            public override void WeaponReloadEnded() { }
+            public override void FireButtonPressed() { }
+            public override void FireButtonReleased() { }
+            public override void WeaponActive() { }
+            public override void WeaponInActive() { }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ZoomSliderPushedUpSwitchesToTouchZoomAndBackToZeroSwitchesOut(bool lampToo)
         {
             UISlider slider = null;
             UILabel label = null;
@@ -462,6 +476,7 @@ namespace Game.Tests
                 p.rifle.touchZoomJoystick = UiPart("Zoom Stick").AddComponent<UIJoystick>();
                 p.rifle.zoomTextLabel = label = UiPart("Zoom").AddComponent<UILabel>();
                 p.rifle.extraTrigger = new SniperWeapon.AWeaponTrigger[] { UiPart("Zoom Switch").AddComponent<JEWeaponHandgunTriggers>() };
+                if (lampToo) p.rifle.extraTrigger = p.rifle.extraTrigger.Prepend(UiPart("Lamp").AddComponent<Lamp>()).ToArray();
             });
             Aim(s);
             Assert.Equal("x1.0", label.text);
