@@ -557,8 +557,8 @@ public class SniperWeapon : MonoBehaviour {
 				if(zoomObject!=null){
 					// Rotation is spread evenly over levels 1..MaxZoomLevels-1; with
 					// maxZoomRotation 270 and 4 levels each step turns 90 degrees. With only one
-					// level this divides by zero.
-					float correctZoomRotation = maxZoomRotation/(MaxZoomLevels-1) * currentZoomValue;
+					// level the dial stays at 0.
+					float correctZoomRotation = maxZoomRotation/Mathf.Max(MaxZoomLevels-1,1) * currentZoomValue;
 					Quaternion q = zoomObject.transform.rotation;
 					q.eulerAngles = new Vector3(q.eulerAngles.x,q.eulerAngles.y,correctZoomRotation);
 					// Unscaled delta time keeps the dial turning while game time is slowed or
