@@ -81,8 +81,8 @@ public class JETDUnitFleeController : MonoBehaviour
 			}
 		}
 		
-		// When escape paths exist, the first one always replaces the angle and distance choice.
-		if (escapePaths.Count > 0)
+		// When no escape path lies away from the danger, the first one is taken.
+		if (best == null && escapePaths.Count > 0)
 		{
 			best = escapePaths[0];
 		}
@@ -136,6 +136,7 @@ public class JETDUnitFleeController : MonoBehaviour
 		else
 		{
 			dangerObject = location;
+			hasBeenDisabled = false;
 			enabled = true;
 		}
 	}

@@ -236,6 +236,7 @@ namespace Game.Tests
         public void UnitNearADangerFleesToItsEscapeLaneAndAlongIt()
         {
             Level();
+            Lane("toward the danger", At(19f, 5f), At(19f, 9f)).pathType = JETDPath.PathType.Flee;
             JETDPath escape;
             OnTriggerInteraction started;
             JETDUnitFleeController flee = Fleeing(3f, out escape, out started);
@@ -251,6 +252,21 @@ namespace Game.Tests
             Assert.Same(escape, zombie.lane);
             PlayerLoop.Run(150);
             Assert.Equal(At(3f, -7f), zombie.transform.position);
+        }
+
+        [Fact]
+        public void UnitFleesAgainAfterItsObjectWasTurnedOffWhileFleeing()
+        {
+            Level();
+            JETDPath escape;
+            OnTriggerInteraction started;
+            JETDUnitFleeController flee = Fleeing(3f, out escape, out started);
+            PlayerLoop.Frame();
+            flee.unitToControl.gameObject.SetActive(false);
+            flee.unitToControl.gameObject.SetActive(true);
+            started.ResetTrigger();
+            PlayerLoop.Frame();
+            Assert.True(flee.enabled && started.triggered);
         }
 
         [Fact]
