@@ -211,6 +211,10 @@ public class JETDUnitSkillPassive : JETDUnitSkill
         {
             unit.GetHealth().OnConfirmDamage -= DamageConfirmEvent;
         }
+        else if (subType == PassiveSkill.CriticalStrike)
+        {
+            unit.attackEvent -= UpdateAttack;
+        }
         onDeactivation.Trigger();
     }
 

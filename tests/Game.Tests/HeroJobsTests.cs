@@ -453,7 +453,7 @@ namespace Game.Tests
             Level();
             JETDUnit hero = Hero(At(9f, 3f)).unitToControl;
             OnTriggerInteraction critical = Relay(), evaded = Relay();
-            Make<JETDUnitSkillPassive>("critical", k =>
+            JETDUnitSkillPassive crit = Make<JETDUnitSkillPassive>("critical", k =>
             {
                 k.unit = hero;
                 k.subType = JETDUnitSkillPassive.PassiveSkill.CriticalStrike;
@@ -486,6 +486,11 @@ namespace Game.Tests
             PlayerLoop.Run(31);
             health.DoDamage(50f, Globals.DamageType.Normal);
             Assert.Equal(100f, health.CurrentHealth);
+
+            crit.enabled = false;
+            float before = zombie.GetHealth().CurrentHealth;
+            PlayerLoop.Run(30);
+            Assert.Equal(before - 10f, zombie.GetHealth().CurrentHealth);
         }
 
         [Fact]
