@@ -19,6 +19,7 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
     private void OnEnable()
     {
 		attached = false;
+		isMoving = HeroStatus.Notset;
 		AttachOnHero();
 	}
 	
@@ -26,10 +27,10 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
 	{
 		// Once attached, each frame only reports walking/stopped changes, so onMoving and
 		// onStandingStill fire once per transition.
-		if (attached && preSelectedTarget != null && preSelectedTarget.unitToControl != null)
+		if (attached && preSelectedTarget != null)
 		{
 			// Notset forces one initial event right after attaching.
-			if (isMoving == HeroStatus.Notset || ((isMoving == HeroStatus.Stopped && preSelectedTarget.unitToControl.isWalking) || (isMoving == HeroStatus.Walking && !preSelectedTarget.unitToControl.isWalking)))
+			if (preSelectedTarget.unitToControl != null && (isMoving == HeroStatus.Notset || ((isMoving == HeroStatus.Stopped && preSelectedTarget.unitToControl.isWalking) || (isMoving == HeroStatus.Walking && !preSelectedTarget.unitToControl.isWalking))))
 			{
 				if (preSelectedTarget.unitToControl.isWalking)
 				{
@@ -68,7 +69,7 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
 				}
 			}
         }
-        else if (JETDHeroManager.GetManager(heroSlot) != null)
+        else if (JETDHeroManager.GetSpawnedHero(heroSlot) != null)
         {
 			if (!heroMustBeAlive || (JETDHeroManager.GetManager(heroSlot).IsHeroAlive))
 			{
@@ -91,8 +92,8 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
 
     private void OnDisable()
     {
-        // Releases the dialog slot even if this bubble never attached.
-        if (isDialog)
+        // Releases the dialog slot only if this bubble attached and so holds it.
+        if (isDialog && attached)
             hasDialogActive = false;
     }
     void Update ()

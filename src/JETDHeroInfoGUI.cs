@@ -198,6 +198,8 @@ public class JETDHeroInfoGUI : MonoBehaviour
     JEAdditiveScene _loadedScene;
     public void AdditiveSceneLoaded(JEAdditiveScene hasLoaded)
     {
+        // Another panel's scene may start first; its root is named after its own level.
+        if (hasLoaded.name != GetHero().heroMenuLevel) return;
         _loadedScene = hasLoaded;
         loadedScene = hasLoaded.gameObject;
         AllLoaded(hasLoaded.gameObject);

@@ -642,6 +642,30 @@ namespace Game.Tests
             Assert.Equal(JETDHero.Heroes.Scout, JETDHero.ReadSelectedHero(true, 0));
         }
 
+        [Fact]
+        public void TwoHeroPanelsLoadingAtOnceEachShowTheirOwnScene()
+        {
+            JETDHero.Heroes[] heroes = { JETDHero.Heroes.VidaTheArcher, JETDHero.Heroes.Scout };
+            foreach (JETDHero.Heroes h in heroes)
+            {
+                PartyHero(h).heroMenuLevel = h + " menu";
+                PlayerLoop.RegisterScene(h + " menu", () => new GameObject(h + " menu").AddComponent<JEAdditiveScene>());
+            }
+            JETDHeroInfoGUI[] panels = heroes.Select(h => Make<JETDHeroInfoGUI>(h + " panel", g =>
+            {
+                g.hero = h;
+                g.loadScene = Button(h + " show");
+                g.uiSceneRoot = new GameObject(h + " root");
+            })).ToArray();
+
+            UICamera.Click(panels[0].loadScene.gameObject);
+            PlayerLoop.Frame();
+            UICamera.Click(panels[1].loadScene.gameObject);
+            PlayerLoop.Run(3);
+            foreach (JETDHeroInfoGUI panel in panels)
+                Assert.Same(panel.uiSceneRoot.transform, GameObject.Find(panel.hero + " menu").transform.parent);
+        }
+
         /// <summary>The slot dialog with a gallery entry per hero, and the slot views of slots 1 and 2.</summary>
         static JETDHeroSelectionGUI SlotDialog(out JETDHeroSelectSlotGUI second, out JETDHeroSelectSlotGUI third, params JETDHero.Heroes[] heroes)
         {
@@ -742,6 +766,29 @@ namespace Game.Tests
             bubble.onStandingStill.ResetTrigger();
             PlayerLoop.Run(90);
             Assert.True(bubble.onStandingStill.triggered);
+        }
+
+        [Fact]
+        public void BubbleWaitsForTheHeroToSpawnAndStaysQuietWhenItIsGone()
+        {
+            Level();
+            JETDHero vida = PartyHero(JETDHero.Heroes.VidaTheArcher);
+            vida.prefab.GetComponent<JETDUnitPlayerController>().chatBubbleLocation = vida.prefab.gameObject;
+            Make<JETDHeroManager>("hero spot", m => m.transform.position = At(3f, 3f));
+            JETDHeroAttachFollowTarget bubble = Make<JETDHeroAttachFollowTarget>("bubble", b =>
+            {
+                b.followTarget = b.gameObject.AddComponent<JEFollowTarget>();
+                b.onHeroFound = Relay("found");
+            });
+            PlayerLoop.Run(2);
+            Assert.True(bubble.onHeroFound.triggered);
+
+            JETDHeroManager.GetSpawnedHero(0).GetHealth().DoDamage(1000f, Globals.DamageType.Normal);
+            bubble.onHeroFound.ResetTrigger();
+            PlayerLoop.Run(3);
+            Assert.True(JETDHeroManager.GetSpawnedHero(0) == null);
+            Assert.Empty(PlayerLoop.errors);
+            Assert.False(bubble.onHeroFound.triggered);
         }
     }
 }
