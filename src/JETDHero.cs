@@ -495,10 +495,10 @@ public class JETDHero : MonoBehaviour
     public static JETDHero.Heroes ReadSelectedHero(bool useOverride = true, int nbr = 0)
     {
         JETDHero.Heroes result;
-        // The override is always read for slot 0, whatever nbr is.
-        if (useOverride && JETDHeroManagerLogic.OverrideHero(0) != JETDHero.Heroes.None)
+        // The override of the slot's own manager wins.
+        if (useOverride && JETDHeroManagerLogic.OverrideHero(nbr) != JETDHero.Heroes.None)
         {
-            result = JETDHeroManagerLogic.OverrideHero(0);
+            result = JETDHeroManagerLogic.OverrideHero(nbr);
         }
         else
         {
