@@ -236,6 +236,7 @@ namespace Game.Tests
         public void UnitNearADangerFleesToItsEscapeLaneAndAlongIt()
         {
             Level();
+            Lane("toward the danger", At(19f, 5f), At(19f, 9f)).pathType = JETDPath.PathType.Flee;
             JETDPath escape;
             OnTriggerInteraction started;
             JETDUnitFleeController flee = Fleeing(3f, out escape, out started);
@@ -251,6 +252,21 @@ namespace Game.Tests
             Assert.Same(escape, zombie.lane);
             PlayerLoop.Run(150);
             Assert.Equal(At(3f, -7f), zombie.transform.position);
+        }
+
+        [Fact]
+        public void UnitFleesAgainAfterItsObjectWasTurnedOffWhileFleeing()
+        {
+            Level();
+            JETDPath escape;
+            OnTriggerInteraction started;
+            JETDUnitFleeController flee = Fleeing(3f, out escape, out started);
+            PlayerLoop.Frame();
+            flee.unitToControl.gameObject.SetActive(false);
+            flee.unitToControl.gameObject.SetActive(true);
+            started.ResetTrigger();
+            PlayerLoop.Frame();
+            Assert.True(flee.enabled && started.triggered);
         }
 
         [Fact]
@@ -437,7 +453,7 @@ namespace Game.Tests
             Level();
             JETDUnit hero = Hero(At(9f, 3f)).unitToControl;
             OnTriggerInteraction critical = Relay(), evaded = Relay();
-            Make<JETDUnitSkillPassive>("critical", k =>
+            JETDUnitSkillPassive crit = Make<JETDUnitSkillPassive>("critical", k =>
             {
                 k.unit = hero;
                 k.subType = JETDUnitSkillPassive.PassiveSkill.CriticalStrike;
@@ -470,6 +486,11 @@ namespace Game.Tests
             PlayerLoop.Run(31);
             health.DoDamage(50f, Globals.DamageType.Normal);
             Assert.Equal(100f, health.CurrentHealth);
+
+            crit.enabled = false;
+            float before = zombie.GetHealth().CurrentHealth;
+            PlayerLoop.Run(30);
+            Assert.Equal(before - 10f, zombie.GetHealth().CurrentHealth);
         }
 
         [Fact]
@@ -621,6 +642,30 @@ namespace Game.Tests
             Assert.Equal(JETDHero.Heroes.Scout, JETDHero.ReadSelectedHero(true, 0));
         }
 
+        [Fact]
+        public void TwoHeroPanelsLoadingAtOnceEachShowTheirOwnScene()
+        {
+            JETDHero.Heroes[] heroes = { JETDHero.Heroes.VidaTheArcher, JETDHero.Heroes.Scout };
+            foreach (JETDHero.Heroes h in heroes)
+            {
+                PartyHero(h).heroMenuLevel = h + " menu";
+                PlayerLoop.RegisterScene(h + " menu", () => new GameObject(h + " menu").AddComponent<JEAdditiveScene>());
+            }
+            JETDHeroInfoGUI[] panels = heroes.Select(h => Make<JETDHeroInfoGUI>(h + " panel", g =>
+            {
+                g.hero = h;
+                g.loadScene = Button(h + " show");
+                g.uiSceneRoot = new GameObject(h + " root");
+            })).ToArray();
+
+            UICamera.Click(panels[0].loadScene.gameObject);
+            PlayerLoop.Frame();
+            UICamera.Click(panels[1].loadScene.gameObject);
+            PlayerLoop.Run(3);
+            foreach (JETDHeroInfoGUI panel in panels)
+                Assert.Same(panel.uiSceneRoot.transform, GameObject.Find(panel.hero + " menu").transform.parent);
+        }
+
         /// <summary>The slot dialog with a gallery entry per hero, and the slot views of slots 1 and 2.</summary>
         static JETDHeroSelectionGUI SlotDialog(out JETDHeroSelectSlotGUI second, out JETDHeroSelectSlotGUI third, params JETDHero.Heroes[] heroes)
         {
@@ -721,6 +766,29 @@ namespace Game.Tests
             bubble.onStandingStill.ResetTrigger();
             PlayerLoop.Run(90);
             Assert.True(bubble.onStandingStill.triggered);
+        }
+
+        [Fact]
+        public void BubbleWaitsForTheHeroToSpawnAndStaysQuietWhenItIsGone()
+        {
+            Level();
+            JETDHero vida = PartyHero(JETDHero.Heroes.VidaTheArcher);
+            vida.prefab.GetComponent<JETDUnitPlayerController>().chatBubbleLocation = vida.prefab.gameObject;
+            Make<JETDHeroManager>("hero spot", m => m.transform.position = At(3f, 3f));
+            JETDHeroAttachFollowTarget bubble = Make<JETDHeroAttachFollowTarget>("bubble", b =>
+            {
+                b.followTarget = b.gameObject.AddComponent<JEFollowTarget>();
+                b.onHeroFound = Relay("found");
+            });
+            PlayerLoop.Run(2);
+            Assert.True(bubble.onHeroFound.triggered);
+
+            JETDHeroManager.GetSpawnedHero(0).GetHealth().DoDamage(1000f, Globals.DamageType.Normal);
+            bubble.onHeroFound.ResetTrigger();
+            PlayerLoop.Run(3);
+            Assert.True(JETDHeroManager.GetSpawnedHero(0) == null);
+            Assert.Empty(PlayerLoop.errors);
+            Assert.False(bubble.onHeroFound.triggered);
         }
     }
 }
