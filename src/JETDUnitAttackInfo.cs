@@ -135,7 +135,7 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		foreach (JETDUnitAttackInfo info in additionals) {
 			// Skipping self stops the simplest loop; an additional that lists this component back
 			// would still recurse without end.
-			if (info.objectActive && info != this) {
+			if (info != null && info.objectActive && info != this) {
 				float additionalFactor = 0, additionalDamage = 0;
 				info.SumDamageAndFactor(out additionalDamage, out additionalFactor);
 
@@ -164,7 +164,7 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		}
 		
 		foreach (JETDUnitAttackInfo info in additionals) {
-			if (info.objectActive && info != this) {
+			if (info != null && info.objectActive && info != this) {
 				float additionalFactor = 0, additionalDamage = 0;
 				info.SumTimeBetweenAttacksAndFactor(out additionalDamage, out additionalFactor);
 				
@@ -193,7 +193,7 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		}
 		
 		foreach (JETDUnitAttackInfo info in additionals) {
-			if (info.objectActive && info != this) {
+			if (info != null && info.objectActive && info != this) {
 				float additionalFactor = 0, additionalRange = 0;
 				info.SumRangeAndFactor(out additionalRange, out additionalFactor);
 				
@@ -220,7 +220,7 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		}
 		
 		foreach (JETDUnitAttackInfo info in additionals) {
-			if (info.objectActive && info != this) {
+			if (info != null && info.objectActive && info != this) {
 				float additionalFactor = 0, additionalHealth = 0;
 				info.SumHealthAndFactor(out additionalHealth, out additionalFactor);
 				
@@ -248,7 +248,7 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		}
 
 		foreach (JETDUnitAttackInfo info in additionals) {
-			if (info.objectActive && info != this) {
+			if (info != null && info.objectActive && info != this) {
 				float additionalFactor = 0, additionalWalk = 0;
 				info.SumWalkAndFactor(out additionalWalk, out additionalFactor);
 				
