@@ -195,12 +195,11 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 
 	/// <summary>
 	/// Converts the inspector TargetTypes array into the bit mask that GridManager.BetterTargets
-	/// filters on, and registers the turret's parent on the grid as a Building with sizeRadius.
+	/// filters on.
 	/// </summary>
 	private void Start()
 	{
 		targetTypes = Globals.SetupBits(TargetTypes);
-		GridManager.AddObject(Globals.TargetType.Building, this.transform.parent.gameObject, sizeRadius);
 		cSleepTimer = sleepTimer;
 	}
 
@@ -226,6 +225,9 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 			RunStartAnimations();
 		}
 		Initialize();
+		// Registers the turret's parent on the grid as a Building with sizeRadius, on every enable,
+		// since OnDisable removes it.
+		GridManager.AddObject(Globals.TargetType.Building, this.transform.parent.gameObject, sizeRadius);
 		// Removing then re-adding this turret keeps it in its own group exactly once, while every
 		// other member gets its target source replaced by GetDifferentTargets.
 		useDifferentTargets.Remove(this);
@@ -341,6 +343,11 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 		GridManager.RemoveObject(targetType, this.transform.parent.gameObject);
 		myTarget = null;
 		cTargetSphere = null;
+		if (cActions != null)
+		{
+			cActions.OnDeathEvent -= OnZombieDestroy;
+			cActions = null;
+		}
 	}
 
 	/// <summary>
@@ -386,7 +393,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 		{
 			// When there is at least one fire clip per damage group, the clip for the current
 			// group is played, keeping the animation in step with the group about to fire.
-			if (newState == CurrentState.firing && anims.Length >= damageGroup.Length)
+			if (newState == CurrentState.firing && damageGroup != null && anims.Length > 0 && anims.Length >= damageGroup.Length)
 			{
 				int animPlayIndex = currentGroup;
 				if (animPlayIndex >= damageGroup.Length)
@@ -394,7 +401,6 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 					animPlayIndex = 0;
 				}
 				animationObject.GetComponent<Animation>().CrossFade(anims[animPlayIndex].name, time);
-				onFireStarted.Trigger();
 			}
 			else if(anims.Length > 0)
 			{
@@ -419,6 +425,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 				break;
 			case CurrentState.firing:
 				cFireDelay = fireDelay;
+				onFireStarted.Trigger();
 				break;
 		}
 		return true;
@@ -697,7 +704,8 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 					GridManager.SphereObject sphereTarget = targets[t];
 					foreach (Turret turret in useDifferentTargets)
 					{
-						if (turret.myTarget == sphereTarget.gameObject.transform)
+						// Its own current target stays a candidate, so a rescan can keep it.
+						if (turret != this && turret.myTarget == sphereTarget.gameObject.transform)
 						{
 							targets.Remove(sphereTarget);
 							break;

@@ -521,6 +521,45 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RetargetingTurretKeepsItsClosestTargetAcrossRescans()
+        {
+            HealthBase near = Target("near zombie", Globals.TargetType.Infantry, new Vector3(4f, 0f, 0f));
+            HealthBase far = Target("far zombie", Globals.TargetType.Infantry, new Vector3(-7f, 0f, 0f));
+            TurretOn("tower", t => t.reTargetClosest = true);
+
+            PlayerLoop.Run(120);
+            Assert.True(near.CurrentHealth < 100f);
+            Assert.Equal(100f, far.CurrentHealth);
+        }
+
+        [Fact]
+        public void TurretWithoutGroupsOrFireClipsStillStartsFiring()
+        {
+            Target("zombie", Globals.TargetType.Infantry, new Vector3(6f, 0f, 0f));
+            Turret turret = TurretOn("tower", t => { t.damageGroup = new JEDamageGroup[0]; t.fireAnimation = new AnimationClip[0]; });
+
+            PlayerLoop.Run(18);
+            Assert.True(turret.onFireStarted.triggered && turret.onFire.triggered);
+        }
+
+        [Fact]
+        public void ReenabledTurretIsOnTheGridOnceAgain()
+        {
+            Turret turret = TurretOn("tower");
+            PlayerLoop.Frame();
+            turret.gameObject.SetActive(false);
+            turret.gameObject.SetActive(true);
+            PlayerLoop.Frame();
+
+            var buildings = new BetterList<GridManager.SphereObject>();
+            GridManager.BetterTargets(Globals.SetupBits(new[] { Globals.TargetType.Building }), buildings);
+            int entries = 0;
+            foreach (GridManager.SphereObject s in buildings)
+                entries += s.gameObject == turret.transform.parent.gameObject ? 1 : 0;
+            Assert.Equal(1, entries);
+        }
+
+        [Fact]
         public void AttackInfoTotalsItsActiveModifiersForItsUnitAndTurrets()
         {
             Turret turret = TurretOn("tower");
@@ -552,6 +591,24 @@ namespace Game.Tests
             banner.gameObject.SetActive(false);
             Assert.Equal(new[] { 100f, 2f }, new[] { unit.GetHealth().MaxHealth, unit.walkSpeed });
             Assert.Equal(new[] { 8f, 10f, 60f }, new[] { turret.Range(), turret.totalDamage, turret.apm });
+        }
+
+        [Fact]
+        public void AttackInfoSkipsAnEmptyAdditionalSlot()
+        {
+            Turret turret = TurretOn("tower");
+            PlayerLoop.BuildScene(() =>
+            {
+                GameObject go = Go("armoury");
+                var info = turret.attackInfo = go.AddComponent<JETDUnitAttackInfo>();
+                info.turrets = new List<Turret> { turret };
+                var banner = Go("banner", go).AddComponent<JETDUnitAttackInfo>();
+                banner.turrets = new List<Turret>();
+                banner.baseDamage = 5f;
+                info.additionals.Add(null);
+                info.additionals.Add(banner);
+            });
+            Assert.Equal(15f, turret.totalDamage);
         }
 
         [Fact]
