@@ -25,6 +25,7 @@ public class JETDSpawnGroup : MonoBehaviour
 	{
 		totalTime = 0;
 		for (int j = 0; j < paths.Count; j++) {
+			paths[j].totalTime = 0;
 			
 			// Walks backwards so removing null entries does not skip items; positions and
 			// releaseTime must stay the same length as spawnObjects.
@@ -43,8 +44,8 @@ public class JETDSpawnGroup : MonoBehaviour
 					
 					// The group total is the latest release over all paths.
 					totalTime = Mathf.Max(totalTime, paths[j].releaseTime[i]);
-					// Walking backwards, the last value written is the one at index 0.
-					paths[j].totalTime = paths[j].releaseTime[i];
+					// The path total is its latest release.
+					paths[j].totalTime = Mathf.Max(paths[j].totalTime, paths[j].releaseTime[i]);
 
 				}				
 			}

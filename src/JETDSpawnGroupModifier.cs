@@ -120,7 +120,9 @@ public class JETDSpawnGroupModifier : MonoBehaviour
             JETDSpawnGroupWave thisWaveData = null;
             // A fresh wave object is built unless some lane is locked and the old wave still
             // exists; in that case the old object is reused so locked lanes keep their groups.
-            if (!waves[i].AnyLocked || generatedSpawnSystem.waves[i].wave == null)
+            // A fresh wave has no old lanes to keep, so all its lanes are generated.
+            var anyLocked = waves[i].AnyLocked && generatedSpawnSystem.waves[i].wave != null;
+            if (!anyLocked)
             {
                 thisWave = new GameObject();
                 thisWave.transform.parent = generatedSpawnSystem.gameObject.transform;
@@ -179,7 +181,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                             // Locked lanes reuse the old spawnGroupList at the same running index;
                             // this relies on the previous generation having produced lanes in the
                             // same path order.
-                            if (waves[i].AnyLocked)
+                            if (anyLocked)
                             {
                                 if (waves[i].IsLaneLocked(foundPath))
                                 {
@@ -190,10 +192,11 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                                 }
                                 else
                                 {
-                                    // An unlocked lane inside a partly locked wave loses only its
-                                    // first group object before the list is cleared, and the list
-                                    // itself is refilled below.
-                                    DestroyImmediate(thisWaveData.spawnGroupList[specificLocationList].groups[0].group.gameObject);
+                                    // An unlocked lane inside a partly locked wave loses its group
+                                    // objects, extra groups included, before the list is cleared,
+                                    // and the list itself is refilled below.
+                                    foreach (var oldGroup in thisWaveData.spawnGroupList[specificLocationList].groups)
+                                        DestroyImmediate(oldGroup.group.gameObject);
                                     thisWaveData.spawnGroupList[specificLocationList].groups.Clear();
                                 }
                             }
@@ -221,7 +224,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                             thisWave.name = "Path Group " + foundPath.name + " override";
                             var thisPath = thisWave.AddMissingComponent<JETDSpawnGroup>();
                             var spawnGroupList = new JETDSpawnSystem.SpawnGroupList();
-                            if (!waves[i].AnyLocked)
+                            if (!anyLocked)
                             {
                                 spawnGroupList.groups = new List<JETDSpawnSystem.TDSpawnGroupWithTime>();
                             }
@@ -234,8 +237,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                             }
                             spawnGroupLists.Add(spawnGroupList);
                             spawnGroupList.startTimeFromWaveStart = levelData.offsetFromStart;
-                            // Index 0 is always the generated group; extra groups follow it, which
-                            // is what the unlock path above destroys at groups[0].
+                            // Index 0 is always the generated group; extra groups follow it.
                             spawnGroupList.groups.Add(new JETDSpawnSystem.TDSpawnGroupWithTime());
                             spawnGroupList.groups[0].group = thisPath;
                             spawnGroupList.groups.AddRange(extraGroupsWithOffsets);
@@ -277,7 +279,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                             // one, whose values are added together inside PopulateLane.
                             PopulateLane(thisPath.paths, calcStrengthUnits, waveLength, totalLanes, this.difficultyCurve,
                                 difficultyCurve, difficultyFactor,
-                                calcStrength, strengthUpperLimitCurve, strengthLowerLimitCurve, i, i + 1, levelData.extraGroups);
+                                calcStrength, strengthUpperLimitCurve, strengthLowerLimitCurve, i, i + 1, extraGroupsWithOffsets);
                             thisPath.FixPositions();
                             pathCounter++;
                             specificLocationList++;
@@ -296,7 +298,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                                 currentLanes.Add(warningConnector);
                         }
 
-                        if (waves[i].AnyLocked)
+                        if (anyLocked)
                         {
                             if (waves[i].IsLaneLocked(foundPath))
                             {
@@ -318,7 +320,7 @@ public class JETDSpawnGroupModifier : MonoBehaviour
                         thisWave.name = "Path Group " + foundPath.name;
                         var thisPath = thisWave.AddMissingComponent<JETDSpawnGroup>();
                         var spawnGroupList = new JETDSpawnSystem.SpawnGroupList();
-                        if (!waves[i].AnyLocked)
+                        if (!anyLocked)
                         {
                             spawnGroupList.groups = new List<JETDSpawnSystem.TDSpawnGroupWithTime>();
                         }
@@ -349,8 +351,9 @@ public class JETDSpawnGroupModifier : MonoBehaviour
             }
             generatedSpawnSystem.waves[i].warningLocationsAndPaths = currentLanes.ToArray();
             // Adds an unlocked LaneLock for every path not yet listed so the inspector can offer a
-            // lock toggle per lane; this assumes waves[i].locks is not null.
-            foreach (var path in paths)
+            // lock toggle per lane, over the paths of every lane-specific entry when there are
+            // any; this assumes waves[i].locks is not null.
+            foreach (var path in hasSpecificPath ? allPaths.ToArray() : paths)
             {
                 var gonFromLocks = true;
                 foreach (var lck in waves[i].locks)

@@ -259,6 +259,81 @@ namespace Game.Tests
             Assert.All(spawned, u => Assert.Contains(u.transform.position.x, new[] { 0f, 2f, 10f }));
         }
 
+        /// <summary>A generator of the given waves over the given default lanes, ranking a walker and a brute.</summary>
+        static JETDSpawnGroupModifier Generator(JETDPath[] lanes, params JETDSpawnGroupModifier.Wave[] waves)
+        {
+            GameObject walker = UnitPrefab("walker", 50f), brute = UnitPrefab("brute", 400f);
+            return Make<JETDSpawnGroupModifier>("generator", m =>
+            {
+                m.defaultPrefabs = new[] { brute, walker };
+                m.defaultPaths = lanes;
+                m.allWarningPathConnectors = new List<WarningLocationPathConnector>();
+                m.difficultyCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, 1f));
+                m.strengthUpperLimitCurve = new AnimationCurve(new Keyframe(0f, 1f));
+                m.strengthLowerLimitCurve = new AnimationCurve(new Keyframe(0f, 0f));
+                m.waveLength = 20f;
+                m.waves = waves;
+            });
+        }
+
+        static JETDSpawnGroupModifier.Wave GenWave(params JETDSpawnGroupModifier.LaneLock[] locks)
+        {
+            return new JETDSpawnGroupModifier.Wave { locks = locks.ToList() };
+        }
+
+        [Fact]
+        public void GeneratedLaneWaitsOutItsExtraGroupAndSkipsAnEmptySlot()
+        {
+            JETDPath left = Lane("left", 0f);
+            var ambush = Make<JETDSpawnGroup>("ambush", g => g.totalTime = 5f);
+            var lane = new JETDSpawnGroupModifier.LevelData { path = new[] { left } };
+            lane.extraGroups.Add(new JETDSpawnSystem.TDSpawnGroupWithTime());
+            lane.extraGroups.Add(new JETDSpawnSystem.TDSpawnGroupWithTime { group = ambush });
+            JETDSpawnGroupModifier.Wave wave = GenWave();
+            wave.laneSpecific.Add(lane);
+            JETDSpawnGroupModifier modifier = Generator(new[] { left }, wave);
+
+            modifier.Generate();
+
+            List<JETDSpawnSystem.TDSpawnGroupWithTime> groups = modifier.generatedSpawnSystem.waves[0].wave.spawnGroupList.Single().groups;
+            Assert.Equal(2, groups.Count);
+            Assert.Equal(5f, groups[1].group.totalTime);
+            Assert.True(groups[0].group.paths[0].releaseTime.Min() >= 5f);
+        }
+
+        [Fact]
+        public void LaneLockedBeforeItsWaveWasGeneratedIsGenerated()
+        {
+            JETDPath left = Lane("left", 0f), right = Lane("right", 10f);
+            JETDSpawnGroupModifier modifier = Generator(new[] { left, right }, GenWave(new JETDSpawnGroupModifier.LaneLock { path = left, locked = true }));
+
+            modifier.Generate();
+
+            JETDSpawnSystem.SpawnGroupList[] lanes = modifier.generatedSpawnSystem.waves[0].wave.spawnGroupList;
+            Assert.Equal(new[] { left, right }, lanes.Select(l => l.path));
+            Assert.All(lanes, l => Assert.NotEmpty(l.groups[0].group.paths[0].spawnObjects));
+        }
+
+        [Fact]
+        public void EachLaneSpecificEntryGetsALockThatKeepsItsLane()
+        {
+            JETDPath left = Lane("left", 0f), right = Lane("right", 10f);
+            JETDSpawnGroupModifier.Wave wave = GenWave();
+            wave.laneSpecific.Add(new JETDSpawnGroupModifier.LevelData { path = new[] { left } });
+            wave.laneSpecific.Add(new JETDSpawnGroupModifier.LevelData { path = new[] { right } });
+            JETDSpawnGroupModifier modifier = Generator(new[] { left, right }, wave);
+            modifier.Generate();
+            Assert.Equal(new[] { left, right }, wave.locks.Select(l => l.path));
+
+            JETDSpawnGroupWave made = modifier.generatedSpawnSystem.waves[0].wave;
+            JETDSpawnGroup kept = made.spawnGroupList[0].groups[0].group, redone = made.spawnGroupList[1].groups[0].group;
+            wave.locks[0].locked = true;
+            modifier.Generate();
+            Assert.Same(kept, made.spawnGroupList[0].groups[0].group);
+            Assert.NotSame(redone, made.spawnGroupList[1].groups[0].group);
+            Assert.Equal(2, made.GetComponentsInChildren<JETDSpawnGroup>().Length);
+        }
+
         /// <summary>Only the main target, when the area group reaches it, counts as hit; a neighbour does not.</summary>
         [Fact]
         public void AreaGroupStillLeavesTheMainTargetItsOwnHit()
