@@ -97,7 +97,7 @@ public class JEDamageGroup : MonoBehaviour
 
         if (activeSwitch != null)
         {
-            return activeSwitch.GetDamage(inDamage);
+            return activeSwitch.GetDamage(inDamage, inheretedDamageGroup);
         }
 
         if (inheretDamage)
@@ -130,7 +130,7 @@ public class JEDamageGroup : MonoBehaviour
             // When split, the total is shared between projectiles, so only the split factor applies.
             if (splitDamagePerProjectile)
             {
-                return script.damage.GetDamage(totalDamage*splitDamageFactor);
+                return script.damage.GetDamage(totalDamage*splitDamageFactor, this);
             }
             else
             {
@@ -301,8 +301,9 @@ public class JEDamageGroup : MonoBehaviour
         if (areaOfEffectDamageGroup == this)
         {
             Debug.LogError("You have possibly created an infinte loop by connecting the areaOfEffectDamageGroup to it self! at " + gameObject.name);
-            // Debug.Break only pauses in the editor; execution continues after logging.
+            // Debug.Break only pauses in the editor, so the group stops here instead of recursing.
             Debug.Break();
+            return;
         }
 
         if (activeSwitch != null)

@@ -44,7 +44,7 @@ public class JETDUnitSpawnSystemCreator : MonoBehaviour {
 		int iterator = 0;
 		float distance = float.MaxValue;
 
-		Vector3 loc = transform.position;
+		Vector3 loc = spawnLocation.transform.position;
 
 		// Paths are compared by XZ distance, so height differences are ignored.
 		while(JETDLevelDetails.GetNext(iterator, out path, Globals.TargetType.None))
