@@ -107,9 +107,11 @@ public class JEDamageGroup : MonoBehaviour
             totalDamage = inDamage * inheretDamageFactor;
         }
 
+        // With a projectile, the additional groups are counted through the projectile, where
+        // they run when it hits.
         foreach (var dg in executeAdditionalDamageGroups)
         {
-            if (dg.gameObject.activeInHierarchy)
+            if (projectile == null && dg.gameObject.activeInHierarchy)
             {
                 totalDamage += dg.GetDamage(inDamage);
             }
