@@ -168,8 +168,8 @@ public class JEBuilderMenu : MonoBehaviour
                 if (Active.fastForwarding && fastForwardAllowed)
                 {
                     Active.SpeedupPushed(null, false);
-                    fastForwardAllowed = false;
                 }
+                fastForwardAllowed = false;
             }
         }
     }
@@ -1127,11 +1127,10 @@ public class JEBuilderMenu : MonoBehaviour
             return;
         }
 
-        if (buildObject != null)
+        if (buildObject != null && buildObject.newBuildingMaterial != null)
         {
             // This tints the shared material asset itself, keeping its alpha: grey when the spot
-            // is blocked and cyan when it is free. It assumes newBuildingMaterial is set whenever
-            // buildObject is set.
+            // is blocked and cyan when it is free.
             float a = buildObject.newBuildingMaterial.color.a;
             if (ok == false)
             {

@@ -26,6 +26,7 @@ namespace Game.Tests
             JEInputManagerLogic.IsActive = false;
             JEEnginePause.SystemPaused = false;
             Time.timeScale = 1f;
+            JEBuilderMenu.AllowFastForward = true;
         }
 
         static GameObject Go(string name, GameObject parent = null, bool active = true)
@@ -248,6 +249,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PreviewOfABuildingWithoutAPreviewMaterialShowsItsFreeSquares()
+        {
+            JEBuilderActionPointManager.CurrentActionPoints = 10;
+            JEBuilderObject prefab = Building("hut", 7, 10);
+            prefab.newBuildingMaterial = null;
+            JEBuilderMenu menu = Level(new[] { prefab });
+            Pick(menu, 0);
+            PlayerLoop.Frame();
+            Assert.Empty(PlayerLoop.errors);
+            Assert.NotNull(GameObject.Find("free square(Clone)"));
+        }
+
+        [Fact]
         public void CancelReturnsThePreviewAndRotateTurnsIt()
         {
             JEBuilderActionPointManager.CurrentActionPoints = 50;
@@ -408,6 +422,11 @@ namespace Game.Tests
             UICamera.Press(menu.speedUpButton.gameObject, false, Vector2.zero);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(menu.IsFastForwarding || menu.fastForwardModal.gameObject.activeSelf);
+
+            JEBuilderMenu.AllowFastForward = false;
+            UICamera.Press(menu.speedUpButton.gameObject, true, Vector2.zero);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(menu.IsFastForwarding);
         }
 
         [Fact]
