@@ -98,9 +98,13 @@ public class JEBuilderWheel : MonoBehaviour
     public void Initialize()
     {
         // Removing before adding keeps one subscription when Initialize runs more than once;
-        // rtsControls must already be set, or this throws.
+        // rtsControls must already be set, or this throws. The buttons and dialogs are hooked
+        // only the first time, so one confirm acts once.
         rtsControls.inputBlock -= this.RallyPointSelection;
         rtsControls.inputBlock += this.RallyPointSelection;
+
+        if(initalized)
+            return;
 
         if(upgradeConfirmDialog != null)
         {
@@ -515,6 +519,7 @@ public class JEBuilderWheel : MonoBehaviour
         sell.SetActive(false);
         main.SetActive(false);
         rallyClicked = false;
+        rallyDragged = false;
         
         cObj = null;
         spawn = null;

@@ -342,8 +342,7 @@ public class JEBuilderWheelButton : MonoBehaviour
             {
                 foreach (var el in worldFollowTarget)
                 {
-                    // Unlike the other loops, this one does not skip null entries.
-                    el.gameObject.SetActive(false);
+                    if (el != null) el.gameObject.SetActive(false);
                 }
             }
         }
@@ -634,6 +633,9 @@ public class JEBuilderWheelButton : MonoBehaviour
 
         bool rV = false;
 
+        if(connectedButton == null) 
+            return false;
+
         //button pressed down
         if (clicked.isPushed && !wasPushed)
         {
@@ -648,11 +650,6 @@ public class JEBuilderWheelButton : MonoBehaviour
             rV = connectedButton.WorldClick(false, worldPosDelta - rallyStartPos + rallyOffset);
             wasPushed = false;
         }
-
-        // The null check comes after WorldClick, so a press or release with no connected button
-        // throws before reaching it.
-        if(connectedButton == null) 
-            return false;
 
         connectedButton.DraggingCamera(worldPosDelta - rallyStartPos + rallyOffset);
 

@@ -175,12 +175,13 @@ public class JETDActivationSkillSelectionButton : JETDCommonSelectionButton
             // whatever the skill's own state is.
             if (this.skillObject != null && this.skillObject.unitToControl != null && this.skillObject.unitToControl.GetHealth().IsDead)
             {
+                bool changed = this.status != JETDActivationSkillSelectionButton.Status.NotAvailable || this.skillObjectLastState != JETDUnitSkill.SkillState.Recharging;
                 this.status = JETDActivationSkillSelectionButton.Status.NotAvailable;
-                this.connectedButton.onNotAvailable.Trigger();
+                if (changed) this.connectedButton.onNotAvailable.Trigger();
                 this.skillButton.SetRechargeSlider(0f);
-                this.skillButton.onSkillRecharging.Trigger();
+                if (changed) this.skillButton.onSkillRecharging.Trigger();
                 this.skillObjectLastState = JETDUnitSkill.SkillState.Recharging;
-                this.FocusLost();
+                if (changed || this.hasFocus) this.FocusLost();
             }
             else
             {

@@ -113,7 +113,10 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 			// Leveling up replaces the drag preview with the new level's success object when
 			// useSameVisualAsSkillLevel is set.
 			if (objectSkill.useSameVisualAsSkillLevel)
+			{
 				objectSkill.visualDraggingObject = spawnObjectOnPlacementOk;
+				objectSkill.createdVisualDraggingObject = null;
+			}
 			objectSkill.spawnObjectOnPlacementFailed = spawnObjectOnPlacementFailed;
 		}
 	}

@@ -319,7 +319,7 @@ namespace Game.Tests
         public void SelectedBuildingOpensTheWheelWhoseUpgradeAndSellActOnIt()
         {
             JEBuilderActionPointManager.CurrentActionPoints = 30;
-            JEBuilderObject prefab = Building("tower", 7, 10, 20);
+            JEBuilderObject prefab = Building("tower", 7, 10, 20, 5);
             prefab.buildOnStart = true;
             prefab.GetComponent<PlacementBase>().placeOnStartUp = true;
             var choice = Go("choice", prefab.gameObject).AddComponent<Choice>();
@@ -331,6 +331,7 @@ namespace Game.Tests
                 template.buttonType = JEBuilderWheelButton.ButtonTypes.Sell;
                 template.parent = template.gameObject;
                 template.button = template.gameObject.AddComponent<ButtonClicked>();
+                template.worldFollowTarget = new[] { null, Part<JEFollowTarget>("marker") };
                 m.selectWheel.autoConnectedButtons.Add(template);
                 m.selectWheel.upgradeConfirmDialog = Go("upgrade?", null, false).AddComponent<JEConfirmDialog>();
                 m.selectWheel.sellConfirmDialog = Go("sell?", null, false).AddComponent<JEConfirmDialog>();
@@ -350,7 +351,9 @@ namespace Game.Tests
             Assert.Same(shown, tower.GetComponentInChildren<Choice>().connectedButton);
             Assert.True(shown.parent.activeSelf);
             Assert.Same(menu, shown.menu);
+            Assert.False(shown.worldFollowTarget[1].gameObject.activeSelf);
 
+            wheel.Initialize();
             UICamera.Click(wheel.upgradeButton.gameObject);
             PlayerLoop.Frame();
             UICamera.Click(wheel.upgradeConfirmDialog.confirm.gameObject);

@@ -429,6 +429,19 @@ namespace Game.Tests
             Assert.True(control.unitToControl.IsPlayingAction);
             PlayerLoop.Run(150);
             Assert.Equal(At(3f, 3f), control.unitToControl.transform.position);
+
+            // On the skills wheel, the hero dead but not yet removed: the button turns unavailable once, not on every frame.
+            JEBuilderWheel wheel = JEBuilderMenu.Active.selectWheel;
+            wheel.godSkillsContainer.buttonsCombined[0] = button;
+            wheel.ActivateAndFollow(rts, null, null, wheel.godSkillsContainer);
+            shown = wheel.buttonLocations[0].GetComponentInChildren<JEBuilderWheelSkillButton>();
+            control.unitToControl.GetHealth().ForceDead(Globals.DamageType.Normal);
+            PlayerLoop.Frame();
+            Assert.True(shown.onNotAvailable.triggered && shown.onSkillRecharging.triggered);
+            shown.onNotAvailable.ResetMemory();
+            shown.onSkillRecharging.ResetMemory();
+            PlayerLoop.Frame();
+            Assert.False(shown.onNotAvailable.triggered || shown.onSkillRecharging.triggered);
         }
 
         [Fact]
