@@ -26,6 +26,7 @@ namespace Game.Tests
             JEInputManagerLogic.IsActive = false;
             JEEnginePause.SystemPaused = false;
             Time.timeScale = 1f;
+            JEBuilderMenu.AllowFastForward = true;
         }
 
         static GameObject Go(string name, GameObject parent = null, bool active = true)
@@ -248,6 +249,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PreviewOfABuildingWithoutAPreviewMaterialShowsItsFreeSquares()
+        {
+            JEBuilderActionPointManager.CurrentActionPoints = 10;
+            JEBuilderObject prefab = Building("hut", 7, 10);
+            prefab.newBuildingMaterial = null;
+            JEBuilderMenu menu = Level(new[] { prefab });
+            Pick(menu, 0);
+            PlayerLoop.Frame();
+            Assert.Empty(PlayerLoop.errors);
+            Assert.NotNull(GameObject.Find("free square(Clone)"));
+        }
+
+        [Fact]
         public void CancelReturnsThePreviewAndRotateTurnsIt()
         {
             JEBuilderActionPointManager.CurrentActionPoints = 50;
@@ -305,7 +319,7 @@ namespace Game.Tests
         public void SelectedBuildingOpensTheWheelWhoseUpgradeAndSellActOnIt()
         {
             JEBuilderActionPointManager.CurrentActionPoints = 30;
-            JEBuilderObject prefab = Building("tower", 7, 10, 20);
+            JEBuilderObject prefab = Building("tower", 7, 10, 20, 5);
             prefab.buildOnStart = true;
             prefab.GetComponent<PlacementBase>().placeOnStartUp = true;
             var choice = Go("choice", prefab.gameObject).AddComponent<Choice>();
@@ -317,6 +331,7 @@ namespace Game.Tests
                 template.buttonType = JEBuilderWheelButton.ButtonTypes.Sell;
                 template.parent = template.gameObject;
                 template.button = template.gameObject.AddComponent<ButtonClicked>();
+                template.worldFollowTarget = new[] { null, Part<JEFollowTarget>("marker") };
                 m.selectWheel.autoConnectedButtons.Add(template);
                 m.selectWheel.upgradeConfirmDialog = Go("upgrade?", null, false).AddComponent<JEConfirmDialog>();
                 m.selectWheel.sellConfirmDialog = Go("sell?", null, false).AddComponent<JEConfirmDialog>();
@@ -336,7 +351,9 @@ namespace Game.Tests
             Assert.Same(shown, tower.GetComponentInChildren<Choice>().connectedButton);
             Assert.True(shown.parent.activeSelf);
             Assert.Same(menu, shown.menu);
+            Assert.False(shown.worldFollowTarget[1].gameObject.activeSelf);
 
+            wheel.Initialize();
             UICamera.Click(wheel.upgradeButton.gameObject);
             PlayerLoop.Frame();
             UICamera.Click(wheel.upgradeConfirmDialog.confirm.gameObject);
@@ -408,6 +425,11 @@ namespace Game.Tests
             UICamera.Press(menu.speedUpButton.gameObject, false, Vector2.zero);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(menu.IsFastForwarding || menu.fastForwardModal.gameObject.activeSelf);
+
+            JEBuilderMenu.AllowFastForward = false;
+            UICamera.Press(menu.speedUpButton.gameObject, true, Vector2.zero);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(menu.IsFastForwarding);
         }
 
         [Fact]
