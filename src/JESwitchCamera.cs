@@ -31,9 +31,9 @@ public class JESwitchCamera : MonoBehaviour
     void OnDisable()
     {
         Camera current = gameObject.GetComponent<Camera>();
-        if (current != null)
+        if (current != null && activeGameCamera == current)
         {
-            // Reverts to the main camera even if another camera took over in the meantime.
+            // Reverts to the main camera only while this camera is still the active one.
             activeGameCamera = Camera.main;
         }
     }

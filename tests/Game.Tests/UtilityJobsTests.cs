@@ -77,6 +77,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SwitchCameraKeepsTheLaterCameraWhenAnEarlierOneTurnsOff()
+        {
+            var game = Make<Camera>("game");
+            var scope = Make<JESwitchCamera>("scope", s => s.gameObject.AddComponent<Camera>());
+            var drone = Make<JESwitchCamera>("drone", s => s.gameObject.AddComponent<Camera>());
+
+            scope.enabled = false;
+            Assert.Same(drone.GetComponent<Camera>(), JESwitchCamera.activeGameCamera);
+            drone.enabled = false;
+            Assert.Same(game, JESwitchCamera.activeGameCamera);
+        }
+
+        [Fact]
         public void CollisionActivationPutsSphereAndListInOppositeStates()
         {
             var sphere = new GameObject("sphere");
