@@ -15,8 +15,8 @@ public class JERandomMaterialHead : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only warns when material counts differ; OnEnable still indexes all lists with the first
-	/// child's count.
+	/// Only warns when material counts differ; OnEnable picks by the first child's count and
+	/// leaves a child whose list is shorter than the pick unchanged.
 	/// </summary>
 	private void Start()
 	{
@@ -54,7 +54,7 @@ public class JERandomMaterialHead : MonoBehaviour
 		int index = UnityEngine.Random.Range(0, this.randomMaterials[0].materialsForRenderer.Count);
 		foreach (JERandomMaterialChild jERandomMaterialChild in this.randomMaterials)
 		{
-			if (jERandomMaterialChild.renderer != null)
+			if (jERandomMaterialChild != null && jERandomMaterialChild.renderer != null && index < jERandomMaterialChild.materialsForRenderer.Count)
 			{
 				jERandomMaterialChild.renderer.material = jERandomMaterialChild.materialsForRenderer[index];
 			}

@@ -33,6 +33,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RandomMaterialHeadPassesOverAnEmptySlotAndAShorterList()
+        {
+            JERandomMaterialChild head = null, body = null;
+            var unit = Make<JERandomMaterialHead>("unit", h =>
+            {
+                h.enabled = false;
+                head = Make<JERandomMaterialChild>("head", c => c.gameObject.AddComponent<MeshRenderer>(), h.gameObject);
+                body = Make<JERandomMaterialChild>("body", c => c.gameObject.AddComponent<MeshRenderer>(), h.gameObject);
+                head.materialsForRenderer.AddRange(new[] { new Material { name = "head0" }, new Material { name = "head1" } });
+                body.materialsForRenderer.Add(new Material { name = "body0" });
+                h.randomMaterials.AddRange(new[] { head, null });
+            });
+
+            var picked = new HashSet<string>();
+            for (int i = 0; i < 8; i++)
+            {
+                unit.enabled = true;
+                picked.Add(head.GetComponent<MeshRenderer>().material.name);
+                unit.enabled = false;
+            }
+            Assert.Equal(new[] { "head0", "head1" }, picked.OrderBy(n => n));
+            Assert.Equal("body0", body.GetComponent<MeshRenderer>().material.name);
+        }
+
+        [Fact]
         public void ResumeRampsTimeScaleBackToOneOverASecond()
         {
             JEResumeAfterPause.pauseResume = null;
