@@ -76,6 +76,12 @@ public class JETweenController : MonoBehaviour
         enabled = true;
     }
 
+    void OnDestroy()
+    {
+        if (track != null)
+            track.onChange -= TrackingChanged;
+    }
+
     /// <summary>
     /// controlMode is forced to FadeOut for a single step and then restored, but with a flag set,
     /// forward still follows the flag.

@@ -47,6 +47,7 @@ namespace UnityEngine
             get { return m_Enabled; }
             set
             {
+                if (destroyed) throw new UnityException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
                 if (m_Enabled == value) return;
                 m_Enabled = value;
                 PlayerLoop.EnabledChanged(this);

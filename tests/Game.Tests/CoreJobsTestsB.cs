@@ -119,6 +119,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DestroyedTweenControllerLetsItsFlagToggleOn()
+        {
+            var flag = new GameObject("flag");
+            var controller = Make<JETweenController>("controller", c =>
+            {
+                c.flag = flag;
+                c.onZero = Relay("on zero", c.gameObject);
+            });
+            PlayerLoop.Frame();
+            UnityEngine.Object.Destroy(controller.gameObject);
+            PlayerLoop.Frame();
+
+            flag.SetActive(false);
+            flag.SetActive(true);
+            Assert.Empty(PlayerLoop.errors);
+        }
+
+        [Fact]
         public void AnimationAndParticlesRunOnRealTimeWhilePaused()
         {
             Time.timeScale = 0f;
