@@ -52,7 +52,8 @@ public class  Healthbar : MonoBehaviour
 	void Start() 
 	{
 		CreateHealthbar();
-		prefabTrigger.ResetTrigger();
+		if (prefabTrigger != null)
+			prefabTrigger.ResetTrigger();
 		
 		damageText = GetComponent<JETextDisplay>();
 		if (useTextTrigger && damageText == null)
@@ -210,8 +211,8 @@ public class  Healthbar : MonoBehaviour
 			if(cPrefab != null)
 			{
 				prefabTrigger = cPrefab.GetComponentInChildren<OnTriggerInteraction>();
-				// Assumes the bar holds an OnTriggerInteraction; Start calls prefabTrigger without a
-				// null check.
+				// Assumes the bar holds an OnTriggerInteraction; without a bar, OnEnable and Start
+				// pass over the missing trigger.
 				prefabTrigger.ResetTrigger();
 			}
 		}

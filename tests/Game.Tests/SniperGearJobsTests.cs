@@ -409,6 +409,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HealthWithoutABarStillShowsItsDamageNumbers()
+        {
+            HUDText numbers = Make<HUDText>("numbers");
+            HealthBase health = Zombie(null, numbers).GetComponent<HealthBase>();
+            PlayerLoop.Frame();
+
+            health.DoDamage(30f, Globals.DamageType.Normal);
+            PlayerLoop.Frame();
+            Assert.Equal("30", numbers.entries.Single().text);
+        }
+
+        [Fact]
         public void ObjectSliderBarHangsUnderTheUICameraOverItsTarget()
         {
             Make<Camera>("game camera");
