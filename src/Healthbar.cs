@@ -166,7 +166,7 @@ public class  Healthbar : MonoBehaviour
 			{
 				if(createNewPrefab)
 				{
-					cPrefab = Instantiate(prefab, Vector3.zero, new Quaternion(0, 0, 0, 0)) as GameObject;
+					cPrefab = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 					cPrefab.transform.parent = JECameraManager.GUIAnchor.transform;
 					cPrefab.transform.localScale = Vector3.one;
 					cPrefab.transform.localPosition = Vector3.zero;
@@ -225,6 +225,15 @@ public class  Healthbar : MonoBehaviour
 			return;
 		}
 		cPrefab.SetActive(false);
+	}
+	
+	void OnDestroy()
+	{
+		// A copied bar goes with its unit; a shared one (createNewPrefab off) stays.
+		if(cPrefab != null && cPrefab != prefab)
+		{
+			Destroy(cPrefab);
+		}
 	}
 	
 	void OnEnable()
