@@ -112,13 +112,15 @@ public class HealthbarObjectSlider : UnitHUD
         {
             if (JESwitchCamera.activeGameCamera != mGameCam)
             {
-                ReConnectCamera();
+                // Without a UI camera for the layer the change waits, and is tried again next call.
                 var cam = UICamera.FindCameraForLayer(gameObject.layer);
+                if (cam == null)
+                    return;
+                ReConnectCamera();
                 // mGameCam is stored after ReConnectCamera, so the reparent runs once per camera
                 // change.
                 mGameCam = JESwitchCamera.activeGameCamera;
 
-                // FindCameraForLayer is not null-checked here, unlike in CreateHealthbar.
                 var anchorObject = cam.gameObject;
                 var anchor = anchorObject.GetComponent<UIAnchor>();
                 if (anchor != null)
