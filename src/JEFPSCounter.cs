@@ -17,13 +17,13 @@ public class JEFPSCounter : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Averages timeScale/deltaTime over each interval; at timeScale 1 this is frames per second.
+	/// Averages 1/unscaledDeltaTime over each interval: frames per second, also while paused.
 	/// </summary>
 	private void Update()
 	{
 		// Unscaled time keeps the interval running when the game is paused or slowed.
 		this.timeleft -= Time.unscaledDeltaTime;
-		this.accum += Time.timeScale / Time.deltaTime;
+		this.accum += 1f / Time.unscaledDeltaTime;
 		this.frames++;
 		if ((double)this.timeleft <= 0.0)
 		{
