@@ -78,6 +78,7 @@ public class JEUILimit : MonoBehaviour
                 Vector3 tempPos = objectToLimit.transform.position;
                 tempPos.x = offset + thresholdObject.transform.position.x;
                 objectToLimit.transform.position = tempPos;
+                changedLocalPos = objectToLimit.transform.localPosition;
                 return true;
             }
         }
