@@ -6,10 +6,11 @@ public class JEUIGroupTweenControl : MonoBehaviour
     public float tweenFactor = 0f;
     private bool forward = true;
     public bool useAllChildTweens = true;
+    private bool timeAdded;
 
     /// <summary>
     /// Each tween is reset, disabled and held at tweenFactor so this group alone drives them; the
-    /// object then hides until AddTime runs.
+    /// object then hides until AddTime runs, unless AddTime already ran.
     /// </summary>
     void Start()
     {
@@ -25,7 +26,8 @@ public class JEUIGroupTweenControl : MonoBehaviour
             fadeTweens[i].Sample(tweenFactor, false);
             fadeTweens[i].tweenFactor = tweenFactor;
         }
-        gameObject.SetActive(false);
+        if (!timeAdded)
+            gameObject.SetActive(false);
     }
 
     void Update()
@@ -39,6 +41,7 @@ public class JEUIGroupTweenControl : MonoBehaviour
     /// </summary>
     public void AddTime(float time)
     {
+        timeAdded = true;
         this.gameObject.SetActive(true);
         forward = time > 0;
         tweenFactor = Mathf.Max(0f, Mathf.Min(1, tweenFactor + time));
