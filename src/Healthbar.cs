@@ -52,7 +52,8 @@ public class  Healthbar : MonoBehaviour
 	void Start() 
 	{
 		CreateHealthbar();
-		prefabTrigger.ResetTrigger();
+		if (prefabTrigger != null)
+			prefabTrigger.ResetTrigger();
 		
 		damageText = GetComponent<JETextDisplay>();
 		if (useTextTrigger && damageText == null)
@@ -165,7 +166,7 @@ public class  Healthbar : MonoBehaviour
 			{
 				if(createNewPrefab)
 				{
-					cPrefab = Instantiate(prefab, Vector3.zero, new Quaternion(0, 0, 0, 0)) as GameObject;
+					cPrefab = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
 					cPrefab.transform.parent = JECameraManager.GUIAnchor.transform;
 					cPrefab.transform.localScale = Vector3.one;
 					cPrefab.transform.localPosition = Vector3.zero;
@@ -210,8 +211,8 @@ public class  Healthbar : MonoBehaviour
 			if(cPrefab != null)
 			{
 				prefabTrigger = cPrefab.GetComponentInChildren<OnTriggerInteraction>();
-				// Assumes the bar holds an OnTriggerInteraction; Start calls prefabTrigger without a
-				// null check.
+				// Assumes the bar holds an OnTriggerInteraction; without a bar, OnEnable and Start
+				// pass over the missing trigger.
 				prefabTrigger.ResetTrigger();
 			}
 		}
@@ -224,6 +225,15 @@ public class  Healthbar : MonoBehaviour
 			return;
 		}
 		cPrefab.SetActive(false);
+	}
+	
+	void OnDestroy()
+	{
+		// A copied bar goes with its unit; a shared one (createNewPrefab off) stays.
+		if(cPrefab != null && cPrefab != prefab)
+		{
+			Destroy(cPrefab);
+		}
 	}
 	
 	void OnEnable()
