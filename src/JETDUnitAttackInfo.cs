@@ -165,10 +165,10 @@ public class JETDUnitAttackInfo : MonoBehaviour {
 		
 		foreach (JETDUnitAttackInfo info in additionals) {
 			if (info != null && info.objectActive && info != this) {
-				float additionalFactor = 0, additionalDamage = 0;
-				info.SumTimeBetweenAttacksAndFactor(out additionalDamage, out additionalFactor);
+				float additionalFactor = 0, additionalTimeBetweenAttacks = 0;
+				info.SumTimeBetweenAttacksAndFactor(out additionalTimeBetweenAttacks, out additionalFactor);
 				
-				totalTimeBetweenAttacks += additionalDamage;
+				totalTimeBetweenAttacks += additionalTimeBetweenAttacks;
 				totalFactor += additionalFactor;
 			}
 		}
