@@ -43,13 +43,13 @@ namespace Assets.Scripts.Health
         [HideInInspector]
         public JEDamageOverTime creator;
 
-        public JEDamageOverTime(Globals.DamageType act, JEMaterialManager.MaterialType[] affectedmaterials, float totaltime, float totaldamage, float tickdamage)
+        public JEDamageOverTime(Globals.DamageType act, JEMaterialManager.MaterialType[] affectedmaterials, float totaltime, float totaldamage, float timebetweendamage)
         {
             this.damageTag = new JETag.JETagSimple();
             damageType = act;
             TotalTime = totaltime;
             TotalDamage = totaldamage;
-            timeBetweenDamage = tickdamage;
+            timeBetweenDamage = timebetweendamage;
             affectedMaterials = affectedmaterials;
         }
 
@@ -86,21 +86,21 @@ namespace Assets.Scripts.Health
         
         public JEDamageOverTime Copy()
         {
-            var newlist = new JEDamageOverTime(damageType, affectedMaterials, TotalTime, TotalDamage, timeBetweenDamage);
-            newlist.damageTag.Copy(damageTag);
+            var copy = new JEDamageOverTime(damageType, affectedMaterials, TotalTime, TotalDamage, timeBetweenDamage);
+            copy.damageTag.Copy(damageTag);
 
-            newlist.effect = effect;
+            copy.effect = effect;
             // The copy takes the effective factor, so a runtime override becomes the copy's base
             // effectFactor.
-            newlist.effectFactor = cEffectFactor;
+            copy.effectFactor = cEffectFactor;
 
-            newlist.Completed = false;
-            newlist.ctTime = 0;
-            newlist.cDTime = 0;
+            copy.Completed = false;
+            copy.ctTime = 0;
+            copy.cDTime = 0;
             // Copies keep a link to the template they came from, and their timers start from zero.
-            newlist.creator = this;
+            copy.creator = this;
 
-            return newlist;
+            return copy;
         }
 
         public void Reset()
