@@ -568,12 +568,12 @@ public class JETDSpawnGroupModifier : MonoBehaviour
         List<UnitStrength> previousSetStrength = new List<UnitStrength>();
         previousSetStrength.AddRange(unitsInOrderOfStrength);
         unitsInOrderOfStrength.Clear();
-        float minHealth = 0f;
+        float strength = 0f;
         foreach (var item in prefabs)
         {
-            var god = item.GetComponent<JETDUnit>();
-            minHealth = god.GetHealth().MaxHealth * god.GetHealth().strengthCalculationModifier;
-            unitsInOrderOfStrength.Add(new UnitStrength() { calculatedStrength = minHealth, prefab = item });
+            var unit = item.GetComponent<JETDUnit>();
+            strength = unit.GetHealth().MaxHealth * unit.GetHealth().strengthCalculationModifier;
+            unitsInOrderOfStrength.Add(new UnitStrength() { calculatedStrength = strength, prefab = item });
         }
         unitsInOrderOfStrength.Sort(delegate (UnitStrength t1, UnitStrength t2)
         {
