@@ -720,7 +720,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 		}
 
 		cleanTargets.Clear();
-		cleanedTargets.Clear();
+		recentlyAttackedTargets.Clear();
 		// split the targets into ones not recently attacked and recently attacked ones
 		foreach (GridManager.SphereObject target in targets)
 		{
@@ -730,14 +730,14 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 			}
 			else
 			{
-				cleanedTargets.Add(target);
+				recentlyAttackedTargets.Add(target);
 			}
 		}
 		GridManager.SphereObject newTarget = GridManager.FindClosestInRange(cleanTargets, turretBall.gameObject, Range() + 3, checkSight, true);
 		//if there are no new zombie targets then we look at the recently attacked targets.
 		if (newTarget == null)
 		{
-			newTarget = GridManager.FindClosestInRange(cleanedTargets, turretBall.gameObject, Range() + 3, checkSight, true);
+			newTarget = GridManager.FindClosestInRange(recentlyAttackedTargets, turretBall.gameObject, Range() + 3, checkSight, true);
 		}
 		//if there is a zombie to target then we make it our current target
 		
@@ -782,7 +782,7 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 	private bool addedRecentTarget = true;
 	ActionBase cActions;
 	BetterList<GridManager.SphereObject> cleanTargets = new BetterList<GridManager.SphereObject>();
-	BetterList<GridManager.SphereObject> cleanedTargets = new BetterList<GridManager.SphereObject>();
+	BetterList<GridManager.SphereObject> recentlyAttackedTargets = new BetterList<GridManager.SphereObject>();
 
 	//calculates where we're aiming so that potentially our projectile can hit a moving player
 	private void CalculateAimPosition(Vector3 targetPos)
