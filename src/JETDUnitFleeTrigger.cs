@@ -35,8 +35,8 @@ public class JETDUnitFleeTrigger : MonoBehaviour
 	{
 		GridManager.BetterTargets(targetTypes, sTargets);
 
-		BetterList<GridManager.SphereObject> berserkers = GridManager.FindAllInRange(sTargets, gameObject, radius, false);
-		foreach (GridManager.SphereObject target in berserkers)
+		BetterList<GridManager.SphereObject> unitsInRange = GridManager.FindAllInRange(sTargets, gameObject, radius, false);
+		foreach (GridManager.SphereObject target in unitsInRange)
 		{
 			TriggerFlee(target.gameObject);
 		}		
