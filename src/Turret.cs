@@ -356,19 +356,18 @@ public class Turret : JEBuilderObject.UpgradeAbleObject
 	/// </summary>
 	public void UseSettingsFrom(Turret old, bool copyState, bool birth)
 	{
-		Turret turret = old;
-		if (turret == null)
+		if (old == null)
 		{
 			return;
 		}
 		useBirth = birth;
 		if (copyState)
 		{
-			state = turret.state;
+			state = old.state;
 		}
 		RunStartAnimations();
-		turretBall.rotation = turret.turretBall.rotation;
-		desiredRotation = turret.desiredRotation;
+		turretBall.rotation = old.turretBall.rotation;
+		desiredRotation = old.desiredRotation;
 	}
 
 	//updates the rotation of the gun parts
