@@ -63,9 +63,8 @@ public class JETDUnitFleeController : MonoBehaviour
 			{
 				Vector3 dangerVector = dangerObject.transform.position - unitPosition;
 				Vector3 angleRight = Vector3.Cross(Vector3.up, dangerVector);
-				Vector3 other  = vectorToPoint;
-				float angle = Vector3.Angle(other, dangerVector);
-				float sign = Mathf.Sign(Vector3.Dot(other, angleRight));
+				float angle = Vector3.Angle(vectorToPoint, dangerVector);
+				float sign = Mathf.Sign(Vector3.Dot(vectorToPoint, angleRight));
 				float signedAngle = sign * angle;
 
 				if (Mathf.Abs(signedAngle) > closestAngle)
@@ -164,8 +163,7 @@ public class JETDUnitFleeController : MonoBehaviour
 
 	JETDFindClosestPath GetFinder()
 	{
-		JETDUnit unit = unitToControl;
-		return unit.gameObject.GetCachedComponentInChildren<JETDFindClosestPath>();
+		return unitToControl.gameObject.GetCachedComponentInChildren<JETDFindClosestPath>();
 	}
 	// Update is called once per frame
 	void Update()
