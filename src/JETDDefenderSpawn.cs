@@ -296,9 +296,7 @@ public class JETDDefenderSpawn : JETDCommonSelectionObject
 	public void Spawn(GameObject unitPrefab, Vector3 spawnLocation, JETDPath path, bool forcePath)
 	{
 		// Spawn unit and move to rally point.
-		Vector3 spawnPos = spawnLocation;
-
-		GameObject spawnObj = Assets.Scripts.System.Common.JERecyclePool.Create(unitPrefab, spawnPos, Quaternion.identity);
+		GameObject spawnObj = Assets.Scripts.System.Common.JERecyclePool.Create(unitPrefab, spawnLocation, Quaternion.identity);
 		// Rotate it randomly around the up axis.
 		spawnObj.transform.rotation *= Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0);
 
