@@ -707,9 +707,7 @@ public class JETDUnitPlayerController : JETDCommonSelectionObject {
         return null;
       }
 
-      JEThreadedSearchWorker.SearchObject obj = _searchWorker.AddSearch( from, to, respectWalls, linearSearch );
-
-      return obj;
+      return _searchWorker.AddSearch( from, to, respectWalls, linearSearch );
     }
 
     private bool SearchCompleted(JEThreadedSearchWorker.SearchObject obj, out IEnumerable<GridSquare> path) {
