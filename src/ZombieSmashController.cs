@@ -40,8 +40,7 @@ public class ZombieSmashController : MonoBehaviour
             rtsControls.inputBlock += RallyPointSelection;
 			if (detectionObject == null)
             {
-				var newObject = new GameObject("smashDetectionObject");
-				detectionObject = newObject;
+				detectionObject = new GameObject("smashDetectionObject");
             }
             connected = true;
         }
