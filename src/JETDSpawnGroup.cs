@@ -36,7 +36,6 @@ public class JETDSpawnGroup : MonoBehaviour
 					paths[j].positions.RemoveAt(i);
 					paths[j].releaseTime.RemoveAt(i);
 				} else {
-					GameObject obj = paths[j].spawnObjects[i];
 					Vector3 pos = paths[j].positions[i];
 					
 					pos.x = (j*2F)+(0.25F);
