@@ -137,10 +137,9 @@ public class JETDUnitFlightController : MonoBehaviour
 				CubicSpline.Cubic[] cubics = CubicSpline.Calculate(flightPath.Count - 1, flightPath.ToArray());
 				// For example, 6 nodes per cubic gives progress 0, 1/6, ... 5/6; each cubic's
 				// endpoint comes from the next cubic.
-				float spacing = 1f / (float)Mathf.Max(splineNodesPerCubic, 0);
+				float spacing = 1f / Mathf.Max(splineNodesPerCubic, 0);
 				foreach (CubicSpline.Cubic cubic in cubics)
 				{
-					int total = splineNodesPerCubic;
 					float progress = 0f;
 					for (int i = 0; i < splineNodesPerCubic; i++)
 					{
