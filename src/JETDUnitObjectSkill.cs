@@ -286,7 +286,7 @@ public class JETDUnitObjectSkill : JETDUnitSkill
 
 		Globals.UpdateHeight(ref position, 0f);
 
-		JETDUnit hero = (JETDUnit)unitToControl;
+		JETDUnit hero = unitToControl;
 		JETDFindClosestPath astarPath = hero.gameObject.GetCachedComponentInChildren<JETDFindClosestPath>();
 
 		bool hasfreeSquaresAround;
