@@ -13,6 +13,6 @@ public class JETDUnitPreferenceManager : MonoBehaviour {
   }
 
   public static int ModifiedValue(int amount) {
-    return Mathf.RoundToInt( (float)amount * globalCoinFactor );
+    return Mathf.RoundToInt( amount * globalCoinFactor );
   }
 }
