@@ -151,7 +151,7 @@ public class JEAchievementManager : MonoBehaviour
         if (validationFrequency.CheckAndUpdate())
         {
             // Stays true only if every challenge that was still open completed during this pass.
-            bool foundUncompleted = true;
+            bool allCompleted = true;
 
             // Restarts the two-second interval so validation runs at most every two seconds.
             validationFrequency.Reset();
@@ -174,13 +174,13 @@ public class JEAchievementManager : MonoBehaviour
                         levelChallenges[i].Save();
                     }
                     else
-                        foundUncompleted = false;
+                        allCompleted = false;
                 }
             }
 
             // When nothing is left open, the flag is stored and Update is switched off so polling
             // stops.
-            if (foundUncompleted != false)
+            if (allCompleted != false)
             {
                 JEDataAccess.SetBool("challengesCompleted", true);
                 this.enabled = false;
