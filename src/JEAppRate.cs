@@ -118,7 +118,7 @@ public class JEAppRate : MonoBehaviour
         }
     }
 
-    public static DateTime LastRated
+    public static DateTime LastPromptShown
     {
         get
         {
@@ -240,7 +240,7 @@ public class JEAppRate : MonoBehaviour
         // threshold are met. Debug forces it. Example: shown on day 0, it can show again after day
         // 5.
         if (!HasRated && !NeverRate && ((TriggerRateNextMenu && !HasShownTriggerRateNextMenu) ||
-            (HasShownTriggerRateNextMenu && DateTime.UtcNow > LastRated.AddDays(5) && TriggeredTimes >= timesReachedBeforeTrigger)) || debug)
+            (HasShownTriggerRateNextMenu && DateTime.UtcNow > LastPromptShown.AddDays(5) && TriggeredTimes >= timesReachedBeforeTrigger)) || debug)
         {
             if (TriggerRateNextMenu)
             {
@@ -248,7 +248,7 @@ public class JEAppRate : MonoBehaviour
             }
             // Records when the prompt was shown, not when the app was rated. This starts the 5-day
             // wait.
-            LastRated = DateTime.UtcNow;
+            LastPromptShown = DateTime.UtcNow;
             OnTriggerExtensions.Trigger(notYetRated);
         }
 
