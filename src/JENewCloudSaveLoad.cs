@@ -635,11 +635,11 @@ public class JENewCloudSaveLoad : MonoBehaviour {
         if (status == SavedGameRequestStatus.Success)
         {
             
-            string revert = GetString(data);
+            string loadedData = GetString(data);
             
             try
             {
-                if (!LoadLatest(revert))
+                if (!LoadLatest(loadedData))
                 {
                     working = false;
                     onLoadingEnded.Trigger();
@@ -674,8 +674,7 @@ public class JENewCloudSaveLoad : MonoBehaviour {
     {
         char[] chars = new char[bytes.Length / sizeof(char)];
         System.Buffer.BlockCopy(bytes, 0, chars, 0, bytes.Length);
-        string returnThis = new string(chars);
-        return returnThis;
+        return new string(chars);
     }
 
     #endregion
@@ -690,8 +689,7 @@ public class JENewCloudSaveLoad : MonoBehaviour {
     }
     internal static byte[] ReadFile(string filename)
     {
-        byte[] result = null;
-        return result;
+        return null;
     }
     internal static void DeleteFile(string filename)
     {
