@@ -93,7 +93,7 @@ public class JEChallengeBuildings : JEChallange
             dataChanged = true;
             lastNbr = totNbr;
         }
-        progress = Mathf.Clamp01((float)totNbr / (float)achievements[limitedStep].nbrTimes);
+        progress = Mathf.Clamp01((float)totNbr / achievements[limitedStep].nbrTimes);
         if (totNbr >= achievements[limitedStep].nbrTimes)
         {
             completed = true;

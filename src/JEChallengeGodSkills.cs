@@ -77,7 +77,7 @@ public class JEChallengeGodSkills : JEChallange
             dataChanged = true;
             lastNbr = totNbr;
         }
-        progress = Mathf.Clamp01((float)totNbr / (float)achievements[limitedStep].nbrTimes);
+        progress = Mathf.Clamp01((float)totNbr / achievements[limitedStep].nbrTimes);
         if (totNbr >= achievements[limitedStep].nbrTimes)
         {
             completed = true;

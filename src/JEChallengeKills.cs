@@ -90,7 +90,7 @@ public class JEChallengeKills : JEChallange
             dataChanged = true;
             lastNbr = totNbr;
         }
-        progress = Mathf.Clamp01((float)totNbr / (float)achievements[limitedStep].nbrKills);
+        progress = Mathf.Clamp01((float)totNbr / achievements[limitedStep].nbrKills);
         if (totNbr >= achievements[limitedStep].nbrKills)
         {
             completed = true;
