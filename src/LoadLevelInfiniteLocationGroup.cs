@@ -39,9 +39,7 @@ public class LoadLevelInfiniteLocationGroup : MonoBehaviour
 	{
 		// The saved completion count for this mode is used as the starting index, and SetLevel
 		// wraps it onto the list.
-		int selected = Level;  // We init the current level number to directly set the last level active
-		selected = SetLevel(selected);
-		currentSelected = selected;
+		currentSelected = SetLevel(Level);  // We init the current level number to directly set the last level active
 	}
 
 	public static void UpdateInfiniteNumberOnComplete()
