@@ -312,9 +312,9 @@ public class SniperScope : MonoBehaviour
 		}
 		// Flips the field and then sets it back through the property, so the matching enable or
 		// disable trigger fires once at start.
-		bool saveTox = _enableAim;
+		bool initialEnableAim = _enableAim;
 		_enableAim = !(_enableAim);
-		enableAim = saveTox;
+		enableAim = initialEnableAim;
 	}
 
 	[HideInInspector]
@@ -945,9 +945,9 @@ public class SniperScope : MonoBehaviour
 				}
 				// The aim point is 100 units out and lifted by targetDistance times liftFactor,
 				// which is 0.1 units with the defaults of 10 and 0.01.
-				Vector3 replace = ray.origin + ray.direction * 100;
-				replace.y += targetDistance * liftFactor;
-				ray2.direction = (replace - ray.origin).normalized;
+				Vector3 aimPoint = ray.origin + ray.direction * 100;
+				aimPoint.y += targetDistance * liftFactor;
+				ray2.direction = (aimPoint - ray.origin).normalized;
 
 
 				float spreadAmount = CurrentWeapon.GetCurrentWeaponSpreadAmount();
@@ -1269,8 +1269,7 @@ public class SniperScope : MonoBehaviour
 								BetterList<GridManager.SphereObject> inRange = GridManager.FindAllInRange(targets, bullet.projectile, 50, false, -1);
 								if (inRange.size > 1)
 								{
-									int replace = inRange.size;
-									int selectedTarget = Random.Range(0, replace);
+									int selectedTarget = Random.Range(0, inRange.size);
 									HealthBase tmpHealth;
 									Globals.GetHealthOnObject(inRange[selectedTarget].gameObject, out tmpHealth);
 									// If the random pick is the object just hit, the neighbouring
@@ -1416,18 +1415,18 @@ public class SniperScope : MonoBehaviour
 			}
 			else
 			{
-				float replace = CurrentWeapon.zoomTransitionSpeed * Time.deltaTime;
-				float ttt = CurrentWeapon.ZoomLevels[CurrentWeapon.currentZoomLevel] - currentFieldOfView;
-				float repalce2 = 0;
-				if (ttt > 0.01f)
+				float maxStep = CurrentWeapon.zoomTransitionSpeed * Time.deltaTime;
+				float fieldOfViewDiff = CurrentWeapon.ZoomLevels[CurrentWeapon.currentZoomLevel] - currentFieldOfView;
+				float step = 0;
+				if (fieldOfViewDiff > 0.01f)
 				{
-					repalce2 = Mathf.Min(ttt, replace);
+					step = Mathf.Min(fieldOfViewDiff, maxStep);
 				}
-				else if (ttt < 0.01f)
+				else if (fieldOfViewDiff < 0.01f)
 				{
-					repalce2 = Mathf.Max(ttt, -replace);
+					step = Mathf.Max(fieldOfViewDiff, -maxStep);
 				}
-				currentFieldOfView += repalce2;
+				currentFieldOfView += step;
 			}
 
 		}
@@ -1461,11 +1460,11 @@ public class SniperScope : MonoBehaviour
 
 		if (hits != null && hits.Length > 1)
 		{
-			List<RaycastHit> replace = new List<RaycastHit>(hits);
+			List<RaycastHit> sortedHits = new List<RaycastHit>(hits);
 			// The sort key is the distance difference times 100, cast to int, so hits less than
 			// 0.01 apart compare as equal.
-			replace.Sort((x, y) => { return (int)((x.distance - y.distance) * 100); });
-			hits = replace.ToArray();
+			sortedHits.Sort((x, y) => { return (int)((x.distance - y.distance) * 100); });
+			hits = sortedHits.ToArray();
 		}
 
 		return hits;
@@ -1490,13 +1489,13 @@ public class SniperScope : MonoBehaviour
 		bool cameraYBlocked;
 		float angle = SniperMouse.ClampAngle(signedDiff, rotationLimit.x, rotationLimit.y, out cameraYBlocked);
 
-		Quaternion out2 = Quaternion.AngleAxis(angle, Vector3.up);
-		Vector3 dir = out2 * (staticMainCamera.transform.forward);
+		Quaternion yawRotation = Quaternion.AngleAxis(angle, Vector3.up);
+		Vector3 dir = yawRotation * (staticMainCamera.transform.forward);
 		ray.direction = dir;
 
-		Vector3 replace = ray.direction * forwardDistance;
+		Vector3 forwardOffset = ray.direction * forwardDistance;
 
-		Ray ray2 = new Ray(staticMainCamera.gameObject.transform.position + replace + new Vector3(0, 250, 0), -Vector3.up);
+		Ray ray2 = new Ray(staticMainCamera.gameObject.transform.position + forwardOffset + new Vector3(0, 250, 0), -Vector3.up);
 
 		RaycastHit outTrace;
 
