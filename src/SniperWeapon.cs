@@ -581,10 +581,10 @@ public class SniperWeapon : MonoBehaviour {
 				
 				if(cZoomValue<=0f){
 					foreach(AWeaponTrigger trigger in extraTrigger){
-						JEWeaponHandgunTriggers sniperSniperGUIInteractionTrigger = trigger as JEWeaponHandgunTriggers;
+						JEWeaponHandgunTriggers handgunTrigger = trigger as JEWeaponHandgunTriggers;
 						
-						if(sniperSniperGUIInteractionTrigger!=null){
-							sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+						if(handgunTrigger!=null){
+							handgunTrigger.NotificationStatus(null,true);
 						}
 					}
 				}
@@ -607,9 +607,9 @@ public class SniperWeapon : MonoBehaviour {
 					newValue = Mathf.Min(Mathf.Max(newValue,0),1);
 					if(newValue > 0){
 						foreach(AWeaponTrigger trigger in extraTrigger){
-							JEWeaponHandgunTriggers sniperSniperGUIInteractionTrigger = trigger as JEWeaponHandgunTriggers;
-							if(sniperSniperGUIInteractionTrigger!=null){
-								sniperSniperGUIInteractionTrigger.NotificationStatus(null,true);
+							JEWeaponHandgunTriggers handgunTrigger = trigger as JEWeaponHandgunTriggers;
+							if(handgunTrigger!=null){
+								handgunTrigger.NotificationStatus(null,true);
 							}
 						}	
 					}
