@@ -73,20 +73,19 @@ public class SniperFireController : MonoBehaviour
 
                 // At distance 0 the point is the ray origin, the screen point placed on the UI
                 // camera's near plane.
-                var targetTransform = ray.GetPoint(0/*kind of cheap solution*/);
+                var touchPoint = ray.GetPoint(0/*kind of cheap solution*/);
 
                 if (firstTouch)
                 {
                     firstTouch = false;
-                    firstTouchPos = targetTransform;
+                    firstTouchPos = touchPoint;
                     hasBeenMoved = false;
                 }
 
                 // Drag offset from the first touch, in UI world units; beyond 0.05 the press
                 // counts as moved.
-                deltaMove = new Vector2(targetTransform.x, targetTransform.y) - firstTouchPos;
-                var magnitude = deltaMove.magnitude;
-                if (magnitude > 0.05f)
+                deltaMove = new Vector2(touchPoint.x, touchPoint.y) - firstTouchPos;
+                if (deltaMove.magnitude > 0.05f)
                     hasBeenMoved = true;
             }
             else
@@ -164,9 +163,9 @@ public class SniperFireController : MonoBehaviour
 
                     var ray = UICamera.currentCamera.ScreenPointToRay(buttonClicked.currentTouchPos);
 
-                    var targetTransform = ray.GetPoint(0/*kind of cheap solution*/);
+                    var touchPoint = ray.GetPoint(0/*kind of cheap solution*/);
 
-                    firstTouchPos = targetTransform;
+                    firstTouchPos = touchPoint;
                     untransformedPos = buttonClicked.currentTouchPos;
                     lastFactor = 0;
 
@@ -181,15 +180,15 @@ public class SniperFireController : MonoBehaviour
                     for (int a = 0; a < activationObjects.Length; ++a)
                     {
                         activationObjects[a].SetActive(true);
-                        targetTransform.z = activationObjects[a].transform.position.z;
+                        touchPoint.z = activationObjects[a].transform.position.z;
                         // With the mouse the objects keep their own x and y; only the depth is
                         // copied.
                         if (!SniperScope.instance.useTouch)
                         {
-                            targetTransform.x = activationObjects[a].transform.position.x;
-                            targetTransform.y = activationObjects[a].transform.position.y;
+                            touchPoint.x = activationObjects[a].transform.position.x;
+                            touchPoint.y = activationObjects[a].transform.position.y;
                         }
-                        activationObjects[a].transform.position = targetTransform;
+                        activationObjects[a].transform.position = touchPoint;
                     }
 
                     for (int a = 0; a < activationTweens.Length; ++a)
@@ -210,19 +209,19 @@ public class SniperFireController : MonoBehaviour
                 {
                     var ray = UICamera.currentCamera.ScreenPointToRay(buttonClicked.currentTouchPos);
 
-                    var targetTransform = ray.GetPoint(0/*kind of cheap solution*/);
+                    var touchPoint = ray.GetPoint(0/*kind of cheap solution*/);
 
                     // Drag distance in screen pixels, less the inner button radius. The remaining
                     // range, limit radius minus button radius, maps the drag onto 0..1. For
                     // example, radii 40 and 100 with a 70 px drag give (70-40)/60 = 0.5.
-                    float xDelta = (Vector2.Distance(untransformedPos, buttonClicked.currentTouchPos) * 1.0f);
+                    float dragDistance = (Vector2.Distance(untransformedPos, buttonClicked.currentTouchPos) * 1.0f);
                     var restrictedDistance = collisionLimit.radius - collisionButton.radius;
-                    xDelta -= collisionButton.radius;
+                    dragDistance -= collisionButton.radius;
                     lastFactor = 0f;
 
-                    if (xDelta > 0)
+                    if (dragDistance > 0)
                     {
-                        var sampleFactor = xDelta / restrictedDistance;
+                        var sampleFactor = dragDistance / restrictedDistance;
                         sampleFactor = Mathf.Min(sampleFactor, 1f);
                         lastFactor = sampleFactor;
                         var finalFactor = sampleFactor;
