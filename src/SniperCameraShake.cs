@@ -121,7 +121,7 @@ public class SniperCameraShake : MonoBehaviour
         else if (Shaking)
         {
             transform.position = OriginalPos;
-            transform.rotation = new Quaternion(OriginalRot.x, OriginalRot.y, OriginalRot.z, OriginalRot.w); ;
+            transform.rotation = OriginalRot;
             Shaking = false;
         }
     }

@@ -267,14 +267,14 @@ public class SniperGUIInteraction : MonoBehaviour
         // same index, so both lists stay the same length.
         while (current > bulletSprites.Count)
         {
-            var newBullet = (GameObject)UnityEngine.Object.Instantiate(bulletSprite);
+            var newBullet = UnityEngine.Object.Instantiate(bulletSprite);
             newBullet.transform.parent = bulletAnchor.transform;
             newBullet.transform.localScale = bulletSprite.transform.localScale;
             newBullet.transform.position = bulletSprite.transform.position;
             newBullet.SetActive(false);
             bulletSprites.Add(newBullet);
 
-            var newEmptyBullet = (GameObject)UnityEngine.Object.Instantiate(emptyBulletSprite);
+            var newEmptyBullet = UnityEngine.Object.Instantiate(emptyBulletSprite);
             newEmptyBullet.transform.parent = bulletAnchor.transform;
             newEmptyBullet.transform.localScale = emptyBulletSprite.transform.localScale;
             newEmptyBullet.transform.position = emptyBulletSprite.transform.position;

@@ -70,7 +70,7 @@ public class SniperHUDTargetObject : MonoBehaviour
     private GameObject GenerateSprite(GameObject sprite, GameObject targetAnchor)
     {
         GameObject createdSprite;
-        createdSprite = (GameObject)Object.Instantiate(sprite);
+        createdSprite = Object.Instantiate(sprite);
         createdSprite.transform.parent = targetAnchor.transform;
         createdSprite.transform.localScale = sprite.transform.localScale;
         createdSprite.transform.position = sprite.transform.position;
