@@ -22,14 +22,14 @@ public class JEBuilderMenuObject : MonoBehaviour
 	
 	public void SetCost()
 	{
-		JEBuilderObject jrbOcurrent = buildObjectPrefab.GetComponent<JEBuilderObject>();
-		if(jrbOcurrent != null)
+		JEBuilderObject builderObject = buildObjectPrefab.GetComponent<JEBuilderObject>();
+		if(builderObject != null)
 		{
-			title = jrbOcurrent.CurrentTitle();
-			description = jrbOcurrent.CurrentDescription();
-			icon = jrbOcurrent.CurrentIcon();
-			currentCost = jrbOcurrent.CurrentCost();
-			apCost.SafeSetText(jrbOcurrent.CurrentCost().ToString());
+			title = builderObject.CurrentTitle();
+			description = builderObject.CurrentDescription();
+			icon = builderObject.CurrentIcon();
+			currentCost = builderObject.CurrentCost();
+			apCost.SafeSetText(builderObject.CurrentCost().ToString());
 			// Inverting the affordability state guarantees that the Check call that follows sees a
 			// change and fires onBuildable or onNotEnough once for the new cost.
 			lastOk = !(JEBuilderActionPointManager.CurrentActionPoints >= currentCost);

@@ -219,10 +219,10 @@ public class JEBuilderObject : MonoBehaviour
 
 	public void Sell()
 	{
-		PlacementBase jpB = gameObject.GetComponent<PlacementBase>();
-		if(jpB != null)
+		PlacementBase placement = gameObject.GetComponent<PlacementBase>();
+		if(placement != null)
 		{
-			jpB.UnBlockSpace();
+			placement.UnBlockSpace();
 		}
 		
 		// The refund is paid before the object is disabled, because OnDisable clears totalCost.

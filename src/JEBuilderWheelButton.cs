@@ -78,26 +78,26 @@ public class JEBuilderWheelButton : MonoBehaviour
     {
         if(Application.isPlaying) return; 
 
-        var menu = FindObjectsOfType<JEBuilderWheel>();
-        if (menu == null || menu.Length == 0)
+        var wheels = FindObjectsOfType<JEBuilderWheel>();
+        if (wheels == null || wheels.Length == 0)
         {
             Debug.LogError("No JEBuilderWheel has been created!");
             return;
         }
 
-        if (menu.Length > 1)
+        if (wheels.Length > 1)
         {
             Debug.LogError("More than one JEBuilderWheel has been created!");
         }
 
-        if (!menu[0].autoConnectedButtons.Contains(this))
-            menu[0].autoConnectedButtons.Add(this);
+        if (!wheels[0].autoConnectedButtons.Contains(this))
+            wheels[0].autoConnectedButtons.Add(this);
 
         if (inheretUpgradeRange)
         {
-            upgradeRangeObjects = new JEBuilderMenu.JETDTowerRange[menu[0].upgradeRangeObjects.Length];
+            upgradeRangeObjects = new JEBuilderMenu.JETDTowerRange[wheels[0].upgradeRangeObjects.Length];
             int i = 0;
-            foreach (var r in menu[0].upgradeRangeObjects)
+            foreach (var r in wheels[0].upgradeRangeObjects)
             {
                 // Each entry is copied with Copy so edits here do not touch the wheel's own range
                 // list.
