@@ -297,7 +297,7 @@ public class JETDHero : MonoBehaviour
         {
             // The fraction of levels learned. With additonal at 0 and 4 levels, level 1 gives 2/4
             // = 0.5.
-            result = (float)(this.SkillLevel(skill) + additonal + 1) / (float)this.MaxSkillLevels(skill);
+            result = (float)(this.SkillLevel(skill) + additonal + 1) / this.MaxSkillLevels(skill);
         }
         return result;
     }
@@ -450,7 +450,7 @@ public class JETDHero : MonoBehaviour
             }
             else
             {
-                float xp = (float)this.currentXp;
+                float xp = this.currentXp;
                 float previousXp = 0f;
                 if (this.activeLevel > 0)
                 {
@@ -458,7 +458,7 @@ public class JETDHero : MonoBehaviour
                 }
                 // Progress inside the current level. Example: thresholds 100 and 250 with 175 xp
                 // at activeLevel 1 give (175-100)/(250-100) = 0.5.
-                result = (xp - previousXp) / ((float)this.levels[this.activeLevel].xpAmountToChange - previousXp);
+                result = (xp - previousXp) / (this.levels[this.activeLevel].xpAmountToChange - previousXp);
             }
             return result;
         }

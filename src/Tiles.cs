@@ -305,8 +305,8 @@ public class Tiles : MonoBehaviour
     public Vector3 GetTileGridPosition()
     {
         // Calculate the corners of the grid tile field
-        float width = (float)Columns * TileWidth;
-        float height = (float)Rows * TileHeight;
+        float width = Columns * TileWidth;
+        float height = Rows * TileHeight;
         return MarkerPosition + new Vector3(-width * 0.5f, this.height, -height * 0.5f);
     }
 
@@ -316,18 +316,16 @@ public class Tiles : MonoBehaviour
     /// </summary>
     private Vector2 GetTilePositionFromWorldPosition(Vector3 mouseHitPos)
     {
-        Tiles This = this;
-
         // Figure out the NORMALIZED row-column for the position (ignore height)
         Vector3 mouseTilePosition = new Vector3(
-            (mouseHitPos.x / This.TileWidth),
-            This.GetTileGridPosition().y,
-            mouseHitPos.z / This.TileHeight);
+            (mouseHitPos.x / TileWidth),
+            GetTileGridPosition().y,
+            mouseHitPos.z / TileHeight);
 
         mouseTilePosition = new Vector3(
-            (float)(int)System.Math.Round(mouseTilePosition.x, 5, MidpointRounding.ToEven),
+            (int)System.Math.Round(mouseTilePosition.x, 5, MidpointRounding.ToEven),
             0f,
-            (float)(int)System.Math.Round(mouseTilePosition.z, 5, MidpointRounding.ToEven));
+            (int)System.Math.Round(mouseTilePosition.z, 5, MidpointRounding.ToEven));
 
         int ROW = (int)mouseTilePosition.x;
         int COL = (int)mouseTilePosition.z;
