@@ -506,12 +506,12 @@ public class JETDHero : MonoBehaviour
             {
                 if (nbr == 0)
                 {
-                    // Slot 0 defaults to 1 (VidaTheArcher) and other slots default to None.
-                    result = (JETDHero.Heroes)JEDataAccess.GetInt(JETDHero.identifier, 1);
+                    // Slot 0 defaults to VidaTheArcher and other slots default to None.
+                    result = (JETDHero.Heroes)JEDataAccess.GetInt(JETDHero.identifier, (int)JETDHero.Heroes.VidaTheArcher);
                 }
                 else
                 {
-                    result = (JETDHero.Heroes)JEDataAccess.GetInt(JETDHero.identifier + nbr, 0);
+                    result = (JETDHero.Heroes)JEDataAccess.GetInt(JETDHero.identifier + nbr, (int)JETDHero.Heroes.None);
                 }
             }
             catch (Exception)
