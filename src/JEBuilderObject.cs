@@ -407,12 +407,12 @@ public class JEBuilderObject : MonoBehaviour
 	
 	public int CalculateTotalCost(int level)
 	{
-		int i = 0;
+		int total = 0;
 		for(int j = 0; j <= level; ++j)
 		{
-			i += levels[j].ActualCost(researchAPCostReductions);
+			total += levels[j].ActualCost(researchAPCostReductions);
 		}
-		return i;
+		return total;
 	}
 	
 	public void ForceUpgradeLevel(int lvl)

@@ -14,12 +14,12 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
 
     public static bool hasDialogActive = false;
 	bool attached = false;
-	HeroStatus isMoving = HeroStatus.Notset;
+	HeroStatus movementStatus = HeroStatus.Notset;
 	enum HeroStatus { Notset, Walking, Stopped }
     private void OnEnable()
     {
 		attached = false;
-		isMoving = HeroStatus.Notset;
+		movementStatus = HeroStatus.Notset;
 		AttachOnHero();
 	}
 	
@@ -30,17 +30,17 @@ public class JETDHeroAttachFollowTarget : MonoBehaviour
 		if (attached && preSelectedTarget != null)
 		{
 			// Notset forces one initial event right after attaching.
-			if (preSelectedTarget.unitToControl != null && (isMoving == HeroStatus.Notset || ((isMoving == HeroStatus.Stopped && preSelectedTarget.unitToControl.isWalking) || (isMoving == HeroStatus.Walking && !preSelectedTarget.unitToControl.isWalking))))
+			if (preSelectedTarget.unitToControl != null && (movementStatus == HeroStatus.Notset || ((movementStatus == HeroStatus.Stopped && preSelectedTarget.unitToControl.isWalking) || (movementStatus == HeroStatus.Walking && !preSelectedTarget.unitToControl.isWalking))))
 			{
 				if (preSelectedTarget.unitToControl.isWalking)
 				{
 					onMoving.Trigger();
-					isMoving = HeroStatus.Walking;
+					movementStatus = HeroStatus.Walking;
 				}
 				else
 				{
 					onStandingStill.Trigger();
-					isMoving = HeroStatus.Stopped;
+					movementStatus = HeroStatus.Stopped;
 				}
 			}
 			return;
