@@ -113,7 +113,7 @@ namespace UnityEngine
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
-            GameObject clone = Cloner.CloneHierarchy(source, place, out Dictionary<Object, Object> map);
+            Cloner.CloneHierarchy(source, place, out Dictionary<Object, Object> map);
             return map[original];
         }
     }
