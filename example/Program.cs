@@ -144,7 +144,7 @@ public static class Program
         prefs.lifesTaken = 3;
         prefs.coinsReceived = 2;
         prefs.apsRecievedOnDeath = HutCost;
-        var runner = (GameObject)Object.Instantiate(zombie);
+        var runner = Object.Instantiate(zombie);
         runner.GetComponent<JETDUnit>().baseWalkSpeed = 6f;
         runner.GetComponent<JETDUnit>().baseHealth = 60f;
         var group = Go("Group").AddComponent<JETDSpawnGroup>();
