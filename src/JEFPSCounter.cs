@@ -25,23 +25,22 @@ public class JEFPSCounter : MonoBehaviour
 		this.timeleft -= Time.unscaledDeltaTime;
 		this.accum += 1f / Time.unscaledDeltaTime;
 		this.frames++;
-		if ((double)this.timeleft <= 0.0)
+		if (this.timeleft <= 0f)
 		{
-			float num = this.accum / (float)this.frames;
-			string text = string.Format("{0:F2}", num);
-			this.displayText.text = text;
+			float fps = this.accum / this.frames;
+			this.displayText.text = string.Format("{0:F2}", fps);
 			if (GridManager.Singleton != null)
 			{
 				this.averageSearchTime.text = GridManager.Singleton.averageSearchTime.ToString();
 			}
 			// Under 10 is red, under 30 yellow, else green.
-			if (num < 10f)
+			if (fps < 10f)
 			{
 				this.displayText.color = Color.red;
 			}
 			else
 			{
-				if (num < 30f)
+				if (fps < 30f)
 				{
 					this.displayText.color = Color.yellow;
 				}
