@@ -32,10 +32,10 @@ public class JERandom : MonoBehaviour
 			GameObject[] activation = this.randomObjects[index].activation;
 			for (int i = 0; i < activation.Length; i++)
 			{
-				GameObject gameObject = activation[i];
-				if (!(gameObject == null))
+				GameObject obj = activation[i];
+				if (!(obj == null))
 				{
-					gameObject.SetActive(true);
+					obj.SetActive(true);
 				}
 			}
 		}

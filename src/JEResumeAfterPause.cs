@@ -12,7 +12,7 @@ public class JEResumeAfterPause : MonoBehaviour {
             pauseResume.name = "_timeresume";
         }
         if (pauseResume.isResuming != status) {
-            pauseResume.d = 0f;
+            pauseResume.elapsed = 0f;
         }
         pauseResume.isResuming = status;
     }
@@ -24,17 +24,17 @@ public class JEResumeAfterPause : MonoBehaviour {
         } else
             Destroy(this.gameObject);
     }
-    float d =0f;
+    float elapsed =0f;
     float resumeTime = 1f;
     void Update() {
         if (!isResuming)
             return;
-        if (d < resumeTime) {
+        if (elapsed < resumeTime) {
             // Unscaled time is used because timeScale may be zero while paused.
-            d += Time.unscaledDeltaTime;
+            elapsed += Time.unscaledDeltaTime;
             // Ramps timeScale from 0 to 1 over resumeTime seconds and never lowers it, e.g. after
             // 0.25 s the scale is at least 0.25.
-            Time.timeScale = Mathf.Max(Mathf.Min((d / resumeTime), 1f), Time.timeScale);
+            Time.timeScale = Mathf.Max(Mathf.Min((elapsed / resumeTime), 1f), Time.timeScale);
             isResuming = true;
 
         }

@@ -55,10 +55,10 @@ public class JEUIGroupTweenControl : MonoBehaviour
 
         for (int i = 0; i < fadeTweens.Length; i++)
         {
-            var posComp = fadeTweens[i] as TweenAlpha;
-            if (posComp != null)
+            var alphaTween = fadeTweens[i] as TweenAlpha;
+            if (alphaTween != null)
             {
-                posComp.to = to;
+                alphaTween.to = to;
             }
         }
     }
