@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts;
 using Assets.Scripts.System.Security;
 
 using UnityEngine;

@@ -1,9 +1,6 @@
 
 using UnityEngine;
 
-
-using UnityEngine;
-
 public class JESoundManager : MonoBehaviour
 {
     /// <summary>
