@@ -348,8 +348,7 @@ public class JETagManager : MonoBehaviour
 
 	private void OnValidate()
     {
-        MainTags tagToFind = MainTags.items;
-        TagChain thisTagChain = GetTags(tagToFind, forceReadFile);
+        GetTags(MainTags.items, forceReadFile);
         forceReadFile = false;
     }
 #endif    
