@@ -29,8 +29,8 @@ public class GridSquare : IPathNode
         set
         {
             _x = value;
-            pos.x = (float)_x;
-            pos.y = (float)_y;
+            pos.x = _x;
+            pos.y = _y;
         }
     }
     private int _y = 0;
@@ -43,8 +43,8 @@ public class GridSquare : IPathNode
         set
         {
             _y = value;
-            pos.x = (float)_x;
-            pos.y = (float)_y;
+            pos.x = _x;
+            pos.y = _y;
         }
     }
 

@@ -17,7 +17,7 @@ public class JESearchCache : MonoBehaviour {
     public T InternalGetCachedComponentInChildren<T>() where T : Component {
         Component component;
         if (!getComponentInChildren.TryGetValue(typeof(T), out component)) {
-            component = this.gameObject.GetComponentInChildren<T>() as Component;
+            component = this.gameObject.GetComponentInChildren<T>();
             // A null result is cached too, so a missing component is not searched for again.
             getComponentInChildren.Add(typeof(T), component);
         }
