@@ -20,20 +20,20 @@ public class JERandomMaterialHead : MonoBehaviour
 	/// </summary>
 	private void Start()
 	{
-		int num = -1;
-		foreach (JERandomMaterialChild jERandomMaterialChild in this.randomMaterials)
+		int materialCount = -1;
+		foreach (JERandomMaterialChild child in this.randomMaterials)
 		{
-			if (jERandomMaterialChild == null)
+			if (child == null)
 			{
 				continue;
 			}
-			if (num < 0)
+			if (materialCount < 0)
 			{
-				num = jERandomMaterialChild.materialsForRenderer.Count;
+				materialCount = child.materialsForRenderer.Count;
 			}
 			else
 			{
-				if (num != jERandomMaterialChild.materialsForRenderer.Count)
+				if (materialCount != child.materialsForRenderer.Count)
 				{
 					Debug.LogWarning("Cannot use random material on " + base.gameObject.name + " number of materials in children do not match");
 				}
@@ -52,11 +52,11 @@ public class JERandomMaterialHead : MonoBehaviour
 			return;
 		}
 		int index = UnityEngine.Random.Range(0, this.randomMaterials[0].materialsForRenderer.Count);
-		foreach (JERandomMaterialChild jERandomMaterialChild in this.randomMaterials)
+		foreach (JERandomMaterialChild child in this.randomMaterials)
 		{
-			if (jERandomMaterialChild != null && jERandomMaterialChild.renderer != null && index < jERandomMaterialChild.materialsForRenderer.Count)
+			if (child != null && child.renderer != null && index < child.materialsForRenderer.Count)
 			{
-				jERandomMaterialChild.renderer.material = jERandomMaterialChild.materialsForRenderer[index];
+				child.renderer.material = child.materialsForRenderer[index];
 			}
 		}
 	}
