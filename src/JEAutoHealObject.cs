@@ -50,11 +50,11 @@ public class JEAutoHealObject : MonoBehaviour
 
         lastTime += Time.deltaTime;
 
-        var healIntevale = (healPerTime / timeSec);
+        var healPerSecond = (healPerTime / timeSec);
 
         // At 10 per 1 sec, 0.05 s gives 0.5, which is held back; 0.11 s gives 1.1, which is
         // applied and resets the timer.
-        var healThisTime = healIntevale * lastTime;
+        var healThisTime = healPerSecond * lastTime;
 
         if (healThisTime > 1)
         {
