@@ -111,20 +111,20 @@ public class  Healthbar : MonoBehaviour
 				if(camera != null)
 				{
 					GameObject attacher = camera.gameObject;
-					UIAnchor ancho = attacher.GetComponent<UIAnchor>();
+					UIAnchor anchor = attacher.GetComponent<UIAnchor>();
 					
-					if(ancho != null)
+					if(anchor != null)
 					{
-						attacher = ancho.gameObject;
+						attacher = anchor.gameObject;
 					}
 					
 					GameObject healthbar = (GameObject)Instantiate(prefab);
 					
-					Transform transform = healthbar.transform;
-					transform.parent = attacher.transform;
-					transform.localPosition = Vector3.zero;
-					transform.localRotation = Quaternion.identity;
-					transform.localScale = Vector3.one;
+					Transform healthbarTransform = healthbar.transform;
+					healthbarTransform.parent = attacher.transform;
+					healthbarTransform.localPosition = Vector3.zero;
+					healthbarTransform.localRotation = Quaternion.identity;
+					healthbarTransform.localScale = Vector3.one;
 					
 					UnitHUD hud = healthbar.GetComponent<UnitHUD>();
 					
@@ -139,7 +139,7 @@ public class  Healthbar : MonoBehaviour
 					// a fixed order; the HUD keeps the same value for sorting.
 					Vector3 local_Pos = new Vector3(0f, 0f, -HealthbarObjectSlider.HealthBarOffset(sortQueue));
 
-					transform.localPosition = local_Pos;
+					healthbarTransform.localPosition = local_Pos;
 					
 					if(hud != null)
 					{
