@@ -128,12 +128,11 @@ public class HealthbarObjectSlider : UnitHUD
                     anchorObject = anchor.gameObject;
                 }
 
-                var clone = gameObject;
-                var cloneTransform = clone.transform;
-                cloneTransform.parent = anchorObject.transform;
-                cloneTransform.localPosition = Vector3.zero;
-                cloneTransform.localRotation = Quaternion.identity;
-                cloneTransform.localScale = Vector3.one;
+                var barTransform = gameObject.transform;
+                barTransform.parent = anchorObject.transform;
+                barTransform.localPosition = Vector3.zero;
+                barTransform.localRotation = Quaternion.identity;
+                barTransform.localScale = Vector3.one;
             }
         }
     }
